@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class RopeWidthCurve : MonoBehaviour
+{
+	/// <summary>
+	/// Width profile along the rope.
+	/// </summary>
+	public AnimationCurve widthCurve;
+}
