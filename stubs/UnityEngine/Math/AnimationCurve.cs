@@ -1,0 +1,42 @@
+// Stand-in for the Unity engine: AnimationCurve and Keyframe (Hermite keyframed float curve).
+using System;
+
+namespace UnityEngine
+{
+    public struct Keyframe
+    {
+        public float time, value, inTangent, outTangent;
+        public Keyframe(float time, float value) : this(time, value, 0, 0) { }
+        public Keyframe(float time, float value, float inTangent, float outTangent)
+        {
+            this.time = time; this.value = value; this.inTangent = inTangent; this.outTangent = outTangent;
+        }
+    }
+
+    public class AnimationCurve
+    {
+        Keyframe[] k;
+        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+
+        public Keyframe[] keys
+        {
+            get => (Keyframe[])k.Clone();
+            set { k = (Keyframe[])(value ?? new Keyframe[0]).Clone(); Array.Sort(k, (a, b) => a.time.CompareTo(b.time)); }
+        }
+        public int length => k.Length;
+
+        public float Evaluate(float time)
+        {
+            if (k.Length == 0) return 0;
+            if (time <= k[0].time) return k[0].value;
+            if (time >= k[k.Length - 1].time) return k[k.Length - 1].value;
+            int i = 1;
+            while (k[i].time < time) i++;
+            Keyframe a = k[i - 1], b = k[i];
+            if (float.IsInfinity(a.outTangent) || float.IsInfinity(b.inTangent)) return a.value;
+            float dt = b.time - a.time, s = (time - a.time) / dt, s2 = s * s, s3 = s2 * s;
+            return (2 * s3 - 3 * s2 + 1) * a.value + (s3 - 2 * s2 + s) * a.outTangent * dt
+                 + (-2 * s3 + 3 * s2) * b.value + (s3 - s2) * b.inTangent * dt;
+        }
+    }
+}

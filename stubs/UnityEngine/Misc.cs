@@ -1,0 +1,106 @@
+// Stand-in for the Unity engine: Debug, Gizmos, Resources, TextAsset, Social (never signed in), UnityWebRequest.
+using System;
+using System.Net.Http;
+using System.Threading.Tasks;
+using UnityEngine.SocialPlatforms;
+
+namespace UnityEngine
+{
+    public static class Debug
+    {
+        public static void Log(object message) => Console.WriteLine(message);
+        public static void Log(object message, Object context) => Log(message);
+        public static void LogWarning(object message) => Console.WriteLine("Warning: " + message);
+        public static void LogWarning(object message, Object context) => LogWarning(message);
+        public static void LogError(object message) => Console.WriteLine("Error: " + message);
+        public static void LogError(object message, Object context) => LogError(message);
+        public static void DrawLine(Vector3 start, Vector3 end, Color color, float duration = 0f, bool depthTest = true) { }
+        public static void Break() { }
+    }
+
+    public static class Gizmos
+    {
+        public static Color color { get; set; }
+        public static void DrawLine(Vector3 from, Vector3 to) { }
+        public static void DrawWireCube(Vector3 center, Vector3 size) { }
+    }
+
+    public static class Resources
+    {
+        public static Object Load(string path) => EngineHost.LoadResource(path);
+        public static AsyncOperation UnloadUnusedAssets() => new AsyncOperation { done = true };
+    }
+
+    public class TextAsset : Object
+    {
+        public TextAsset() : this("") { }
+        public TextAsset(string text) { this.text = text; }
+        public string text { get; }
+    }
+
+    public static class Social
+    {
+        public static ILocalUser localUser { get; } = new LocalUser();
+        public static void ReportProgress(string achievementID, double progress, Action<bool> callback) => callback?.Invoke(false);
+
+        sealed class LocalUser : ILocalUser
+        {
+            public bool authenticated => false;
+            public string userName => "";
+            public string id => "";
+            public void Authenticate(Action<bool> callback) => callback?.Invoke(false);
+        }
+    }
+}
+
+namespace UnityEngine.SocialPlatforms
+{
+    public interface IUserProfile
+    {
+        string userName { get; }
+        string id { get; }
+    }
+
+    public interface ILocalUser : IUserProfile
+    {
+        bool authenticated { get; }
+        void Authenticate(Action<bool> callback);
+    }
+}
+
+namespace UnityEngine.Networking
+{
+    public class DownloadHandler
+    {
+        public string text { get; internal set; } = "";
+    }
+
+    public class UnityWebRequest : IDisposable
+    {
+        static readonly HttpClient http = new HttpClient();
+        string url;
+
+        public DownloadHandler downloadHandler { get; } = new DownloadHandler();
+        public static UnityWebRequest Get(string uri) => new UnityWebRequest { url = uri };
+
+        public AsyncOperation Send()
+        {
+            var op = new AsyncOperation();
+            _ = Fetch(op);
+            return op;
+        }
+
+        async Task Fetch(AsyncOperation op)
+        {
+            try
+            {
+                using var response = await http.GetAsync(url);
+                downloadHandler.text = await response.Content.ReadAsStringAsync();
+            }
+            catch (Exception e) { Debug.LogError("UnityWebRequest " + url + ": " + e.Message); }
+            finally { op.done = true; }
+        }
+
+        public void Dispose() { }
+    }
+}
