@@ -1186,7 +1186,7 @@ public class ARController : MonoBehaviour
             {
                 var layer = closestLayerList[n];
                 var terrains = layer.terrains;
-                for (int k = 0; k < terrains.Length; k++)
+                for (int k = 0; k < terrains.Count; k++)
                 {
                     var terrain = terrains[k];
                     var splittable = terrain.GetComponent<SplittableMesh>();
