@@ -12,7 +12,8 @@ namespace UnityEngine
 	public abstract class Collider2D : Behaviour
 	{
 		public PhysicsMaterial2D sharedMaterial;
-		public Vector2 offset;
+		[SerializeField] Vector2 _offset;
+		public Vector2 offset { get => _offset; set { _offset = value; dirty = true; } }
 		public bool isTrigger;
 
 		internal Rigidbody2D body;
