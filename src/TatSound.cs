@@ -1,0 +1,5 @@
+using UnityEngine;
+
+[CreateAssetMenu(fileName = "TatSound", menuName = "Tat/Sound", order = 1)]
+public class TatSound : TatSoundObject {
+}
