@@ -268,6 +268,7 @@ public class GameModel
             this.revealedBonusPlanets = userProfile.data.GetObject( "revealed_planets" );
             if ( this.revealedBonusPlanets.dictionary == null ) { // Okay, this could happen.
                 this.revealedBonusPlanets = new MiniJSON.JsonObject( new Dictionary< string, object >() );   
+                userProfile.data.SetObject( "revealed_planets", this.revealedBonusPlanets );
             }
         }
     }

@@ -1,0 +1,7 @@
+public static class PlatformDetector
+{
+	public static bool IsDesktop()
+	{
+		return NativeServices.isDesktop;
+	}
+}
