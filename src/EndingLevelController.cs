@@ -65,7 +65,7 @@ public class EndingLevelController : MonoBehaviour
     IEnumerator OtherCritterAnim()
     {
         yield return new WaitForSeconds(2f);
-        critter.playAnimState.PlayAnim(critterIdleAnim);
+        critter.playAnimState.PlayAnim(critterIdleAnim, true);
     }
 
     /// <summary>

@@ -9,11 +9,6 @@ public class RopeCutter : MonoBehaviour
 	/// </summary>
 	public static void CutRopes(SplitData splitData, List<Rope> ropes)
 	{
-		if (!GameController.instance.levelRules.CanCutInVerticalSpace(splitData.space))
-		{
-			return;
-		}
-
 		for (int r=0; r<ropes.Count; r++)
 		{
 			Rope rope = ropes[r];

@@ -155,7 +155,7 @@ public class ShiftInputManager : MonoBehaviour
         {
             if (!undoButton.isShowing)
             {
-                undoButton.Show();
+                undoButton.Show(true);
             }
         }
         else if (!showUndo)
@@ -568,7 +568,7 @@ public class ShiftInputManager : MonoBehaviour
                     bool didAlign = false;
                     if (enableAutoAlign)
                     {
-                        Camera cam = GameController.instance.GameCamera;
+                        CameraController cam = GameController.instance.cameraController;
                         bool arActive = GameController.instance.arController != null;
                         FastValueList<Vector3> pts = split.cutOutput.snapPoints;
 

@@ -120,7 +120,7 @@ public class SplitManager : MonoBehaviour
         }
     }
 
-    public void Split(Vector2 v0, Vector2 v1, bool unsplitUnusedLines)
+    public void Split(Vector2 v0, Vector2 v1, bool unsplitUnusedLines = false)
     {
         // Input tweens are finished first, which may be enough to let the split go ahead right
         // away instead of being queued.

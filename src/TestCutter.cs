@@ -77,7 +77,7 @@ public class TestCutter : MonoBehaviour
             // shifting.
             if (Globals.instance.autoLockOnShiftRelease)
             {
-                GameController.instance.inputSystem.LockSplitLine();
+                GameController.instance.inputSystem.LockSplitLine(true);
             }
 
             GameController.instance.splitManager.input.EndShifting();

@@ -23,7 +23,7 @@ public class TestShiftingPerformance : MonoBehaviour {
 		
 		while (true) {
 			
-			GameController.instance.splitManager.input.ShiftTween(splitManager.CurrentSplit, true, tween.duration, tween.easeType, shiftAmount * (flipper ? 1 : -1), removeAfter:true, moveType:GoUpdateType.FixedUpdate);
+			GameController.instance.splitManager.input.ShiftTween(splitManager.CurrentSplit, true, tween.duration, tween.easeType, shiftAmount * (flipper ? 1 : -1), 0f, true, GoUpdateType.FixedUpdate);
 			yield return new WaitForSeconds(tween.duration);
 			flipper = !flipper;
 		}

@@ -31,6 +31,15 @@ namespace UnityEngine
 		public static Vector2 gravity = new Vector2(0f, -9.81f);
 		const float Skin = 0.01f;
 		static HashSet<(Collider2D, Collider2D)> touching = new HashSet<(Collider2D, Collider2D)>();
+		static readonly int[] ignored = new int[32];
+
+		public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+		{
+			if (ignore) { ignored[layer1] |= 1 << layer2; ignored[layer2] |= 1 << layer1; }
+			else { ignored[layer1] &= ~(1 << layer2); ignored[layer2] &= ~(1 << layer1); }
+		}
+
+		public static bool GetIgnoreLayerCollision(int layer1, int layer2) => (ignored[layer1] & 1 << layer2) != 0;
 
 		static List<Collider2D> Live(int mask)
 		{
@@ -90,7 +99,7 @@ namespace UnityEngine
 					if (a.body == null || a.isTrigger) continue;
 					for (int j = 0; j < cols.Count; j++) {
 						var b = cols[j];
-						if (b.isTrigger || b.body == a.body || (b.body != null && j < i) || !a.Near(b.min, b.max, Skin)) continue;
+						if (b.isTrigger || b.body == a.body || GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer) || (b.body != null && j < i) || !a.Near(b.min, b.max, Skin)) continue;
 						if (!Contact(a, b, out var n, out float depth, out var p)) continue;
 						if (now.Add((a, b)) && !touching.Contains((a, b)) && !touching.Contains((b, a)))
 							begun.Add((a, b, n, p, Vel(b) - a.body.velocity));

@@ -1,0 +1,318 @@
+using System.Collections.Generic;
+using UnityEngine;
+using Xunit;
+
+// Cutting, shifting and undoing, through SplitManager with its Splitter, Cutter, SplitAnimator,
+// ShiftInputManager and InputSystem on a level laid out here; input goes through Input.Set*.
+public class SplitTests
+{
+	GameController game;
+	SplitManager splitManager;
+	Camera cam;
+	SplittableMesh block;
+	PolygonCollider2D blockCollider;
+
+	// A 4x2 block centred on the origin, seen by a camera 15 units in front of it.
+	void BuildLevel()
+	{
+		EngineHost.Reset();
+		EngineHost.RegisterResource("Prefabs/AudioLibrary", EngineHost.CreatePrefab("AudioLibrary", go => go.AddComponent<AudioLibrary>()));
+		GameObject piecePrefab = EngineHost.CreatePrefab("SplitPiece", go => {
+			var piece = go.AddComponent<SplitMesh>();
+			piece.meshFilter = go.AddComponent<MeshFilter>();
+			piece.meshRenderer = go.AddComponent<MeshRenderer>();
+			piece.splittableMesh = go.AddComponent<SplittableMesh>();
+			piece.xform = go.transform;
+			piece.gameObject = go;
+		});
+		GameObject linePrefab = EngineHost.CreatePrefab("SplitLine", go => {
+			var handle = new GameObject("Handle").AddComponent<SplitLineHandle>();
+			handle.transform.parent = go.transform;
+			go.AddComponent<SplitLineVisuals>().rightHandle = handle;
+		});
+
+		EngineHost.Build(() => {
+			cam = new GameObject("Camera").AddComponent<Camera>();
+			cam.transform.position = new Vector3(0, 0, -15);
+			var cameraController = cam.gameObject.AddComponent<CameraController>();
+			cameraController.cam = cam;
+			cameraController.shaker = new GameObject("Shaker").AddComponent<Shaker>();
+
+			var managerObject = new GameObject("SplitManager");
+			splitManager = managerObject.AddComponent<SplitManager>();
+			var splitter = managerObject.AddComponent<Splitter>();
+			splitter.cutter = managerObject.AddComponent<Cutter>();
+			splitter.cutter.splitMeshPrefab = piecePrefab.GetComponent<SplitMesh>();
+			splitter.splitLineObjectPool = new GameObject("LinePool").AddComponent<ObjectPool>();
+			splitter.splitLineObjectPool.prefab = linePrefab;
+			splitManager.splitter = splitter;
+
+			var previewer = managerObject.AddComponent<SplitPreviewer>();
+			previewer.splitManager = splitManager;
+			previewer.previewLine = new GameObject("PreviewLine").AddComponent<TornEdgeGeometry>();
+			previewer.splitAnimationLine = new GameObject("SplitAnimationLine").AddComponent<tk2dSlicedSprite>();
+			previewer.commitTween = new SuperSimpleTweenSettings(0.1f, GoEaseType.Linear);
+			splitManager.previewer = previewer;
+
+			var animator = managerObject.AddComponent<SplitAnimator>();
+			animator.splitManager = splitManager;
+			animator.splitJitter = new RandomSettings(0.01f, 0.01f);
+			animator.splitJitterTween = new SuperSimpleTweenSettings(0.2f, GoEaseType.Linear);
+			splitManager.animator = animator;
+
+			var shift = managerObject.AddComponent<ShiftInputManager>();
+			shift.inputCamera = cam;
+			shift.splitManager = splitManager;
+			shift.camController = cameraController;
+			shift.enableClassifierPerfLogs = false;
+			shift.pullTangentTween = new SuperSimpleTweenSettings(0.2f, GoEaseType.Linear);
+			var undo = new GameObject("Undo").AddComponent<UndoButton>();
+			undo.splitManager = splitManager;
+			undo.sprite = undo.gameObject.AddComponent<tk2dSprite>();
+			shift.undoButton = undo;
+			splitManager.input = shift;
+
+			var dynamicSplitter = managerObject.AddComponent<DynamicSplitter>();
+			dynamicSplitter.splitter = splitter;
+			splitManager.dynamicSplitter = dynamicSplitter;
+
+			var input = new GameObject("Input").AddComponent<InputSystem>();
+			input.splitManager = splitManager;
+			input.cameraController = cameraController;
+			input.worldCamera = cam;
+
+			game = new GameObject("Game").AddComponent<GameController>();
+			game.gameCamera = cam;
+			game.cameraController = cameraController;
+			game.inputSystem = input;
+			game.splitManager = splitManager;
+			game.enableCameraControllerOnStartup = false;
+
+			var blockObject = new GameObject("Block");
+			var mesh = new Mesh();
+			mesh.vertices = new[] { new Vector3(-2, -1), new Vector3(-2, 1), new Vector3(2, 1), new Vector3(2, -1) };
+			mesh.uv = new[] { new Vector2(0, 0), new Vector2(0, 1), new Vector2(1, 1), new Vector2(1, 0) };
+			mesh.triangles = new[] { 0, 1, 2, 0, 2, 3 };
+			blockObject.AddComponent<MeshFilter>().sharedMesh = mesh;
+			blockObject.AddComponent<MeshRenderer>();
+			blockCollider = blockObject.AddComponent<PolygonCollider2D>();
+			blockCollider.SetPath(0, new[] { new Vector2(-2, -1), new Vector2(-2, 1), new Vector2(2, 1), new Vector2(2, -1) });
+			block = blockObject.AddComponent<SplittableMesh>();
+		});
+		EngineHost.Frame();
+	}
+
+	Vector3 ToScreen(float x, float y)
+	{
+		return cam.WorldToScreenPoint(new Vector3(x, y, 0));
+	}
+
+	// Presses the mouse at from, drags it to to over a few frames and lets go there.
+	void Drag(Vector2 from, Vector2 to, bool release = true)
+	{
+		Input.SetMousePosition(ToScreen(from.x, from.y));
+		Input.SetMouseButton(0, true);
+		EngineHost.Frame();
+		for (int i = 1; i <= 10; i++)
+		{
+			Vector2 p = Vector2.Lerp(from, to, i / 10f);
+			Input.SetMousePosition(ToScreen(p.x, p.y));
+			EngineHost.Frame();
+		}
+		if (!release) return;
+		Input.SetMouseButton(0, false);
+		EngineHost.Frame();
+	}
+
+	static float Side(SplitData split, Vector2 p)
+	{
+		Vector2 d = split.end - split.start;
+		return d.x * (p.y - split.start.y) - d.y * (p.x - split.start.x);
+	}
+
+	// Every vertex and collider point of the piece, placed as in the unshifted block, lies on the
+	// given side of the line (points on it count for both).
+	void AssertOnSide(SplitData split, SplittableMesh piece, bool right)
+	{
+		var points = new List<Vector2>();
+		var verts = piece.GetCachedVertices();
+		for (int i = 0; i < verts.length; i++) points.Add(block.xform.TransformPoint(verts.array[i]));
+		Assert.True(piece.NumActivePhysics > 0);
+		for (int p = 0; p < piece.NumActivePhysics; p++)
+			foreach (Vector2 v in piece.GetPhysics(p)) points.Add(block.xform.TransformPoint(v));
+		foreach (Vector2 v in points) Assert.True(right ? Side(split, v) > -1e-3f : Side(split, v) < 1e-3f);
+		Assert.Contains(points, v => right ? Side(split, v) > 0.1f : Side(split, v) < -0.1f);
+	}
+
+	static float MeshArea(SplittableMesh piece)
+	{
+		var v = piece.GetCachedVertices().array;
+		float area = 0;
+		for (int t = 0; t < piece.cachedIndexCount; t += 3)
+		{
+			Vector2 a = v[piece.cachedIndices[t]], b = v[piece.cachedIndices[t + 1]], c = v[piece.cachedIndices[t + 2]];
+			area += Mathf.Abs((b.x - a.x) * (c.y - a.y) - (b.y - a.y) * (c.x - a.x)) * 0.5f;
+		}
+		return area;
+	}
+
+	static float PhysicsArea(SplittableMesh piece)
+	{
+		float area = 0;
+		for (int p = 0; p < piece.NumActivePhysics; p++)
+			area += Util.GetPolygonArea(new FastValueList<Vector2>(piece.GetPhysics(p)));
+		return area;
+	}
+
+	SplitMesh Piece(SplitData split, bool right)
+	{
+		foreach (SplitMesh piece in split.createdMeshes)
+			if ((right ? split.rightList : split.leftList).Contains(piece.splittableMesh)) return piece;
+		return null;
+	}
+
+	[Fact]
+	public void SwipeAcrossMeshCutsItIntoTwoSidesThatMoveApart()
+	{
+		BuildLevel();
+		Drag(new Vector2(0.5f, 3), new Vector2(0.5f, -3));
+		EngineHost.Run(0.5f);
+
+		Assert.Equal(1, splitManager.NumSplits);
+		SplitData split = splitManager.CurrentSplit;
+		Assert.Equal(2, split.createdMeshes.Count);
+		Assert.False(block.enabled);
+		Assert.False(block.meshRenderer.enabled);
+		Assert.False(blockCollider.enabled);
+
+		SplitMesh right = Piece(split, true), left = Piece(split, false);
+		AssertOnSide(split, right.splittableMesh, true);
+		AssertOnSide(split, left.splittableMesh, false);
+		Assert.True(right.meshRenderer.enabled && left.meshRenderer.enabled);
+		Assert.True(right.GetComponent<PolygonCollider2D>().enabled);
+
+		// The right side went along +tangent, the left one the other way.
+		Assert.True(Vector2.Dot(right.xform.position - block.xform.position, split.tangent) > 0.1f);
+		Assert.True(Vector2.Dot(left.xform.position - block.xform.position, split.tangent) < -0.1f);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void DragShiftsSplitAndTapUndoRestoresMesh()
+	{
+		BuildLevel();
+		Drag(new Vector2(0.5f, 3), new Vector2(0.5f, -3));
+		EngineHost.Run(0.5f);
+		SplitData split = splitManager.CurrentSplit;
+		SplitMesh right = Piece(split, true), left = Piece(split, false);
+		float gapBefore = right.xform.position.y - left.xform.position.y;
+
+		// Dragging on the right side along the line slides the halves against each other.
+		Drag(new Vector2(1.5f, -1f), new Vector2(1.5f, 1f), false);
+		EngineHost.Run(0.2f);
+		Assert.True(split.IsUsed);
+		Assert.True(split.ShiftDistance > 1f);
+		Assert.True(Mathf.Abs(right.xform.position.y - left.xform.position.y - gapBefore) > 1f);
+		Input.SetMouseButton(0, false);
+		EngineHost.Run(1.5f);
+		Assert.True(split.locked);
+		Assert.Equal(1, splitManager.NumSplits);
+
+		// A quick tap undoes the split.
+		Input.SetMouseButton(0, true);
+		EngineHost.Frame();
+		Input.SetMouseButton(0, false);
+		EngineHost.Run(1.5f);
+
+		Assert.Equal(0, splitManager.NumSplits);
+		Assert.True(block.enabled && block.meshRenderer.enabled && blockCollider.enabled);
+		Assert.Equal(Vector3.zero, block.xform.position);
+		Assert.Equal(4, blockCollider.GetPath(0).Length);
+		Assert.False(right.meshRenderer.enabled || left.meshRenderer.enabled);
+		Assert.False(right.GetComponent<PolygonCollider2D>().enabled);
+		Assert.Equal(1, SplittableMesh.meshList.Count);
+		Assert.Same(block, SplittableMesh.meshList[0]);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void CutPiecesAddUpToTheOriginal()
+	{
+		BuildLevel();
+		splitManager.Split(new Vector2(-3, -2), new Vector2(2.5f, 3));
+		SplitData split = splitManager.CurrentSplit;
+		SplittableMesh right = Piece(split, true).splittableMesh, left = Piece(split, false).splittableMesh;
+
+		Assert.Equal(8f, MeshArea(right) + MeshArea(left), 3);
+		Assert.Equal(8f, PhysicsArea(right) + PhysicsArea(left), 3);
+		Assert.True(MeshArea(right) > 1f && MeshArea(left) > 1f);
+	}
+
+	[Fact]
+	public void SplitPositionMapsBackToUnsplitPosition()
+	{
+		BuildLevel();
+		splitManager.Split(new Vector2(0.5f, 3), new Vector2(0.5f, -3));
+		SplitData split = splitManager.CurrentSplit;
+		splitManager.input.PerformShift(split, true, new Vector2(0, 1.5f), Vector2.zero);
+		splitManager.input.PerformShift(split, false, new Vector2(0, -1.5f), Vector2.zero);
+
+		var right = new Vector3(3, 1, 0);
+		var left = new Vector3(-2, -0.5f, 0);
+		Assert.Equal(right + (Vector3)split.rightOffset, splitManager.GetSplitPosition(right));
+		Assert.Equal(left + (Vector3)split.leftOffset, splitManager.GetSplitPosition(left));
+		Assert.True(Vector3.Distance(right, splitManager.GetUnsplitPosition(splitManager.GetSplitPosition(right))) < 1e-4f);
+		Assert.True(Vector3.Distance(left, splitManager.GetUnsplitPosition(splitManager.GetSplitPosition(left))) < 1e-4f);
+
+		// A piece's vertex sits where the mapping puts the block's vertex.
+		SplitMesh piece = Piece(split, true);
+		Vector3 corner = new Vector3(2, 1, 0);
+		Assert.True(Vector3.Distance(piece.xform.TransformPoint(corner), splitManager.GetSplitPosition(block.xform.TransformPoint(corner))) < 1e-4f);
+	}
+
+	[Fact]
+	public void UnusedSplitIsReplacedAtTheLimitAndUsedOneBlocksNewSwipes()
+	{
+		BuildLevel();
+		splitManager.maxSplits = 1;
+		splitManager.Split(new Vector2(0.5f, 3), new Vector2(0.5f, -3));
+		EngineHost.Run(0.5f);
+
+		Assert.True(splitManager.CanSplit);
+		splitManager.Split(new Vector2(-1, 3), new Vector2(-1, -3));
+		SplitData split = splitManager.CurrentSplit;
+		Assert.Equal(1, splitManager.NumSplits);
+		Assert.Equal(-1f, split.start.x, 2);
+		// The first split's pieces went back to the pool: only the block and the new pieces are left.
+		Assert.Equal(3, SplittableMesh.meshList.Count);
+		AssertOnSide(split, Piece(split, true).splittableMesh, true);
+		AssertOnSide(split, Piece(split, false).splittableMesh, false);
+		EngineHost.Run(0.5f);
+
+		// Shifting uses (and locks) the split; at the limit a new swipe then cuts nothing.
+		Drag(new Vector2(1.5f, -1f), new Vector2(1.5f, 1f));
+		EngineHost.Run(1.5f);
+		Assert.True(split.IsUsed && split.locked);
+		Assert.False(splitManager.CanSplit);
+		Drag(new Vector2(1, 3), new Vector2(1, -3));
+		EngineHost.Run(0.5f);
+		Assert.Equal(1, splitManager.NumSplits);
+		Assert.Equal(-1f, splitManager.CurrentSplit.start.x, 2);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void SwipeMissingEveryMeshCutsNothing()
+	{
+		BuildLevel();
+		Drag(new Vector2(5, 3), new Vector2(5, -3));
+		EngineHost.Run(0.5f);
+
+		SplitData split = splitManager.CurrentSplit;
+		Assert.Equal(1, splitManager.NumSplits);
+		Assert.Empty(split.createdMeshes);
+		Assert.True(block.enabled && block.meshRenderer.enabled);
+		Assert.Contains(block, split.leftList);
+		Assert.Equal((Vector3)split.leftOffset, block.xform.position);
+	}
+}
