@@ -840,6 +840,11 @@ public class GameController : MonoBehaviour
 
     }
 
+    // The ship bridge's back button: back to the map at the mothership.
+    public void OnClickExitToMothership() {
+        ExitLevel(LevelSelectController.LoadToMothership, false, true);
+    }
+
     public void SetPaused(bool val)
 	{
 		if (isPaused == val)

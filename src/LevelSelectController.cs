@@ -1184,6 +1184,8 @@ public class LevelSelectController : MonoBehaviour
 	
 	public void PlayLevel(LevelMarker marker)
 	{
+		// The AR planet's levels play in AR mode; every other launch leaves it.
+		GameModel.instance.ARMode = marker.planet == ARPlanet;
 		StartCoroutine(_PlayLevelSequence(marker));
 	}
 	

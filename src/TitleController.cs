@@ -57,6 +57,22 @@ public class TitleController : MonoBehaviour
         SocialUtil.TitleLogin();
     }
 
+    // The title tap: a fresh profile opens the map on the game start, a returning one at its furthest level.
+    public void OnClickStart()
+    {
+        if (TransitionCard.isRunning)
+            return;
+
+        TransitionCard.Basic(delegate {
+            if (GameModel.instance.HasCompletedFirstLevel) {
+                LevelSelectController.LoadToFurthestLevel();
+            } else {
+                LevelSelectController.ConfigureLoad(LevelSelectController.EntrySequenceType.GameStart, null);
+                UnityEngine.SceneManagement.SceneManager.LoadScene(Scenes.LEVEL_SELECT);
+            }
+        });
+    }
+
     void Update()
     {
 

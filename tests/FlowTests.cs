@@ -1,0 +1,240 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The scene flow on the example's layouts, from the title on, driven by clicks where the player clicks.
+public class FlowTests
+{
+	// A fresh profile with the given levels done, the example's scenes and assets, and the title running.
+	static void Boot(params string[] completed)
+	{
+		EngineHost.Reset();
+		TransitionCard.isRunning = false;
+		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "flow-tests", Guid.NewGuid().ToString("N"));
+		GameModel.instance.Init();
+		GameModel.instance.ARMode = false;
+		foreach (string id in completed) GameModel.instance.CompleteLevel(id);
+		Layouts.RegisterAll();
+		SceneManager.LoadScene(Scenes.TITLE);
+		EngineHost.Run(1f);
+	}
+
+	static void Click(string name, float thenRun)
+	{
+		tk2dUIItem item = Array.Find(UnityEngine.Object.FindObjectsOfType<tk2dUIItem>(), i => i.name == name);
+		Input.SetMousePosition(Layouts.ScreenPosition(item));
+		Input.SetMouseButton(0, true);
+		EngineHost.Frame();
+		Input.SetMouseButton(0, false);
+		EngineHost.Run(thenRun);
+	}
+
+	static void Drag(Vector2 from, Vector2 to)
+	{
+		Camera cam = GameController.instance.gameCamera;
+		Input.SetMousePosition(cam.WorldToScreenPoint(from));
+		Input.SetMouseButton(0, true);
+		for (int i = 0; i <= 10; i++) {
+			Input.SetMousePosition(cam.WorldToScreenPoint(Vector2.Lerp(from, to, i / 10f)));
+			EngineHost.Run(0.05f);
+		}
+		Input.SetMouseButton(0, false);
+		EngineHost.Run(1f);
+	}
+
+	static LevelMarker Marker(string levelID)
+	{
+		return LevelSelectController.instance.GetMarkerByID(levelID);
+	}
+
+	// Title, then a tap on the first marker: the level's intro runs and its critters start walking.
+	static void PlayFirstLevel()
+	{
+		Boot();
+		Click("Start", 6f);
+		Click(Globals.instance.FirstLevel.levelID, 8f);
+	}
+
+	[Fact]
+	public void TitleTapOpensLevelSelectOnTheGameStart()
+	{
+		Boot();
+		Assert.True(GameController.instance.isTitle);
+		Click("Start", 6f);
+
+		Assert.Equal(Scenes.LEVEL_SELECT, SceneManager.GetActiveScene().name);
+		Assert.Equal(LevelMarker.Status.Unlocked, Marker("F1").status);
+		Assert.Equal(LevelMarker.Status.Locked, Marker("F2").status);
+		Assert.True(LevelSelectController.instance.inputSystem.InputEnabled);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void ReturningPlayerLandsAtTheFurthestLevel()
+	{
+		Boot("F1", "F2");
+		Click("Start", 6f);
+
+		Assert.Equal(Scenes.LEVEL_SELECT, SceneManager.GetActiveScene().name);
+		Assert.Equal(LevelMarker.Status.Unlocked, Marker("F3").status);
+		Assert.Equal(LevelMarker.Status.Completed, Marker("F2").status);
+	}
+
+	[Fact]
+	public void MarkerPlaysItsLevel()
+	{
+		PlayFirstLevel();
+
+		Assert.Equal(Scenes.LEVELSIMPLEINTRO, SceneManager.GetActiveScene().name);
+		Assert.Equal("F1", GameController.levelConfig.levelID);
+		Assert.Equal(3, GameController.instance.numCritters);
+		Assert.All(ObjectRegistry.friendlyCritters, c => Assert.Same(c.walkState, c.currentState));
+		Assert.False(GameModel.instance.ARMode);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void CutAndSlideBringsTheCrittersHomeAndWinAdvancesToTheNextLevel()
+	{
+		PlayFirstLevel();
+		Drag(new Vector2(0.5f, 3f), new Vector2(0.5f, -8f));
+		Drag(new Vector2(5f, -6f), new Vector2(5f, -4f));
+		Assert.Equal(2f, GameController.instance.splitManager.CurrentSplit.ShiftDistance, 2);
+		EngineHost.Run(25f);
+
+		Assert.True(GameModel.instance.HasCompletedLevel("F1"));
+		Assert.Equal(Scenes.LEVELSIMPLEDOWN, SceneManager.GetActiveScene().name);
+		Assert.Equal("F2", GameController.levelConfig.levelID);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void WonLastLevelOfAPlanetShowsTheLinkToTheNextPlanet()
+	{
+		Boot("F1", "F2", "F3", "F4", "F5", "F6");
+		Click("Start", 6f);
+		Click("F7", 8f);
+		GameController.instance.WinLevel();
+		EngineHost.Run(15f);
+
+		Assert.Equal(Scenes.LEVEL_SELECT, SceneManager.GetActiveScene().name);
+		Assert.Equal(LevelMarker.Status.Completed, Marker("F7").status);
+		Assert.Equal(LevelMarker.Status.Unlocked, Marker("D1").status);
+		Assert.Equal(1f, Marker("F7").GetConnectorForLink(Marker("D1")).Progress);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void DeadCritterRestartsTheLevel()
+	{
+		PlayFirstLevel();
+		GameController first = GameController.instance;
+		ObjectRegistry.friendlyCritters[0].Die(WalkyDude.DeathType.DeathArea);
+		EngineHost.Run(1f);
+		Assert.True(first.losing);
+		EngineHost.Run(4f);
+
+		Assert.NotSame(first, GameController.instance);
+		Assert.Equal(Scenes.LEVELSIMPLEINTRO, SceneManager.GetActiveScene().name);
+		Assert.True(GameController.instance.IsRetry);
+		Assert.Equal(3, ObjectRegistry.friendlyCritters.Count);
+		Assert.DoesNotContain(ObjectRegistry.friendlyCritters, c => c.isDead);
+		Assert.False(GameModel.instance.HasCompletedLevel("F1"));
+	}
+
+	[Fact]
+	public void PauseScreenRestartsTheLevelAndExitsToLevelSelect()
+	{
+		PlayFirstLevel();
+		GameController first = GameController.instance;
+		Click("Pause", 1f);
+		Assert.True(first.isPaused);
+		Assert.Equal(0f, Time.timeScale);
+		Click("Restart", 4f);
+
+		Assert.NotSame(first, GameController.instance);
+		Assert.True(GameController.instance.IsRetry);
+		Assert.Equal(1f, Time.timeScale);
+
+		EngineHost.Run(3f);
+		Click("Pause", 1f);
+		Click("Exit", 5f);
+		Assert.Equal(Scenes.LEVEL_SELECT, SceneManager.GetActiveScene().name);
+		Assert.Equal(LevelMarker.Status.Unlocked, Marker("F1").status);
+		Assert.True(LevelSelectController.instance.inputSystem.InputEnabled);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void LastLevelEndsInTheEndingThenCreditsThenTheBonusPlanets()
+	{
+		LevelData last = Globals.instance.LastLevel;
+		Boot(Globals.instance.levelData.FindAll(l => l.type == LevelData.LevelType.Main && l != last).ConvertAll(l => l.levelID).ToArray());
+		Click("Start", 6f);
+		Click(last.levelID, 8f);
+		GameController.instance.WinLevel();
+		EngineHost.Run(7f);
+		Assert.Equal(Scenes.LEVEL_SELECT, SceneManager.GetActiveScene().name);
+		Assert.True(LevelSelectController.instance.introSequence.deathRay.activeSelf);
+		EngineHost.Run(4f);
+
+		Assert.Equal(Scenes.CREDITS, SceneManager.GetActiveScene().name);
+		Assert.True(CreditsController.isGameEnd);
+		EngineHost.Run(32f);
+
+		Assert.Equal(Scenes.LEVEL_SELECT, SceneManager.GetActiveScene().name);
+		Assert.True(GameModel.instance.HasWatchedCredits);
+		Assert.True(GameModel.instance.HasUnlockedBonusLevels);
+		Assert.True(GameModel.instance.IsBonusPlanetRevealed(101));
+		Assert.True(Marker("B1").planet.gameObject.activeSelf);
+		Assert.Equal(LevelMarker.Status.Unlocked, Marker("B1").status);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void SettingsCreditsAndBack()
+	{
+		Boot();
+		Click("Start", 6f);
+		Click("Settings", 1f);
+		Click("Credits", 3f);
+		Assert.Equal(Scenes.CREDITS, SceneManager.GetActiveScene().name);
+		Assert.False(CreditsController.isGameEnd);
+
+		Click("Back", 4f);
+		Assert.Equal(Scenes.LEVEL_SELECT, SceneManager.GetActiveScene().name);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void MothershipBoardsTheBridgeAndBackReturnsToIt()
+	{
+		Boot();
+		Click("Start", 6f);
+		Click("Mothership", 4f);
+		Assert.Equal(Scenes.SHIPBRIDGE, SceneManager.GetActiveScene().name);
+
+		Click("Back", 4f);
+		Assert.Equal(Scenes.LEVEL_SELECT, SceneManager.GetActiveScene().name);
+		Vector3 camera = LevelSelectController.instance.cameraController.xform.position;
+		Vector3 ship = LevelSelectController.instance.mothership.transform.position;
+		Assert.Equal((Vector2)ship, (Vector2)camera);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void ARPlanetMarkerPlaysItsLevelInARMode()
+	{
+		Boot();
+		Click("Start", 6f);
+		Click("AREnter", 3f);
+		Click("A1", 6f);
+
+		Assert.Equal(Scenes.LEVELARSIMPLE, SceneManager.GetActiveScene().name);
+		Assert.True(GameModel.instance.ARMode);
+		Assert.True(ARController.IsARMode);
+		Assert.Empty(EngineHost.Errors);
+	}
+}
