@@ -14,11 +14,22 @@ public static class Layouts
 
 	public static void RegisterAll()
 	{
+		// Project physics settings: critters pass through each other (the walk state keeps them apart).
+		Physics2D.IgnoreLayerCollision(Layers.CRITTER_INT, Layers.CRITTER_INT);
 		silence = ScriptableObject.CreateInstance<TatSound>();
 		Resource("AudioLibrary", go => Silent(go.AddComponent<AudioLibrary>()));
-		Resource("TatManager", go => go.AddComponent<TatManager>());
+		Resource("TatManager", go => {
+			go.AddComponent<TatManager>();
+			var bank = go.AddComponent<TatMusic>().bank = ScriptableObject.CreateInstance<MusicSoundBank>();
+			bank.tracks = Array.ConvertAll(new AudioClip[11], c => new AudioClip());
+		});
 		Resource("TransitionCard", TransitionCard);
-		Resource("ElectricityArc", go => go.AddComponent<ElectricityArcVisuals>());
+		Resource("ElectricityArc", go => {
+			var arc = Silent(go.AddComponent<ElectricityArcVisuals>());
+			arc.lineRenderer = go.AddComponent<LineRenderer>();
+			arc.lineRenderer.sharedMaterial = new Material((Shader)null);
+			arc.useWirePower = false;
+		});
 		Resource("ARSystem", ARSystem);
 		piecePrefab = EngineHost.CreatePrefab("SplitPiece", go => {
 			var piece = go.AddComponent<SplitMesh>();
@@ -34,7 +45,13 @@ public static class Layouts
 			go.AddComponent<SplitLineVisuals>().rightHandle = handle;
 		});
 		pausePrefab = EngineHost.CreatePrefab("PauseScreen", PauseScreen);
-		shippyPrefab = EngineHost.CreatePrefab("ShippyDude", go => go.AddComponent<ShippyDude>().spineAnim = Skeleton("Spine", go.transform, "idle", "walk"));
+		shippyPrefab = EngineHost.CreatePrefab("ShippyDude", go => {
+			var crew = go.AddComponent<ShippyDude>();
+			crew.spineAnim = Skeleton("Spine", go.transform, "idle", "walk");
+			crew.flipWait = new RandomSettings(1f, 3f);
+			crew.walkWait = new RandomSettings(1f, 2f);
+			crew.getPumpedSpeed = new RandomSettings(1.5f, 2.5f);
+		});
 		linkPrefab = EngineHost.CreatePrefab("Link", go => go.AddComponent<LevelMarkerConnector>().line = go.AddComponent<LineRenderer>());
 		sparkPrefab = EngineHost.CreatePrefab("Spark", null);
 		foreach (FieldInfo f in typeof(Scenes).GetFields()) {
@@ -75,6 +92,7 @@ public static class Layouts
 		var data = new SkeletonData();
 		foreach (string a in anims) data.AddAnimation(a, 0.5f, a == "walk" ? new[] { ("footstep", 0.1f) } : new (string, float)[0]);
 		var spine = Make<SkeletonAnimation>(name, parent);
+		spine.transform.localPosition = Vector3.zero;
 		spine.skeletonData = data;
 		spine.gameObject.AddComponent<MeshRenderer>();
 		return spine;
@@ -133,6 +151,17 @@ public static class Layouts
 		return go.AddComponent<SplittableMesh>();
 	}
 
+	// An area (exit, death, water...) over the box r around position.
+	public static T Area<T>(string name, Rect r, Vector3 position = default, Transform parent = null) where T : BaseArea
+	{
+		var area = Empty(name, parent, position).gameObject.AddComponent<T>();
+		area.gameObject.AddComponent<AreaHelper>().area = area;
+		var sub = new BaseArea.SubArea { xform = area.transform, parent = area, points = { r.min, new Vector2(r.xMin, r.yMax), r.max, new Vector2(r.xMax, r.yMin) } };
+		BaseArea.CalculateBounds(sub);
+		area.subAreas.Add(sub);
+		return area;
+	}
+
 	// The main camera, 15 units in front of the world, with its controller and the audio listener.
 	static CameraController MainCamera()
 	{
@@ -149,7 +178,7 @@ public static class Layouts
 	}
 
 	// The camera, split system, input and GameController every playable scene has.
-	static GameController World(bool isTitle = false)
+	public static GameController World(bool isTitle = false)
 	{
 		var cameraController = MainCamera();
 		var cam = cameraController.cam;
@@ -203,7 +232,7 @@ public static class Layouts
 	}
 
 	// A few critters on the ground; the level counts them as the ones that must get home.
-	static void Critters(int count, Vector3 start)
+	public static void Critters(int count, Vector3 start)
 	{
 		var config = Make<WalkyDudeConfig>("CritterConfig");
 		config.layerMask.value = 1 << Layers.WORLD_INT;
@@ -247,6 +276,7 @@ public static class Layouts
 	static void Level()
 	{
 		var game = World();
+		Make<WorldBGM>("WorldBGM");
 		Block("Ledge", new Rect(-14f, -3.5f, 15f, 0.5f));
 		Block("Ground", new Rect(-2f, -8f, 16f, 3f));
 		Critters(3, new Vector3(-13f, -2.6f, 0f));
@@ -270,14 +300,10 @@ public static class Layouts
 		ship.takeoffPointTwo = Empty("Takeoff2", ship.transform, ship.transform.position + new Vector3(0f, 30f));
 		ship.firstLiftoffTween = ship.secondLiftoffTween = ship.approachTweenSettings = ship.landingTweenSettings = new SuperSimpleTweenSettings(1f, GoEaseType.SineInOut);
 		ship.sparkPrefab = sparkPrefab;
+		ship.critterSlotWidth = 0.6f;
 		Silent(ship);
-		var exit = ship.exitArea = Make<CritterExitArea>("Exit", ship.transform);
-		exit.transform.position = ship.transform.position;
-		exit.spaceship = ship;
-		var area = new BaseArea.SubArea { xform = exit.transform, parent = exit, points = { new Vector2(-2f, -1f), new Vector2(-2f, 1.5f), new Vector2(2f, 1.5f), new Vector2(2f, -1f) } };
-		BaseArea.CalculateBounds(area);
-		exit.subAreas.Add(area);
-		exit.gameObject.AddComponent<AreaHelper>();
+		ship.exitArea = Area<CritterExitArea>("Exit", new Rect(-2f, -1f, 4f, 2.5f), ship.transform.position, ship.transform);
+		ship.exitArea.spaceship = ship;
 
 		var bounds = Make<CameraSmartBounds>("Bounds");
 		bounds.gameObject.AddComponent<RectTransform>().sizeDelta = new Vector2(30f, 20f);
@@ -304,6 +330,9 @@ public static class Layouts
 		pause.restartButton = Button("Restart", pause.buttonContainer.transform, Vector3.zero, go, "OnClickRestart", "", 2f).gameObject;
 		pause.levelSelectButton = Button("Exit", pause.buttonContainer.transform, Vector3.zero, go, "OnClickExit", "", 2f).gameObject;
 		pause.quitToDesktopButton = Button("Quit", pause.buttonContainer.transform, Vector3.zero, go, "OnClickQuit", "", 2f).gameObject;
+		pause.hiddenStuff = Empty("Hidden", go.transform).gameObject;
+		Button("Controls", pause.hiddenStuff.transform, new Vector3(-3f, -4f), go, "OnClickControls");
+		Button("SingleHandle", pause.hiddenStuff.transform, new Vector3(3f, -4f), go, "OnClickSingleHandle");
 		pause.offsetPerOption = new Vector3(0f, -2.2f, 0f);
 		pause.unpauseButton = Button("Unpause", go.transform, new Vector3(8.9f, 4.8f), go, "OnClickAnywhere").transform;
 		pause.backgroundSprite = Make<tk2dSprite>("Background", go.transform);
@@ -442,6 +471,11 @@ public static class Layouts
 		string[] names = { "Music", "SFX", "Haptics", "BatterySaver", "SignIn", "Credits" };
 		for (int i = 0; i < names.Length; i++)
 			Button(names[i], screen.content, UIRoot + new Vector3(i % 2 * 3f - 1.5f, 2f - i / 2 * 2f), screen.gameObject, "OnClick" + names[i], "", 1.5f);
+		var res = Make<ResolutionSwitchControls>("Resolution", screen.content);
+		res.resolutionTextMesh = Make<tk2dTextMesh>("ResolutionLabel", res.transform);
+		string[] steps = { "PrevResolution", "NextResolution", "ToggleFullscreen" };
+		for (int i = 0; i < steps.Length; i++)
+			Button(steps[i], screen.content, UIRoot + new Vector3(i * 3f - 3f, -4f), res.gameObject, steps[i]);
 	}
 
 	// Text blocks to slice, one after another, over a small planet.
@@ -460,6 +494,7 @@ public static class Layouts
 			Block("Text", new Rect(-4f, -1f, 8f, 2f), Vector3.zero, credits.stringBlocks[i].transform);
 		}
 		credits.slideInTween = new SuperSimpleTweenSettings(1f, GoEaseType.SineInOut);
+		credits.endAngle = 0f;
 		credits.delayBetweenBlocks = 3f;
 		credits.forceRandom = new RandomSettings(2f, 4f);
 		credits.exitButton = Button("Back", null, UIRoot + new Vector3(-8.5f, 4.5f), credits.gameObject, "OnClickBack").gameObject;
@@ -471,7 +506,10 @@ public static class Layouts
 	static void ShipBridge()
 	{
 		var game = World();
-		for (int i = 0; i < 3; i++) UnityEngine.Object.Instantiate(shippyPrefab, new Vector3(i * 2f - 2f, 0f), Quaternion.identity);
+		for (int i = 0; i < 3; i++) {
+			var post = Empty("Post" + i, null, new Vector3(i * 2f - 2f, 0f));
+			UnityEngine.Object.Instantiate(shippyPrefab, post.position, Quaternion.identity, post);
+		}
 		Button("Back", null, UIRoot + new Vector3(-8.5f, 4.5f), game.gameObject, "OnClickExitToMothership");
 	}
 
@@ -539,6 +577,6 @@ public static class Layouts
 		ar.testFloorPlane = Empty("TestFloor", ar.transform).gameObject;
 		ar.debugObject = Empty("Debug", ar.transform).gameObject;
 		ar.statsWindow = Make<ARStatsWindow>("Stats", ar.transform);
-		ar.airboxCollider = Make<BoxCollider>("AirboxCollider", ar.transform);
+		ar.airboxCollider = Make<BoxCollider>("AirboxCollider", ar.airdropBox.transform);
 	}
 }

@@ -10,6 +10,8 @@ public class AssertCrittersGetStuck : MonoBehaviour
         foreach (WalkyDude dude in ObjectRegistry.allCritters) {
             if (dude.isStuck || dude.currentState == dude.stuckState) {
                 AutoTestRunner.Pass();
+                enabled = false;
+                return;
             }
         }
     }

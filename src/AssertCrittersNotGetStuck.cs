@@ -10,6 +10,7 @@ public class AssertCrittersNotGetStuck : MonoBehaviour
         foreach (WalkyDude dude in ObjectRegistry.allCritters) {
             if (dude.isStuck || dude.currentState == dude.stuckState) {
                 AutoTestRunner.Fail("Critter got stuck (" + dude.name + ")");
+                enabled = false;
                 return;
             }
         }

@@ -211,7 +211,7 @@ public class CircleGeometryGenerator : MonoBehaviour
 			meshBuilder.EnsureVertexCapacity( meshBuilder.currentVertex + numPoints * 2 );
 			meshBuilder.EnsureTriangleCapacity( ( meshBuilder.currentTriangle + ( numPoints + 1 ) * 2 ) );
 
-			int currentTriangle = meshBuilder.currentTriangle;
+			int currentTriangle = meshBuilder.currentVertex;
 
 			for ( int i = 0; i < numPoints + 1; i++ ) {  // Goes one over the actual num points to make sure we reference the correct triangles.
 				Vector3 posOuter1 = new Vector3( Mathf.Cos( currentAngle ) * radius, Mathf.Sin( currentAngle ) * radius, 0.0f );
@@ -250,7 +250,7 @@ public class CircleGeometryGenerator : MonoBehaviour
 			meshBuilder.EnsureVertexCapacity( meshBuilder.currentVertex + numPoints * 2 );
 			meshBuilder.EnsureTriangleCapacity( ( meshBuilder.currentTriangle + ( numPoints + 1 ) * 2 ) );
 
-			int currentTriangle = meshBuilder.currentTriangle;
+			int currentTriangle = meshBuilder.currentVertex;
 
 			for ( int i = 0; i < numPoints + 2; i++ ) {
 				Vector3 posOuter1 = new Vector3( Mathf.Cos( currentAngle ) * innerRadius, Mathf.Sin( currentAngle ) * innerRadius, 0.0f );

@@ -23,7 +23,6 @@ public class ForceArea : BaseTrackedArea<WalkyDude>
 			if (dude == null || dude.isDead)
 			{
 				this.RemoveObject(dude);
-				i--;
 			}
 		}
 

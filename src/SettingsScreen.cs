@@ -53,9 +53,13 @@ public class SettingsScreen : MonoBehaviour {
 		if (LevelSelectController.instance != null) {
 			LevelSelectController.instance.OnSettingsClosed();
 		}
+		Destroy(gameObject);
+	}
+
+	// A scene load can end the close sequence early; the screen must still count as closed.
+	void OnDestroy () {
 		isOpen = false;
 		instance = null;
-		Destroy(gameObject);
 	}
 
 	void OnClickClose () {

@@ -46,7 +46,6 @@ public class SwitchArea : BaseTrackedArea<WalkyDude>, IPowerSource
 			if (dude == null || dude.isDead)
 			{
 				this.RemoveObject(dude);
-				i--;
 			}
 		}
 

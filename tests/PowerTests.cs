@@ -1,11 +1,119 @@
 using UnityEngine;
+using UnityEngine.SceneManagement;
 using Xunit;
 
+// Power on the example's shared level: its critters walk right along the ledge (top y = -3) from x = -13.
 public class PowerTests
 {
-	static T Make<T>(string name) where T : Component
+	internal static void PlayLevel()
 	{
-		return new GameObject(name).AddComponent<T>();
+		EngineHost.Reset();
+		ObjectRegistry.Cleanup();
+		TransitionCard.isRunning = false;
+		GameController.levelConfig = default(GameController.LevelConfig);
+		Layouts.RegisterAll();
+		SceneManager.LoadScene(Scenes.LEVELSIMPLEINTRO);
+		EngineHost.Frame();
+	}
+
+	static void Wire(Component source, Component receiver)
+	{
+		var rope = Layouts.Make<Rope>("Wire");
+		rope.settings = ScriptableObject.CreateInstance<RopeSettings>();
+		var wire = rope.gameObject.AddComponent<PowerWire>();
+		wire.rope = rope;
+		wire.source = source.gameObject;
+		wire.receiver = receiver.gameObject;
+	}
+
+	static PowerWirelessConnection Node(float x, float y)
+	{
+		var arc = Layouts.Make<PowerArcSource>("Node");
+		arc.transform.position = new Vector3(x, y, 0f);
+		arc.config = ScriptableObject.CreateInstance<PowerArcConfig>();
+		var node = arc.gameObject.AddComponent<PowerWirelessConnection>();
+		node.arcSource = arc;
+		return node;
+	}
+
+	[Fact]
+	public void CritterOnFloorSwitchOpensDoorThroughWire()
+	{
+		PlayLevel();
+		Powered power = null;
+		SplittableMesh piece = null;
+		EngineHost.Build(() => {
+			var floorSwitch = Layouts.Area<FloorSwitchArea>("Switch", new Rect(-9f, -3f, 1f, 0.5f));
+			floorSwitch.targets = new SwitchArea.SwitchTarget[0];
+			floorSwitch.buttonTop = Layouts.Block("ButtonTop", new Rect(-9f, -3.1f, 1f, 0.2f));
+			floorSwitch.buttonPressOffset = new Vector3(0f, -0.1f, 0f);
+			var door = Layouts.Make<RetractableDoor>("Door");
+			power = door.gameObject.AddComponent<Powered>();
+			door.retractOffset = new Vector3(0f, 3f, 0f);
+			door.tweenSettings.duration = 0.5f;
+			piece = Layouts.Block("DoorPiece", new Rect(-0.5f, 0f, 1f, 3f), new Vector3(5f, 0f, 0f), door.transform);
+			Wire(floorSwitch, door);
+		});
+		EngineHost.Run(5f);
+		Assert.True(power.IsPowered);
+		Assert.Equal(new Vector3(5f, 3f, 0f), piece.transform.position);
+
+		EngineHost.Run(5f);
+		Assert.False(power.IsPowered);
+		Assert.Equal(new Vector3(5f, 0f, 0f), piece.transform.position);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	// A generator wired to a wireless node whose arc powers a second node, wired on to a capsule: cutting the
+	// generator drops the arc and the capsule lets its critter go.
+	[Fact]
+	public void CuttingPowerToAWirelessLinkFreesTheCapsuleCritter()
+	{
+		PlayLevel();
+		Switchable generator = null;
+		PowerWirelessConnection far = null;
+		WalkyDude dude = null;
+		EngineHost.Build(() => {
+			generator = Layouts.Make<PowerGenerator>("Generator").gameObject.AddComponent<Switchable>();
+			PowerWirelessConnection near = Node(-4f, 4f);
+			far = Node(-2f, 4f);
+			Wire(generator, near);
+			var capsule = Layouts.Make<CritterCapsule>("Capsule");
+			capsule.critter = dude = ObjectRegistry.friendlyCritters[0];
+			capsule.critterList = new System.Collections.Generic.List<WalkyDude>();
+			capsule.center = Layouts.Empty("Center", capsule.transform, dude.transform.position);
+			capsule.spineAnim = Layouts.Skeleton("Spine", capsule.transform, "open", "close");
+			capsule.openAnimName = "open";
+			capsule.closeAnimName = "close";
+			Wire(far, capsule);
+		});
+		EngineHost.Run(1f);
+		Assert.True(far.HasPower());
+		Assert.IsType<CritterPrisonState>(dude.currentState);
+
+		generator.SwitchOff();
+		EngineHost.Run(3f);
+		Assert.False(far.HasPower());
+		Assert.Same(dude.walkState, dude.currentState);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	// A cycler's curve is read over and over through its loop: power comes and goes in turn.
+	[Fact]
+	public void CyclerTurnsPowerOnAndOffInTurn()
+	{
+		EngineHost.Reset();
+		PowerCycler cycler = null;
+		EngineHost.Build(() => {
+			cycler = Layouts.Make<PowerCycler>("Cycler");
+			cycler.powerCycle = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 1f), new Keyframe(2f, 0f)) { postWrapMode = WrapMode.Loop };
+		});
+		bool[] seen = new bool[4];
+		for (int i = 0; i < 4; i++) {
+			EngineHost.Run(1f);
+			seen[i] = cycler.HasPower();
+		}
+		Assert.Equal(new[] { true, false, true, false }, seen);
 	}
 
 	[Fact]
@@ -15,14 +123,14 @@ public class PowerTests
 		PowerCapacitor source = null, target = null;
 		PowerSplitter splitter = null;
 		EngineHost.Build(() => {
-			source = Make<PowerCapacitor>("source");
+			source = Layouts.Make<PowerCapacitor>("source");
 			source.startPowered = true;
 			source.minimumFillTime = 0;
-			target = Make<PowerCapacitor>("target");
+			target = Layouts.Make<PowerCapacitor>("target");
 			target.chargeSpeed = 2;
 			target.dischargeSpeed = 1;
 			target.minimumFillTime = 0.5f;
-			splitter = Make<PowerSplitter>("splitter");
+			splitter = Layouts.Make<PowerSplitter>("splitter");
 			splitter.inputs = new[] { source.gameObject };
 			splitter.outputs = new[] { target.gameObject };
 		});
@@ -48,11 +156,11 @@ public class PowerTests
 		PowerCapacitor on = null, off = null, output = null;
 		PowerSplitter splitter = null;
 		EngineHost.Build(() => {
-			on = Make<PowerCapacitor>("on");
+			on = Layouts.Make<PowerCapacitor>("on");
 			on.startPowered = true;
-			off = Make<PowerCapacitor>("off");
-			output = Make<PowerCapacitor>("out");
-			splitter = Make<PowerSplitter>("splitter");
+			off = Layouts.Make<PowerCapacitor>("off");
+			output = Layouts.Make<PowerCapacitor>("out");
+			splitter = Layouts.Make<PowerSplitter>("splitter");
 			splitter.inputs = new[] { on.gameObject, off.gameObject };
 			splitter.outputs = new[] { output.gameObject };
 		});

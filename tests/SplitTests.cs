@@ -3,120 +3,34 @@ using UnityEngine;
 using Xunit;
 
 // Cutting, shifting and undoing, through SplitManager with its Splitter, Cutter, SplitAnimator,
-// ShiftInputManager and InputSystem on a level laid out here; input goes through Input.Set*.
+// ShiftInputManager and InputSystem as the example's levels join them (Layouts.World); input goes through Input.Set*.
 public class SplitTests
 {
-	GameController game;
 	SplitManager splitManager;
-	Camera cam;
 	SplittableMesh block;
 	PolygonCollider2D blockCollider;
 
-	// A 4x2 block centred on the origin, seen by a camera 15 units in front of it.
+	// A 4x2 block centred on the origin, seen by the level camera 15 units in front of it.
 	void BuildLevel()
 	{
-		EngineHost.Reset();
-		EngineHost.RegisterResource("Prefabs/AudioLibrary", EngineHost.CreatePrefab("AudioLibrary", go => go.AddComponent<AudioLibrary>()));
-		GameObject piecePrefab = EngineHost.CreatePrefab("SplitPiece", go => {
-			var piece = go.AddComponent<SplitMesh>();
-			piece.meshFilter = go.AddComponent<MeshFilter>();
-			piece.meshRenderer = go.AddComponent<MeshRenderer>();
-			piece.splittableMesh = go.AddComponent<SplittableMesh>();
-			piece.xform = go.transform;
-			piece.gameObject = go;
-		});
-		GameObject linePrefab = EngineHost.CreatePrefab("SplitLine", go => {
-			var handle = new GameObject("Handle").AddComponent<SplitLineHandle>();
-			handle.transform.parent = go.transform;
-			go.AddComponent<SplitLineVisuals>().rightHandle = handle;
-		});
-
+		CritterTests.Boot();
 		EngineHost.Build(() => {
-			cam = new GameObject("Camera").AddComponent<Camera>();
-			cam.transform.position = new Vector3(0, 0, -15);
-			var cameraController = cam.gameObject.AddComponent<CameraController>();
-			cameraController.cam = cam;
-			cameraController.shaker = new GameObject("Shaker").AddComponent<Shaker>();
-
-			var managerObject = new GameObject("SplitManager");
-			splitManager = managerObject.AddComponent<SplitManager>();
-			var splitter = managerObject.AddComponent<Splitter>();
-			splitter.cutter = managerObject.AddComponent<Cutter>();
-			splitter.cutter.splitMeshPrefab = piecePrefab.GetComponent<SplitMesh>();
-			splitter.splitLineObjectPool = new GameObject("LinePool").AddComponent<ObjectPool>();
-			splitter.splitLineObjectPool.prefab = linePrefab;
-			splitManager.splitter = splitter;
-
-			var previewer = managerObject.AddComponent<SplitPreviewer>();
-			previewer.splitManager = splitManager;
-			previewer.previewLine = new GameObject("PreviewLine").AddComponent<TornEdgeGeometry>();
-			previewer.splitAnimationLine = new GameObject("SplitAnimationLine").AddComponent<tk2dSlicedSprite>();
-			previewer.commitTween = new SuperSimpleTweenSettings(0.1f, GoEaseType.Linear);
-			splitManager.previewer = previewer;
-
-			var animator = managerObject.AddComponent<SplitAnimator>();
-			animator.splitManager = splitManager;
-			animator.splitJitter = new RandomSettings(0.01f, 0.01f);
-			animator.splitJitterTween = new SuperSimpleTweenSettings(0.2f, GoEaseType.Linear);
-			splitManager.animator = animator;
-
-			var shift = managerObject.AddComponent<ShiftInputManager>();
-			shift.inputCamera = cam;
-			shift.splitManager = splitManager;
-			shift.camController = cameraController;
-			shift.enableClassifierPerfLogs = false;
-			shift.pullTangentTween = new SuperSimpleTweenSettings(0.2f, GoEaseType.Linear);
-			var undo = new GameObject("Undo").AddComponent<UndoButton>();
-			undo.splitManager = splitManager;
-			undo.sprite = undo.gameObject.AddComponent<tk2dSprite>();
-			shift.undoButton = undo;
-			splitManager.input = shift;
-
-			var dynamicSplitter = managerObject.AddComponent<DynamicSplitter>();
-			dynamicSplitter.splitter = splitter;
-			splitManager.dynamicSplitter = dynamicSplitter;
-
-			var input = new GameObject("Input").AddComponent<InputSystem>();
-			input.splitManager = splitManager;
-			input.cameraController = cameraController;
-			input.worldCamera = cam;
-
-			game = new GameObject("Game").AddComponent<GameController>();
-			game.gameCamera = cam;
-			game.cameraController = cameraController;
-			game.inputSystem = input;
-			game.splitManager = splitManager;
-			game.enableCameraControllerOnStartup = false;
-
-			var blockObject = new GameObject("Block");
-			var mesh = new Mesh();
-			mesh.vertices = new[] { new Vector3(-2, -1), new Vector3(-2, 1), new Vector3(2, 1), new Vector3(2, -1) };
-			mesh.uv = new[] { new Vector2(0, 0), new Vector2(0, 1), new Vector2(1, 1), new Vector2(1, 0) };
-			mesh.triangles = new[] { 0, 1, 2, 0, 2, 3 };
-			blockObject.AddComponent<MeshFilter>().sharedMesh = mesh;
-			blockObject.AddComponent<MeshRenderer>();
-			blockCollider = blockObject.AddComponent<PolygonCollider2D>();
-			blockCollider.SetPath(0, new[] { new Vector2(-2, -1), new Vector2(-2, 1), new Vector2(2, 1), new Vector2(2, -1) });
-			block = blockObject.AddComponent<SplittableMesh>();
+			splitManager = Layouts.World().splitManager;
+			block = Layouts.Block("Block", new Rect(-2f, -1f, 4f, 2f));
+			blockCollider = block.GetComponent<PolygonCollider2D>();
 		});
 		EngineHost.Frame();
-	}
-
-	Vector3 ToScreen(float x, float y)
-	{
-		return cam.WorldToScreenPoint(new Vector3(x, y, 0));
 	}
 
 	// Presses the mouse at from, drags it to to over a few frames and lets go there.
-	void Drag(Vector2 from, Vector2 to, bool release = true)
+	internal static void Drag(Vector2 from, Vector2 to, bool release = true)
 	{
-		Input.SetMousePosition(ToScreen(from.x, from.y));
+		Camera cam = GameController.instance.gameCamera;
+		Input.SetMousePosition(cam.WorldToScreenPoint(from));
 		Input.SetMouseButton(0, true);
 		EngineHost.Frame();
-		for (int i = 1; i <= 10; i++)
-		{
-			Vector2 p = Vector2.Lerp(from, to, i / 10f);
-			Input.SetMousePosition(ToScreen(p.x, p.y));
+		for (int i = 1; i <= 10; i++) {
+			Input.SetMousePosition(cam.WorldToScreenPoint(Vector2.Lerp(from, to, i / 10f)));
 			EngineHost.Frame();
 		}
 		if (!release) return;
@@ -230,8 +144,7 @@ public class SplitTests
 		Assert.Equal(4, blockCollider.GetPath(0).Length);
 		Assert.False(right.meshRenderer.enabled || left.meshRenderer.enabled);
 		Assert.False(right.GetComponent<PolygonCollider2D>().enabled);
-		Assert.Equal(1, SplittableMesh.meshList.Count);
-		Assert.Same(block, SplittableMesh.meshList[0]);
+		Assert.Same(block, Assert.Single(SplittableMesh.meshList));
 		Assert.Empty(EngineHost.Errors);
 	}
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: AnimationCurve and Keyframe (Hermite keyframed float curve).
+// Stand-in for the Unity engine: AnimationCurve, Keyframe and WrapMode (Hermite keyframed float curve, looping after its keys).
 using System;
 
 namespace UnityEngine
@@ -13,9 +13,12 @@ namespace UnityEngine
         }
     }
 
+    public enum WrapMode { Default = 0, Once = 1, Loop = 2 }
+
     public class AnimationCurve
     {
         Keyframe[] k;
+        public WrapMode postWrapMode;
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
         public Keyframe[] keys
@@ -28,6 +31,8 @@ namespace UnityEngine
         public float Evaluate(float time)
         {
             if (k.Length == 0) return 0;
+            float span = k[k.Length - 1].time - k[0].time;
+            if (postWrapMode == WrapMode.Loop && span > 0 && time > k[0].time) time = k[0].time + (time - k[0].time) % span;
             if (time <= k[0].time) return k[0].value;
             if (time >= k[k.Length - 1].time) return k[k.Length - 1].value;
             int i = 1;

@@ -1,0 +1,155 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using TatUtility;
+using Xunit;
+
+// The example's shared level (ledge top y = -3 from x = -14 to 1, ground top y = -5 from x = -2 to 14) loaded as the
+// game loads it, with a fresh profile, and a player's hand on it; shared by the hazard, secret, hint and camera tests.
+static class PlayerOnLevel
+{
+	public static void Load()
+	{
+		EngineHost.Reset();
+		ObjectRegistry.Cleanup();
+		TransitionCard.isRunning = false;
+		GameController.levelConfig = default(GameController.LevelConfig);
+		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "level-tests", Guid.NewGuid().ToString("N"));
+		GameModel.instance.Init();
+		GameModel.instance.ARMode = false;
+		Layouts.RegisterAll();
+		SceneManager.LoadScene(Scenes.LEVELSIMPLEINTRO);
+		EngineHost.Frame();
+	}
+
+	// One more critter like the level's at p; inside EngineHost.Build, so it can be set up before its Awake.
+	public static WalkyDude Critter(Vector3 p)
+	{
+		Layouts.Critters(1, p);
+		return Array.Find(UnityEngine.Object.FindObjectsOfType<WalkyDude>(), d => !ObjectRegistry.allCritters.Contains(d));
+	}
+
+	public static void Drag(Vector2 from, Vector2 to)
+	{
+		Camera cam = GameController.instance.gameCamera;
+		Input.SetMousePosition(cam.WorldToScreenPoint(from));
+		Input.SetMouseButton(0, true);
+		for (int i = 0; i <= 10; i++) {
+			Input.SetMousePosition(cam.WorldToScreenPoint(Vector2.Lerp(from, to, i / 10f)));
+			EngineHost.Run(0.05f);
+		}
+		Input.SetMouseButton(0, false);
+		EngineHost.Run(1f);
+	}
+
+	public static void Click(tk2dUIItem item)
+	{
+		Input.SetMousePosition(Layouts.ScreenPosition(item));
+		Input.SetMouseButton(0, true);
+		EngineHost.Frame();
+		Input.SetMouseButton(0, false);
+		EngineHost.Frame();
+	}
+}
+
+// Turrets, bullets, drips and explosions added to the shared level, wired as a scene wires them.
+public class HazardTests
+{
+	// An enemy critter with 3 health standing on the ground at x = 6, and a turret above it wired to the game's
+	// bullet and explosion pools; the turret sees through everything but the World layer, its bullets hit
+	// critters and the Default layer.
+	static WalkyDude EnemyUnderTurret()
+	{
+		WalkyDude enemy = null;
+		EngineHost.Build(() => {
+			enemy = PlayerOnLevel.Critter(new Vector3(6f, -4.55f));
+			enemy.isEnemy = true;
+			enemy.gameObject.AddComponent<BulletTarget>().health = 3;
+			var game = GameController.instance;
+			game.bulletPool = Layouts.Make<ObjectPool>("BulletPool");
+			game.bulletPool.prefab = EngineHost.CreatePrefab("Bullet", go => go.AddComponent<Bullet>().raycastLayerMask.value = 1 << Layers.CRITTER_INT | 1);
+			game.explosionPool = Layouts.Make<ObjectPool>("ExplosionPool");
+			game.explosionPool.prefab = EngineHost.CreatePrefab("Explosion", go => go.AddComponent<Explosion>().explosionSprite = go.AddComponent<tk2dSprite>());
+			var turret = Layouts.Make<Turret>("Turret");
+			turret.transform.position = new Vector3(4f, -2f);
+			turret.aimer = Layouts.Empty("Aimer", turret.transform, turret.transform.position);
+			turret.targetRange = 6f;
+			turret.aimerRotateSpeed = 720f;
+			turret.randomSpread = 0f;
+			turret.targetCritters = false;
+			turret.raycastLayerMask.value = 1 << Layers.WORLD_INT;
+		});
+		return enemy;
+	}
+
+	static Explosion[] Explosions => GameController.instance.explosionPool.GetComponentsInChildren<Explosion>(true);
+
+	// The turret turns to the enemy and fires twice a second: each bullet that hits takes a point of health with a
+	// red burst, and at none the enemy is gone; the bursts go back to their pool.
+	[Fact]
+	public void TurretShootsAnEnemyUntilItFalls()
+	{
+		PlayerOnLevel.Load();
+		WalkyDude enemy = EnemyUnderTurret();
+		EngineHost.Run(1.3f);
+		Assert.Equal(2f, enemy.GetComponent<BulletTarget>().health);
+		Assert.Contains(Explosions, e => e.gameObject.activeSelf && e.explosionSprite.color.SetAlpha(1f) == Color.red);
+		EngineHost.Run(1.5f);
+
+		Assert.False(enemy.gameObject.activeSelf);
+		Assert.InRange(enemy.xform.position.y, -4.7f, -4.5f);
+		EngineHost.Run(1.2f);
+		Assert.DoesNotContain(Explosions, e => e.gameObject.activeSelf);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	// A wall between turret and enemy blocks the turret's sight only on a layer the turret looks for; on the
+	// Default layer the turret fires and the wall takes the bullets.
+	[Theory]
+	[InlineData(Layers.WORLD_INT, false)]
+	[InlineData(0, true)]
+	public void WallOnTheTurretsMaskBlocksItsSight(int layer, bool fires)
+	{
+		PlayerOnLevel.Load();
+		WalkyDude enemy = EnemyUnderTurret();
+		EngineHost.Build(() => Layouts.Block("Wall", new Rect(4.8f, -5f, 0.4f, 3f)).gameObject.layer = layer);
+		EngineHost.Run(2f);
+
+		Assert.Equal(3f, enemy.GetComponent<BulletTarget>().health);
+		Assert.Equal(fires, Array.Exists(Explosions, e => e.explosionSprite.color.SetAlpha(1f) == Color.white));
+		Assert.Equal(fires, GameController.instance.bulletPool.GetComponentsInChildren<Bullet>(true).Length > 0);
+	}
+
+	// Drips fall every 0.4 s onto the critters' ledge at x = -7: each splashes where it meets the ledge's top and is
+	// gone, until the leading critter walks under one and dies of it, which loses the level.
+	[Fact]
+	public void DripKillsTheCritterWalkingUnderIt()
+	{
+		PlayerOnLevel.Load();
+		EngineHost.Build(() => {
+			var dripper = Layouts.Make<Dripper>("Dripper");
+			dripper.transform.position = new Vector3(-7f, 1f);
+			dripper.initialDelay = 0.5f;
+			dripper.spawnRate = new RandomSettings(0.4f, 0.4f);
+			dripper.dripPrefab = EngineHost.CreatePrefab("Drip", go => {
+				go.AddComponent<Rigidbody2D>();
+				go.AddComponent<CircleCollider2D>().radius = 0.1f;
+				go.AddComponent<Drip>().splashPrefab = EngineHost.CreatePrefab("Splash", null);
+			});
+		});
+		WalkyDude leader = ObjectRegistry.friendlyCritters[2];
+		EngineHost.Run(3f);
+		Transform[] splashes = Array.FindAll(UnityEngine.Object.FindObjectsOfType<Transform>(), t => t.name == "Splash(Clone)");
+		Assert.InRange(splashes.Length, 4, 6);
+		Assert.All(splashes, t => Assert.Equal(new Vector2(-7f, -3f), (Vector2)t.position));
+		Assert.Empty(UnityEngine.Object.FindObjectsOfType<Drip>().Where(d => d.transform.position.y < -2.8f));
+		EngineHost.Run(4.5f);
+
+		Assert.True(leader.isDead);
+		Assert.False(ObjectRegistry.friendlyCritters[1].isDead);
+		Assert.True(GameController.instance.losing);
+		Assert.Empty(EngineHost.Errors);
+	}
+}

@@ -1,0 +1,183 @@
+using System;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// Level pieces the moving-part, rope and water tests add to the example's shared level.
+static class Kit
+{
+	// The shared level, loaded as the game loads its first level; its critters wait for the start.
+	internal static void PlayLevel()
+	{
+		EngineHost.Reset();
+		TransitionCard.isRunning = false;
+		GameController.levelConfig = default(GameController.LevelConfig);
+		Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "parts-tests", Guid.NewGuid().ToString("N"));
+		GameModel.instance.Init();
+		GameModel.instance.ARMode = false;
+		Layouts.RegisterAll();
+		SceneManager.LoadScene(Globals.instance.FirstLevel.sceneName);
+		EngineHost.Frame();
+	}
+
+	// One of the level's critters, moved to (x, y).
+	internal static WalkyDude Critter(float x, float y)
+	{
+		WalkyDude dude = ObjectRegistry.friendlyCritters[0];
+		dude.body.position = new Vector2(x, y);
+		return dude;
+	}
+
+	// A rope from its anchor to another, or hanging; soft springs, as the stock constant is too stiff for a 0.02 s step.
+	internal static Rope Rope(Vector3 from, Transform to, int segments = 10)
+	{
+		var rope = Layouts.Make<Rope>("Rope");
+		rope.transform.position = from;
+		rope.oppositeAnchor = to;
+		rope.numSegments = segments;
+		rope.settings = ScriptableObject.CreateInstance<RopeSettings>();
+		rope.settings.springConstant = 100f;
+		rope.settings.springLength = 0.5f;
+		return rope;
+	}
+}
+
+public class MovingPartsTests
+{
+	// A platform driving a 4 x 0.5 slab (top at y) as its child.
+	static MovingPlatform Lift(float x, float y)
+	{
+		var platform = Layouts.Make<MovingPlatform>("Lift");
+		platform.transform.position = new Vector3(x, y);
+		platform.target = Layouts.Block("Slab", new Rect(-2f, -0.5f, 4f, 0.5f), platform.transform.position, platform.transform);
+		platform.target.isDynamic = true;
+		return platform;
+	}
+
+	[Fact]
+	public void PlatformCarriesACritterAlongItsWaypoints()
+	{
+		Kit.PlayLevel();
+		EngineHost.Build(() => {
+			var platform = Lift(30f, -2f);
+			platform.waypoints.Add(Layouts.Empty("Top", null, new Vector3(36f, 1f)));
+			platform.tweenSettings = new SuperSimpleTweenSettings(2f, GoEaseType.Linear);
+			platform.delayBetweenWaypoints = 1f;
+		});
+		WalkyDude dude = Kit.Critter(30f, -1.6f);
+		EngineHost.Run(2.5f);
+		Assert.InRange(dude.xform.position.x, 34f, 38f);
+		Assert.InRange(dude.xform.position.y, 1.3f, 1.5f);
+
+		// The last leg goes back to the start.
+		EngineHost.Run(3f);
+		Assert.InRange(dude.xform.position.x, 28f, 32f);
+		Assert.InRange(dude.xform.position.y, -1.7f, -1.5f);
+		Assert.True(dude.isOnGround);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	// Switched off, the mover runs back to its start and waits; on again, it runs to its end, where
+	// the waypoint turns a gate.
+	[Fact]
+	public void SwitchedWaypointMoverReversesStopsAtItsEndsAndTriggersItsWaypoint()
+	{
+		Kit.PlayLevel();
+		Switchable power = null;
+		WaypointMover mover = null;
+		PoweredRotation gate = null;
+		EngineHost.Build(() => {
+			var platform = Lift(30f, -2f);
+			power = platform.gameObject.AddComponent<Switchable>();
+			mover = platform.gameObject.AddComponent<WaypointMover>();
+			mover.loop = false;
+			mover.distancePerSecond = 3f;
+			mover.inactiveMode = WaypointMover.Mode.Backwards;
+			var end = Layouts.Make<MovingPlatformWaypoint>("End");
+			end.transform.position = new Vector3(36f, -2f);
+			mover.waypoints.Add(end);
+			gate = Layouts.Block("Gate", new Rect(-0.25f, 0f, 0.5f, 3f), new Vector3(40f, -2f)).gameObject.AddComponent<PoweredRotation>();
+			gate.target = gate.transform;
+			gate.initiallyActive = false;
+			gate.rotation = 90f;
+			gate.isRelative = true;
+			gate.tweenSettings = new SuperSimpleTweenSettings(0.5f, GoEaseType.Linear);
+			end.enterSwitchTarget = gate;
+			end.enterSwitchAction = SwitchArea.ActionType.Toggle;
+		});
+		Transform slab = mover.GetComponent<MovingPlatform>().target.xform;
+		EngineHost.Run(1f);
+		Assert.InRange(slab.position.x, 32f, 34f);
+
+		power.SwitchOff();
+		EngineHost.Run(4f);
+		Assert.Equal(30f, slab.position.x, 2);
+		Assert.True(mover.IsStalled);
+		Assert.Equal(0f, gate.transform.eulerAngles.z);
+
+		power.SwitchOn();
+		EngineHost.Run(4f);
+		Assert.Equal(36f, slab.position.x, 2);
+		Assert.True(mover.IsStalled);
+		Assert.Equal(90f, gate.transform.eulerAngles.z, 1);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void TeeterTotterTiltsTowardItsRiderAndLevelsWhenItDies()
+	{
+		Kit.PlayLevel();
+		TeeterTotterPlatform teeter = null;
+		EngineHost.Build(() => {
+			teeter = Layouts.Make<TeeterTotterPlatform>("Teeter");
+			teeter.platform = Lift(30f, -2f);
+		});
+		WalkyDude dude = Kit.Critter(31.8f, -1.6f);
+		EngineHost.Run(1.5f);
+		Transform slab = teeter.platform.target.xform;
+		Assert.InRange(teeter.rotation, -10f, -6f);
+		Assert.True(slab.TransformPoint(new Vector3(2f, 0f)).y < slab.TransformPoint(new Vector3(-2f, 0f)).y - 0.4f);
+		Assert.Same(dude, Assert.Single(teeter.platform.dudes));
+
+		dude.Die(WalkyDude.DeathType.DeathArea);
+		EngineHost.Run(3f);
+		Assert.Empty(teeter.platform.dudes);
+		Assert.Equal(0f, teeter.rotation, 1);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	[Fact]
+	public void CablecarTakesACritterAcrossToTheOtherStation()
+	{
+		Kit.PlayLevel();
+		Cablecar car = null;
+		EngineHost.Build(() => {
+			Layouts.Block("Left", new Rect(24f, -3f, 6f, 1f));
+			Layouts.Block("Right", new Rect(34f, -3f, 6f, 1f));
+			var layer = Layouts.Make<BackgroundLayer>("Layer");
+			layer.layerIndex = 0;
+			layer.z = 0f;
+			layer.critterLayer.value = 1 << Layers.CRITTER_INT;
+			car = Layouts.Make<Cablecar>("Cablecar");
+			car.cable = Kit.Rope(new Vector3(30f, -1f), Layouts.Empty("End", null, new Vector3(36f, -1f)));
+			car.cable.gameObject.AddComponent<LineRenderer>().gameObject.AddComponent<SimpleRopeRenderer>();
+			car.startArea = Layouts.Area<CablecarStationArea>("Station", new Rect(29f, -2f, 1f, 1.5f));
+			car.endArea = Layouts.Area<CablecarStationArea>("Station", new Rect(34f, -2f, 2f, 1.5f));
+			foreach (var station in new[] { car.startArea, car.endArea }) {
+				station.cablecar = car;
+				station.backgroundLayer = layer;
+			}
+			car.basketSprite = Layouts.Make<tk2dSprite>("Basket");
+			car.basket = car.basketSprite.gameObject;
+			car.basketCritterAnchor = Layouts.Empty("Seat", car.basket.transform);
+		});
+		WalkyDude dude = Kit.Critter(27f, -1.6f);
+		EngineHost.Run(9f);
+		Assert.True(dude.xform.position.x > 36f);
+		Assert.True(dude.isOnGround);
+		Assert.Same(dude.walkState, dude.currentState);
+		Assert.True(car.endArea.active);
+		Assert.False(car.startArea.active);
+		Assert.Empty(EngineHost.Errors);
+	}
+}
