@@ -17,7 +17,7 @@ public static class Layouts
 		// Project physics settings: critters pass through each other (the walk state keeps them apart).
 		Physics2D.IgnoreLayerCollision(Layers.CRITTER_INT, Layers.CRITTER_INT);
 		silence = ScriptableObject.CreateInstance<TatSound>();
-		Resource("AudioLibrary", go => Silent(go.AddComponent<AudioLibrary>()));
+		Resource("AudioLibrary", go => Silent(go.AddComponent<AudioLibrary>()).ARboxHit = new TatSoundObject[] { silence, silence, silence });
 		Resource("TatManager", go => {
 			go.AddComponent<TatManager>();
 			var bank = go.AddComponent<TatMusic>().bank = ScriptableObject.CreateInstance<MusicSoundBank>();
@@ -237,6 +237,7 @@ public static class Layouts
 		var config = Make<WalkyDudeConfig>("CritterConfig");
 		config.layerMask.value = 1 << Layers.WORLD_INT;
 		config.groundDistance = config.wallDistance = 0.1f;
+		config.radius = 0.4f;
 		config.wallCheckYOffset = 0.2f;
 		config.wallCheckYInterval = 0.3f;
 		config.numWallChecks = 2;
@@ -277,6 +278,7 @@ public static class Layouts
 	{
 		var game = World();
 		Make<WorldBGM>("WorldBGM");
+		game.windManager = Make<WindManager>("Wind");
 		Block("Ledge", new Rect(-14f, -3.5f, 15f, 0.5f));
 		Block("Ground", new Rect(-2f, -8f, 16f, 3f));
 		Critters(3, new Vector3(-13f, -2.6f, 0f));
@@ -550,18 +552,48 @@ public static class Layouts
 		ar.boxManager = Make<ARViewportMaskManager>("BoxManager", ar.transform);
 		ar.boxManager.controller = ar;
 		Fill(ar.boxManager);
+		ar.boxManager.leftWire.positionCount = ar.boxManager.rightWire.positionCount = 2;
 		ar.portalManager = Make<PortalManager>("Portal", ar.transform);
 		ar.portalManager.arSystem = ar;
 		ar.portalManager.worldCamera = link.worldCamera;
+		ar.portalManager.outsideFlags.value = 1 << Layers.ARPORTALOUTSIDE_INT;
+		ar.portalManager.insideFlags.value = 1 << Layers.ARPORTALINSIDE_INT;
 		Fill(ar.portalManager);
 		ar.playButton = Button("ARPlay", ar.transform, UIRoot + new Vector3(0f, -3f), ar.gameObject, "OnPressPlay", "", 2f).gameObject;
 		ar.uiContainer = Empty("UI", ar.transform);
 		ar.statusText = Make<tk2dTextMesh>("Status", ar.uiContainer);
 		ar.tutorialSprite = Make<tk2dSprite>("Tutorial", ar.uiContainer);
 		ar.tutorialObject = ar.tutorialSprite.gameObject;
-		ar.airdropBox = Make<AirdropBoxSimulation>("AirdropBox", ar.transform);
-		ar.airdropBox.gameObject.SetActive(false);
-		ar.airdropBox.cameraCollider = Make<BoxCollider>("AirCameraCollider", ar.transform);
+		// The mid-air box hangs from two ceiling points by springs; a small box on the phone pushes it.
+		var air = ar.airdropBox = Make<AirdropBoxSimulation>("AirdropBox", ar.transform);
+		air.gameObject.SetActive(false);
+		air.cube = Make<Rigidbody>("Cube", air.transform);
+		air.cube.gameObject.AddComponent<BoxCollider>();
+		air.cube.drag = air.cube.angularDrag = 3f;
+		air.startingBlock = Empty("Start", air.transform, new Vector3(0f, 0.6f));
+		air.startingBlockInside = Empty("StartInside", air.transform, new Vector3(0f, 0.3f));
+		air.anchorOneCeiling = Make<Rigidbody>("CeilingOne", air.transform);
+		air.anchorTwoCeiling = Make<Rigidbody>("CeilingTwo", air.transform);
+		air.anchorOneJoint = air.cube.gameObject.AddComponent<SpringJoint>();
+		air.anchorTwoJoint = air.cube.gameObject.AddComponent<SpringJoint>();
+		foreach (var (ceiling, joint) in new[] { (air.anchorOneCeiling, air.anchorOneJoint), (air.anchorTwoCeiling, air.anchorTwoJoint) }) {
+			ceiling.isKinematic = true;
+			ceiling.transform.localPosition = new Vector3(0f, air.ceilingHeight);
+			joint.connectedBody = ceiling;
+			joint.spring = 60f;
+			joint.damper = 8f;
+		}
+		var phone = Make<BoxCollider>("AirCameraCollider", link.arCamera.transform);
+		ar.airboxCollider = air.cameraCollider = phone;
+		phone.size = new Vector3(0.1f, 0.1f, 0.1f);
+		phone.gameObject.AddComponent<ARCameraCollider>();
+		// The ship's flights in and out of the box: in front of it, and far up and away.
+		var ship = ar.shipController = Make<ARShipController>("ShipController", ar.transform);
+		ship.ARboxTarget = Empty("ShipBoxTarget", ar.transform, new Vector3(0f, 5f, -10f));
+		ship.takeoffTarget = Empty("ShipTakeoffTarget", ar.transform, new Vector3(0f, 60f, -40f));
+		ship.ARfollowSpeedTween = ship.ARflyInTween = ship.ARapproachTween = ship.ARshipAppearTween = new SuperSimpleTweenSettings(1f, GoEaseType.SineInOut);
+		ship.takeoffStartTween = ship.takeoffTween = ship.takeoffShrinkTween = ship.takeoffSpeedupTween = new SuperSimpleTweenSettings(1f, GoEaseType.SineIn);
+		ship.ARfollowSpeed = 5f;
 		var floorBox = ar.floordropBox = Make<FloorBoxSimulation>("FloorBox", ar.transform);
 		var floor = Make<BoxCollider>("Floor", floorBox.transform);
 		floor.tag = "ARFloorPlane";
@@ -569,14 +601,15 @@ public static class Layouts
 		floor.transform.localPosition = new Vector3(0f, -0.5f, 0f);
 		floorBox.cube = Make<Rigidbody>("Cube", floorBox.transform);
 		floorBox.cube.gameObject.AddComponent<BoxCollider>();
+		floorBox.cube.gameObject.AddComponent<ARFloorBoxCollisions>();
 		floorBox.boxAnchor = Empty("Anchor", floorBox.cube.transform);
 		floorBox.boxAnchor.localPosition = new Vector3(0f, -0.5f, 0f);
 		floorBox.cameraBody = Make<Rigidbody>("CameraBody", floorBox.transform);
 		floorBox.cameraBody.isKinematic = true;
 		floorBox.cameraCollider = floorBox.cameraBody.gameObject.AddComponent<BoxCollider>();
+		floorBox.cameraBody.gameObject.AddComponent<ARCameraCollider>().floorSim = true;
 		ar.testFloorPlane = Empty("TestFloor", ar.transform).gameObject;
 		ar.debugObject = Empty("Debug", ar.transform).gameObject;
 		ar.statsWindow = Make<ARStatsWindow>("Stats", ar.transform);
-		ar.airboxCollider = Make<BoxCollider>("AirboxCollider", ar.airdropBox.transform);
 	}
 }

@@ -1,25 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
+using static Setup;
 
 // The mothership's bridge on the example's layout: its crew pacing at their posts.
 public class BridgeTests
 {
-	static void Load(string scene)
-	{
-		EngineHost.Reset();
-		TransitionCard.isRunning = false;
-		GameController.levelConfig = default(GameController.LevelConfig);
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "bridge-tests", Guid.NewGuid().ToString("N"));
-		GameModel.instance.Init();
-		Layouts.RegisterAll();
-		SceneManager.LoadScene(scene);
-		EngineHost.Frame();
-	}
-
 	// Over 20 seconds each crew member walks about, facing its way, and never strays past its post's bounds.
 	[Fact]
 	public void CrewPacesAroundTheirPosts()
@@ -49,7 +36,7 @@ public class BridgeTests
 	[Fact]
 	public void BoardingCrittersJoinTheCrewInEvenSlots()
 	{
-		Load(Scenes.LEVELSIMPLEINTRO);
+		Load();
 		EngineHost.Run(3f);
 		for (int i = 0; i < 3; i++) ObjectRegistry.friendlyCritters[i].body.position = new Vector2(4f + i, -4.6f);
 		Spaceship ship = GameController.instance.spaceship;

@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Xunit;
+using static Setup;
 
 // The game camera of the shared level, driven through InputSystem by touches and the scroll wheel
 // under the control scheme Globals sets (two fingers pan and pinch), with the level's critter tracker.
@@ -10,7 +11,7 @@ public class CameraTests
 
 	static void PlayLevel(Action build = null)
 	{
-		PlayerOnLevel.Load();
+		Load();
 		EngineHost.Build(() => { Layouts.Make<CritterTracker>("CritterTracker"); build?.Invoke(); });
 		EngineHost.Run(4f);
 	}
@@ -74,7 +75,7 @@ public class CameraTests
 		EngineHost.Frame();
 		Assert.Equal(Cam.minFoV, Cam.cam.fieldOfView);
 
-		PlayerOnLevel.Click(button.UIItem);
+		Click(button.UIItem);
 		EngineHost.Run(1f);
 		Assert.False(button.gameObject.activeSelf);
 		EngineHost.Run(15f);

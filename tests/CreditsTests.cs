@@ -1,35 +1,17 @@
 using System;
-using System.IO;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
+using static Setup;
 
 // The credits scene on the example's layout: text blocks come in one by one over the planet; a swipe slices one.
 public class CreditsTests
 {
-	static CreditsController Load()
+	static CreditsController Credits()
 	{
-		EngineHost.Reset();
-		TransitionCard.isRunning = false;
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "credits-tests", Guid.NewGuid().ToString("N"));
-		GameModel.instance.Init();
-		Layouts.RegisterAll();
+		Boot();
 		CreditsController.Load(false);
 		EngineHost.Frame();
 		return UnityEngine.Object.FindObjectOfType<CreditsController>();
-	}
-
-	static void Swipe(Vector2 from, Vector2 to)
-	{
-		Camera cam = GameController.instance.gameCamera;
-		Input.SetMousePosition(cam.WorldToScreenPoint(from));
-		Input.SetMouseButton(0, true);
-		for (int i = 0; i <= 10; i++) {
-			Input.SetMousePosition(cam.WorldToScreenPoint(Vector2.Lerp(from, to, i / 10f)));
-			EngineHost.Run(0.05f);
-		}
-		Input.SetMouseButton(0, false);
-		EngineHost.Frame();
 	}
 
 	static SplitMesh[] Pieces()
@@ -41,13 +23,13 @@ public class CreditsTests
 	[Fact]
 	public void BlocksComeInOneByOneAndASwipeSlicesOne()
 	{
-		CreditsController credits = Load();
+		CreditsController credits = Credits();
 		EngineHost.Run(1.5f);
 		Assert.True(credits.stringBlocks[0].activeSelf);
 		Assert.False(credits.stringBlocks[1].activeSelf);
 		Assert.Equal(Vector3.zero, credits.stringBlocks[0].transform.position);
 
-		Swipe(new Vector2(0.5f, 3f), new Vector2(0.5f, -3f));
+		Drag(new Vector2(0.5f, 3f), new Vector2(0.5f, -3f), Tick);
 		EngineHost.Run(0.5f);
 		SplitMesh[] pieces = Pieces();
 		Assert.Equal(2, pieces.Length);
@@ -70,7 +52,7 @@ public class CreditsTests
 	[Fact]
 	public void UncutBlockIsCutAutomaticallyWithoutScore()
 	{
-		CreditsController credits = Load();
+		CreditsController credits = Credits();
 		EngineHost.Run(3.9f);
 		Assert.Empty(Pieces());
 		EngineHost.Run(0.3f);

@@ -1,27 +1,16 @@
 using System;
-using System.IO;
 using UnityEngine;
 using Xunit;
+using static Setup;
 
 // Critters on the example's first level (Layouts: a ledge at y = -3 ending at x = 1, the ship's ground 2 units
 // below it, critters walking right on the ledge), played as a level marker plays it.
 public class CritterTests
 {
-	// A fresh profile and the example's scenes and assets.
-	internal static void Boot()
-	{
-		EngineHost.Reset();
-		TransitionCard.isRunning = false;
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "critter-tests", Guid.NewGuid().ToString("N"));
-		GameModel.instance.Init();
-		GameModel.instance.ARMode = false;
-		Layouts.RegisterAll();
-	}
-
 	// The first level with what layout adds; only its lead critter is left to play it (the others would bump into it).
 	static WalkyDude Play(Action layout = null)
 	{
-		Boot();
+		Setup.Boot();
 		GameController.PlayLevel(Globals.instance.FirstLevel);
 		EngineHost.Frame();
 		if (layout != null) EngineHost.Build(layout);
@@ -113,9 +102,9 @@ public class CritterTests
 		WalkyDude dude = Play();
 		EngineHost.Run(4f);
 		Vector3 before = dude.xform.position;
-		SplitTests.Drag(new Vector2(-5f, 3f), new Vector2(-5f, -7f));
+		Drag(new Vector2(-5f, 3f), new Vector2(-5f, -7f), Tick, Tick);
 		EngineHost.Run(0.5f);
-		SplitTests.Drag(new Vector2(-3f, -3.3f), new Vector2(-3f, -1.3f));
+		Drag(new Vector2(-3f, -3.3f), new Vector2(-3f, -1.3f), Tick, Tick);
 		EngineHost.Run(1.5f);
 
 		SplitData split = GameController.instance.splitManager.CurrentSplit;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static Setup;
 
 // The level designer's in-level tools, each run in a small level the way a designer drops it in.
 public class DesignToolTests
@@ -8,19 +9,10 @@ public class DesignToolTests
 	// The example's world with a 4x2 block on the origin, plus what the tool adds.
 	static GameController Level(System.Action tools)
 	{
-		EngineHost.Reset();
-		Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "tool-tests", System.Guid.NewGuid().ToString("N"));
-		GameModel.instance.Init();
-		Layouts.RegisterAll();
-		GameController game = null;
-		EngineHost.Build(() => {
-			game = Layouts.World();
-			game.enableCameraControllerOnStartup = false;
+		return World(() => {
 			Layouts.Block("Block", new Rect(-2f, -1f, 4f, 2f));
 			tools();
 		});
-		EngineHost.Frame();
-		return game;
 	}
 
 	// A cutter from (0.5, 3) straight down that slides the halves 0.1 of the longest slide.

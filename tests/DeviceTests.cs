@@ -1,9 +1,8 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Setup;
 
 // What a played level reports to analytics, the device modes, and automated level runs, on the example's layouts.
 public class DeviceTests
@@ -11,28 +10,10 @@ public class DeviceTests
 	// A fresh profile and the example's scenes; analytics of a level an earlier test left open are closed and cleared.
 	static void Boot()
 	{
-		EngineHost.Reset();
-		TransitionCard.isRunning = SettingsScreen.isOpen = false;
-		GameController.levelConfig = default(GameController.LevelConfig);
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "device-tests", Guid.NewGuid().ToString("N"));
-		GameModel.instance.Init();
-		Layouts.RegisterAll();
+		Setup.Boot();
 		AnalyticsTracker.StartLevel(new LevelData(), false);
 		AnalyticsTracker.OnExitLevel();
 		Analytics.gua.hits.Clear();
-	}
-
-	static void Drag(Vector2 from, Vector2 to)
-	{
-		Camera cam = GameController.instance.gameCamera;
-		Input.SetMousePosition(cam.WorldToScreenPoint(from));
-		Input.SetMouseButton(0, true);
-		for (int i = 0; i <= 10; i++) {
-			Input.SetMousePosition(cam.WorldToScreenPoint(Vector2.Lerp(from, to, i / 10f)));
-			EngineHost.Run(0.05f);
-		}
-		Input.SetMouseButton(0, false);
-		EngineHost.Run(1f);
 	}
 
 	const string Label = "Level_0_" + Scenes.LEVELSIMPLEINTRO;
@@ -89,23 +70,10 @@ public class DeviceTests
 		Assert.DoesNotContain(Analytics.gua.hits, h => h.StartsWith("event|Level"));
 	}
 
-	static void Click(string name, float thenRun)
-	{
-		tk2dUIItem item = Array.Find(UnityEngine.Object.FindObjectsOfType<tk2dUIItem>(), i => i.name == name);
-		Input.SetMousePosition(Layouts.ScreenPosition(item));
-		Input.SetMouseButton(0, true);
-		EngineHost.Frame();
-		Input.SetMouseButton(0, false);
-		EngineHost.Run(thenRun);
-	}
-
 	// The settings panel over level select, as the player opens it.
 	static void OpenSettings()
 	{
-		Boot();
-		SceneManager.LoadScene(Scenes.TITLE);
-		EngineHost.Run(1f);
-		Click("Start", 6f);
+		Play();
 		Click("Settings", 1f);
 	}
 
@@ -172,7 +140,7 @@ public class DeviceTests
 			Layouts.Block("WallRight", new Rect(5.4f, -5f, 0.4f, 3f));
 			Layouts.Make<T>("Assert");
 		});
-		ObjectRegistry.friendlyCritters[0].body.position = new Vector2(4.9f, -4.5f);
+		Critter(4.9f, -4.5f);
 	}
 
 	static void RunWhileIn(string scene)

@@ -1,66 +1,15 @@
-using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Setup;
 
 // The scene flow on the example's layouts, from the title on, driven by clicks where the player clicks.
 public class FlowTests
 {
-	// A fresh profile with the given levels done, the example's scenes and assets, and the title running.
-	static void Boot(params string[] completed)
-	{
-		EngineHost.Reset();
-		TransitionCard.isRunning = false;
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "flow-tests", Guid.NewGuid().ToString("N"));
-		GameModel.instance.Init();
-		GameModel.instance.ARMode = false;
-		foreach (string id in completed) GameModel.instance.CompleteLevel(id);
-		Layouts.RegisterAll();
-		SceneManager.LoadScene(Scenes.TITLE);
-		EngineHost.Run(1f);
-	}
-
-	static void Click(string name, float thenRun)
-	{
-		tk2dUIItem item = Array.Find(UnityEngine.Object.FindObjectsOfType<tk2dUIItem>(), i => i.name == name);
-		Input.SetMousePosition(Layouts.ScreenPosition(item));
-		Input.SetMouseButton(0, true);
-		EngineHost.Frame();
-		Input.SetMouseButton(0, false);
-		EngineHost.Run(thenRun);
-	}
-
-	static void Drag(Vector2 from, Vector2 to)
-	{
-		Camera cam = GameController.instance.gameCamera;
-		Input.SetMousePosition(cam.WorldToScreenPoint(from));
-		Input.SetMouseButton(0, true);
-		for (int i = 0; i <= 10; i++) {
-			Input.SetMousePosition(cam.WorldToScreenPoint(Vector2.Lerp(from, to, i / 10f)));
-			EngineHost.Run(0.05f);
-		}
-		Input.SetMouseButton(0, false);
-		EngineHost.Run(1f);
-	}
-
-	static LevelMarker Marker(string levelID)
-	{
-		return LevelSelectController.instance.GetMarkerByID(levelID);
-	}
-
-	// Title, then a tap on the first marker: the level's intro runs and its critters start walking.
-	static void PlayFirstLevel()
-	{
-		Boot();
-		Click("Start", 6f);
-		Click(Globals.instance.FirstLevel.levelID, 8f);
-	}
-
 	[Fact]
 	public void TitleTapOpensLevelSelectOnTheGameStart()
 	{
-		Boot();
+		Load(Scenes.TITLE, 1f);
 		Assert.True(GameController.instance.isTitle);
 		Click("Start", 6f);
 
@@ -74,8 +23,7 @@ public class FlowTests
 	[Fact]
 	public void ReturningPlayerLandsAtTheFurthestLevel()
 	{
-		Boot("F1", "F2");
-		Click("Start", 6f);
+		Play(null, "F1", "F2");
 
 		Assert.Equal(Scenes.LEVEL_SELECT, SceneManager.GetActiveScene().name);
 		Assert.Equal(LevelMarker.Status.Unlocked, Marker("F3").status);
@@ -85,7 +33,7 @@ public class FlowTests
 	[Fact]
 	public void MarkerPlaysItsLevel()
 	{
-		PlayFirstLevel();
+		Play("F1");
 
 		Assert.Equal(Scenes.LEVELSIMPLEINTRO, SceneManager.GetActiveScene().name);
 		Assert.Equal("F1", GameController.levelConfig.levelID);
@@ -98,7 +46,7 @@ public class FlowTests
 	[Fact]
 	public void CutAndSlideBringsTheCrittersHomeAndWinAdvancesToTheNextLevel()
 	{
-		PlayFirstLevel();
+		Play("F1");
 		Drag(new Vector2(0.5f, 3f), new Vector2(0.5f, -8f));
 		Drag(new Vector2(5f, -6f), new Vector2(5f, -4f));
 		Assert.Equal(2f, GameController.instance.splitManager.CurrentSplit.ShiftDistance, 2);
@@ -113,9 +61,7 @@ public class FlowTests
 	[Fact]
 	public void WonLastLevelOfAPlanetShowsTheLinkToTheNextPlanet()
 	{
-		Boot("F1", "F2", "F3", "F4", "F5", "F6");
-		Click("Start", 6f);
-		Click("F7", 8f);
+		Play("F7", "F1", "F2", "F3", "F4", "F5", "F6");
 		GameController.instance.WinLevel();
 		EngineHost.Run(15f);
 
@@ -129,7 +75,7 @@ public class FlowTests
 	[Fact]
 	public void DeadCritterRestartsTheLevel()
 	{
-		PlayFirstLevel();
+		Play("F1");
 		GameController first = GameController.instance;
 		ObjectRegistry.friendlyCritters[0].Die(WalkyDude.DeathType.DeathArea);
 		EngineHost.Run(1f);
@@ -147,7 +93,7 @@ public class FlowTests
 	[Fact]
 	public void PauseScreenRestartsTheLevelAndExitsToLevelSelect()
 	{
-		PlayFirstLevel();
+		Play("F1");
 		GameController first = GameController.instance;
 		Click("Pause", 1f);
 		Assert.True(first.isPaused);
@@ -171,9 +117,7 @@ public class FlowTests
 	public void LastLevelEndsInTheEndingThenCreditsThenTheBonusPlanets()
 	{
 		LevelData last = Globals.instance.LastLevel;
-		Boot(Globals.instance.levelData.FindAll(l => l.type == LevelData.LevelType.Main && l != last).ConvertAll(l => l.levelID).ToArray());
-		Click("Start", 6f);
-		Click(last.levelID, 8f);
+		Play(last.levelID, Globals.instance.levelData.FindAll(l => l.type == LevelData.LevelType.Main && l != last).ConvertAll(l => l.levelID).ToArray());
 		GameController.instance.WinLevel();
 		EngineHost.Run(7f);
 		Assert.Equal(Scenes.LEVEL_SELECT, SceneManager.GetActiveScene().name);
@@ -196,8 +140,7 @@ public class FlowTests
 	[Fact]
 	public void SettingsCreditsAndBack()
 	{
-		Boot();
-		Click("Start", 6f);
+		Play();
 		Click("Settings", 1f);
 		Click("Credits", 3f);
 		Assert.Equal(Scenes.CREDITS, SceneManager.GetActiveScene().name);
@@ -211,8 +154,7 @@ public class FlowTests
 	[Fact]
 	public void MothershipBoardsTheBridgeAndBackReturnsToIt()
 	{
-		Boot();
-		Click("Start", 6f);
+		Play();
 		Click("Mothership", 4f);
 		Assert.Equal(Scenes.SHIPBRIDGE, SceneManager.GetActiveScene().name);
 
@@ -227,8 +169,7 @@ public class FlowTests
 	[Fact]
 	public void ARPlanetMarkerPlaysItsLevelInARMode()
 	{
-		Boot();
-		Click("Start", 6f);
+		Play();
 		Click("AREnter", 3f);
 		Click("A1", 6f);
 

@@ -1,29 +1,11 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static Setup;
 
 // Generated meshes, lines and screen effects: the shapes their builders leave in the engine's Mesh / LineRenderer data.
 public class GeometryTests
 {
-	static void Boot()
-	{
-		EngineHost.Reset();
-		Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "geometry-tests", System.Guid.NewGuid().ToString("N"));
-		GameModel.instance.Init();
-		Layouts.RegisterAll();
-	}
-
-	// The example's world, so effects that ask the GameController find it, plus what the test adds.
-	static void Level(System.Action add)
-	{
-		Boot();
-		EngineHost.Build(() => {
-			Layouts.World().enableCameraControllerOnStartup = false;
-			add();
-		});
-		EngineHost.Frame();
-	}
-
 	static T Make<T>(string name) where T : Component
 	{
 		var c = Layouts.Make<T>(name);
@@ -101,7 +83,7 @@ public class GeometryTests
 	{
 		DashedLineCube cube = null;
 		ElectricityVisuals power = null;
-		Level(() => {
+		World(() => {
 			cube = Layouts.Make<DashedLineCube>("Cube");
 			cube.sizeCube = Layouts.Empty("Size", cube.transform);
 			cube.sizeCube.localScale = new Vector3(2f, 1f, 4f);
@@ -150,7 +132,7 @@ public class GeometryTests
 	public void WobblersBendTheTopsOfShiftedMeshes()
 	{
 		SplittableMesh plant = null, grass = null;
-		Level(() => {
+		World(() => {
 			GameModel.instance.BatterySaver = false;
 			var cutter = Layouts.Make<TestCutter>("Cutter");
 			cutter.transform.position = new Vector3(-8f, -1f);
@@ -215,7 +197,7 @@ public class GeometryTests
 	{
 		CinematicBars bars = null;
 		SwipeTextAnimation swipe = null;
-		Level(() => {
+		World(() => {
 			bars = Layouts.Make<CinematicBars>("Bars");
 			bars.topBar = Layouts.Empty("Top", bars.transform);
 			bars.bottomBar = Layouts.Empty("Bottom", bars.transform);
@@ -253,7 +235,7 @@ public class GeometryTests
 		Material baseMat = new Material(Shader.Find("terrain"));
 		baseMat.SetTexture("_ShadingTex", null);
 		var shading = new Texture2D(64, 64);
-		Level(() => {
+		World(() => {
 			var shader = Layouts.Make<TerrainShader>("Shader");
 			shader.width = 10f;
 			shader.height = 5f;

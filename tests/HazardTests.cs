@@ -1,58 +1,9 @@
 using System;
-using System.IO;
 using System.Linq;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using TatUtility;
 using Xunit;
-
-// The example's shared level (ledge top y = -3 from x = -14 to 1, ground top y = -5 from x = -2 to 14) loaded as the
-// game loads it, with a fresh profile, and a player's hand on it; shared by the hazard, secret, hint and camera tests.
-static class PlayerOnLevel
-{
-	public static void Load()
-	{
-		EngineHost.Reset();
-		ObjectRegistry.Cleanup();
-		TransitionCard.isRunning = false;
-		GameController.levelConfig = default(GameController.LevelConfig);
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "level-tests", Guid.NewGuid().ToString("N"));
-		GameModel.instance.Init();
-		GameModel.instance.ARMode = false;
-		Layouts.RegisterAll();
-		SceneManager.LoadScene(Scenes.LEVELSIMPLEINTRO);
-		EngineHost.Frame();
-	}
-
-	// One more critter like the level's at p; inside EngineHost.Build, so it can be set up before its Awake.
-	public static WalkyDude Critter(Vector3 p)
-	{
-		Layouts.Critters(1, p);
-		return Array.Find(UnityEngine.Object.FindObjectsOfType<WalkyDude>(), d => !ObjectRegistry.allCritters.Contains(d));
-	}
-
-	public static void Drag(Vector2 from, Vector2 to)
-	{
-		Camera cam = GameController.instance.gameCamera;
-		Input.SetMousePosition(cam.WorldToScreenPoint(from));
-		Input.SetMouseButton(0, true);
-		for (int i = 0; i <= 10; i++) {
-			Input.SetMousePosition(cam.WorldToScreenPoint(Vector2.Lerp(from, to, i / 10f)));
-			EngineHost.Run(0.05f);
-		}
-		Input.SetMouseButton(0, false);
-		EngineHost.Run(1f);
-	}
-
-	public static void Click(tk2dUIItem item)
-	{
-		Input.SetMousePosition(Layouts.ScreenPosition(item));
-		Input.SetMouseButton(0, true);
-		EngineHost.Frame();
-		Input.SetMouseButton(0, false);
-		EngineHost.Frame();
-	}
-}
+using static Setup;
 
 // Turrets, bullets, drips and explosions added to the shared level, wired as a scene wires them.
 public class HazardTests
@@ -64,7 +15,7 @@ public class HazardTests
 	{
 		WalkyDude enemy = null;
 		EngineHost.Build(() => {
-			enemy = PlayerOnLevel.Critter(new Vector3(6f, -4.55f));
+			enemy = NewCritter(new Vector3(6f, -4.55f));
 			enemy.isEnemy = true;
 			enemy.gameObject.AddComponent<BulletTarget>().health = 3;
 			var game = GameController.instance;
@@ -91,7 +42,7 @@ public class HazardTests
 	[Fact]
 	public void TurretShootsAnEnemyUntilItFalls()
 	{
-		PlayerOnLevel.Load();
+		Load();
 		WalkyDude enemy = EnemyUnderTurret();
 		EngineHost.Run(1.3f);
 		Assert.Equal(2f, enemy.GetComponent<BulletTarget>().health);
@@ -112,7 +63,7 @@ public class HazardTests
 	[InlineData(0, true)]
 	public void WallOnTheTurretsMaskBlocksItsSight(int layer, bool fires)
 	{
-		PlayerOnLevel.Load();
+		Load();
 		WalkyDude enemy = EnemyUnderTurret();
 		EngineHost.Build(() => Layouts.Block("Wall", new Rect(4.8f, -5f, 0.4f, 3f)).gameObject.layer = layer);
 		EngineHost.Run(2f);
@@ -127,7 +78,7 @@ public class HazardTests
 	[Fact]
 	public void DripKillsTheCritterWalkingUnderIt()
 	{
-		PlayerOnLevel.Load();
+		Load();
 		EngineHost.Build(() => {
 			var dripper = Layouts.Make<Dripper>("Dripper");
 			dripper.transform.position = new Vector3(-7f, 1f);

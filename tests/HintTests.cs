@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Xunit;
+using static Setup;
 
 // A level hint in the shared level: its button, and the cut lines it draws from its markers.
 public class HintTests
@@ -9,7 +10,7 @@ public class HintTests
 	// to end, shown 5 s after the intro.
 	static LevelHint PlayLevel(Vector3 start, Vector3 end)
 	{
-		PlayerOnLevel.Load();
+		Load();
 		LevelHint hint = null;
 		EngineHost.Build(() => {
 			Layouts.Make<CritterTracker>("CritterTracker");
@@ -40,14 +41,14 @@ public class HintTests
 	{
 		LevelHint hint = PlayLevel(new Vector3(0.5f, 7f), new Vector3(0.5f, -8f));
 		EngineHost.Run(4f);
-		PlayerOnLevel.Drag(new Vector2(-5f, 7f), new Vector2(-5f, -8f));
+		Drag(new Vector2(-5f, 7f), new Vector2(-5f, -8f));
 		Assert.NotNull(GameController.instance.splitManager.CurrentSplit);
 		tk2dUIItem button = GameController.instance.hintButton;
 		Assert.False(button.gameObject.activeSelf);
 		EngineHost.Run(4f);
 		Assert.True(button.gameObject.activeSelf);
 
-		PlayerOnLevel.Click(button);
+		Click(button);
 		EngineHost.Run(2f);
 		Assert.Null(GameController.instance.splitManager.CurrentSplit);
 		tk2dTiledSprite line = Line;
@@ -68,7 +69,7 @@ public class HintTests
 	{
 		PlayLevel(new Vector3(30f, 2f), new Vector3(36f, -4f));
 		EngineHost.Run(9f);
-		PlayerOnLevel.Click(GameController.instance.hintButton);
+		Click(GameController.instance.hintButton);
 		EngineHost.Run(1.5f);
 		Assert.Equal(new Vector2(33f, -1f), (Vector2)GameController.instance.cameraController.xform.position);
 		Assert.False(GameController.instance.critterTracker.enabled);

@@ -1,7 +1,8 @@
 using UnityEngine;
 using Xunit;
+using static Setup;
 
-// Beam turrets on the example's shared level (PowerTests.PlayLevel), their beams traced by the physics queries.
+// Beam turrets on the example's shared level, their beams traced by the physics queries.
 public class LaserTests
 {
 	static BeamTurret Turret(float x, float y, float aim)
@@ -18,20 +19,10 @@ public class LaserTests
 		return turret;
 	}
 
-	static void Drag(Vector2 from, Vector2 to)
-	{
-		Camera cam = GameController.instance.gameCamera;
-		Input.SetMouseButton(0, true);
-		for (int i = 0; i <= 10; i++) {
-			Input.SetMousePosition(cam.WorldToScreenPoint(Vector2.Lerp(from, to, i / 10f)));
-			EngineHost.Run(0.05f);
-		}
-	}
-
 	[Fact]
 	public void BeamReflectsOffMirrorIntoOutletThatPowersItsTarget()
 	{
-		PowerTests.PlayLevel();
+		Load();
 		Switchable turret = null;
 		LaserOutlet outlet = null;
 		Powered target = null;
@@ -65,7 +56,7 @@ public class LaserTests
 	[Fact]
 	public void CritterWalkingIntoTheBeamDies()
 	{
-		PowerTests.PlayLevel();
+		Load();
 		EngineHost.Build(() => Turret(-9f, 2f, 180f));
 		EngineHost.Run(6f);
 		Assert.Contains(ObjectRegistry.friendlyCritters, c => c.isDead);
@@ -76,7 +67,7 @@ public class LaserTests
 	[Fact]
 	public void BeamJumpsTheGapOfAHeldCut()
 	{
-		PowerTests.PlayLevel();
+		Load();
 		BeamTurret turret = null;
 		EngineHost.Build(() => {
 			turret = Turret(-6f, -1f, -60f);
@@ -84,9 +75,7 @@ public class LaserTests
 		});
 		EngineHost.Run(4f);
 		Drag(new Vector2(0.5f, 8f), new Vector2(0.5f, -8f));
-		Input.SetMouseButton(0, false);
-		EngineHost.Run(1f);
-		Drag(new Vector2(5f, -6f), new Vector2(5f, -5f));
+		Drag(new Vector2(5f, -6f), new Vector2(5f, -5f), -1);
 
 		SplitData split = GameController.instance.splitManager.CurrentSplit;
 		BeamTurret.BeamInstance first = turret.beamInstances[0];

@@ -1,21 +1,16 @@
 using UnityEngine;
-using UnityEngine.XR.iOS;
 using Xunit;
+using static Setup;
 
-// Level select and the AR level on the example's layouts (Layouts: the level table's planets and links, the bonus
-// and AR planets, the AR system prefab), loaded the ways the game loads them.
+// Level select on the example's layouts (Layouts: the level table's planets and links, the bonus and AR planets),
+// loaded the ways the game loads them (the AR level: ARTests).
 public class LevelSelectTests
 {
-	static LevelMarker Marker(string levelID)
-	{
-		return LevelSelectController.instance.GetMarkerByID(levelID);
-	}
-
 	// Ends in the statuses the title's load to the furthest level shows for the same profile (FlowTests).
 	[Fact]
 	public void ProgressionDrawsTheLinkAndUnlocksTheNextMarker()
 	{
-		CritterTests.Boot();
+		Boot();
 		GameModel.instance.CompleteLevel("F1");
 		GameModel.instance.CompleteLevel("F2");
 
@@ -44,7 +39,7 @@ public class LevelSelectTests
 	[Fact]
 	public void BonusPlanetIsRevealedOnceTheLastLevelIsDone()
 	{
-		CritterTests.Boot();
+		Boot();
 		LevelSelectController.LoadToFurthestLevel();
 		EngineHost.Run(2f);
 		Assert.False(Marker("B1").planet.gameObject.activeSelf);
@@ -60,49 +55,5 @@ public class LevelSelectTests
 		Assert.True(GameModel.instance.IsBonusPlanetRevealed(101));
 		Assert.Equal(LevelMarker.Status.Unlocked, Marker("B1").status);
 		Assert.Equal(LevelMarker.Status.Locked, Marker("B2").status);
-	}
-
-	// An ARKit pose/hit transform: ARKit's right-handed axes, the way UnityARMatrixOps reads them back.
-	static Matrix4x4 ARKitPose(Vector3 position, Vector3 forward, Vector3 up)
-	{
-		var m = Matrix4x4.identity;
-		m[0, 3] = position.x; m[1, 3] = position.y; m[2, 3] = -position.z;
-		m[0, 2] = -forward.x; m[1, 2] = -forward.y; m[2, 2] = forward.z;
-		m[0, 1] = up.x; m[1, 1] = up.y; m[2, 1] = -up.z;
-		return m;
-	}
-
-	[Fact]
-	public void ARBoxDropsAndSettlesOnTheDetectedFloor()
-	{
-		CritterTests.Boot();
-		UnityARSessionNativeInterface.HostReset();
-		GameModel.instance.ARMode = true;
-		GameController.PlayLevel(Globals.instance.GetLevelDataByID("A1"));
-		var session = UnityARSessionNativeInterface.GetARSessionNativeInterface();
-		// The phone looks 50 degrees down at a floor plane 0.8 m below it.
-		session.cameraPose = ARKitPose(Vector3.zero, new Vector3(0f, -0.766f, 0.643f), new Vector3(0f, 0.643f, 0.766f));
-		var floorPoint = new Vector3(0f, -0.8f, 0.67f);
-		session.hitResults.Add(new ARHitTestResult { type = ARHitTestResultType.ARHitTestResultTypeExistingPlaneUsingExtent, anchorIdentifier = "floor", distance = 1.0, worldTransform = ARKitPose(floorPoint, Vector3.forward, Vector3.up) });
-		EngineHost.Frame();
-		session.HostSetTracking(ARTrackingState.ARTrackingStateNormal, ARTrackingStateReason.ARTrackingStateReasonNone);
-		EngineHost.Run(7f);
-		ARController ar = GameController.instance.arController;
-		Assert.False(ar.targetFinder.IsMidairTarget);
-
-		// The player taps Play.
-		Input.SetMousePosition(Layouts.ScreenPosition(ar.playButton.GetComponent<tk2dUIItem>()));
-		Input.SetMouseButton(0, true);
-		EngineHost.Frame();
-		Input.SetMouseButton(0, false);
-		EngineHost.Run(0.4f);
-		Assert.True(ar.floordropBox.isDropping);
-		Assert.True(ar.scaleLink.arTarget.position.y > floorPoint.y + 0.01f);
-		EngineHost.Run(3f);
-
-		Assert.Empty(EngineHost.Errors);
-		Assert.True(ar.boxIsSettled);
-		Assert.False(ar.floordropBox.isDropping);
-		Assert.Equal(floorPoint.y, ar.scaleLink.arTarget.position.y, 2);
 	}
 }

@@ -1,47 +1,8 @@
-using System;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
+using static Setup;
 
-// Level pieces the moving-part, rope and water tests add to the example's shared level.
-static class Kit
-{
-	// The shared level, loaded as the game loads its first level; its critters wait for the start.
-	internal static void PlayLevel()
-	{
-		EngineHost.Reset();
-		TransitionCard.isRunning = false;
-		GameController.levelConfig = default(GameController.LevelConfig);
-		Application.persistentDataPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "parts-tests", Guid.NewGuid().ToString("N"));
-		GameModel.instance.Init();
-		GameModel.instance.ARMode = false;
-		Layouts.RegisterAll();
-		SceneManager.LoadScene(Globals.instance.FirstLevel.sceneName);
-		EngineHost.Frame();
-	}
-
-	// One of the level's critters, moved to (x, y).
-	internal static WalkyDude Critter(float x, float y)
-	{
-		WalkyDude dude = ObjectRegistry.friendlyCritters[0];
-		dude.body.position = new Vector2(x, y);
-		return dude;
-	}
-
-	// A rope from its anchor to another, or hanging; soft springs, as the stock constant is too stiff for a 0.02 s step.
-	internal static Rope Rope(Vector3 from, Transform to, int segments = 10)
-	{
-		var rope = Layouts.Make<Rope>("Rope");
-		rope.transform.position = from;
-		rope.oppositeAnchor = to;
-		rope.numSegments = segments;
-		rope.settings = ScriptableObject.CreateInstance<RopeSettings>();
-		rope.settings.springConstant = 100f;
-		rope.settings.springLength = 0.5f;
-		return rope;
-	}
-}
-
+// Moving platforms, a teeter-totter and a cablecar added to the example's shared level.
 public class MovingPartsTests
 {
 	// A platform driving a 4 x 0.5 slab (top at y) as its child.
@@ -57,14 +18,14 @@ public class MovingPartsTests
 	[Fact]
 	public void PlatformCarriesACritterAlongItsWaypoints()
 	{
-		Kit.PlayLevel();
+		Load();
 		EngineHost.Build(() => {
 			var platform = Lift(30f, -2f);
 			platform.waypoints.Add(Layouts.Empty("Top", null, new Vector3(36f, 1f)));
 			platform.tweenSettings = new SuperSimpleTweenSettings(2f, GoEaseType.Linear);
 			platform.delayBetweenWaypoints = 1f;
 		});
-		WalkyDude dude = Kit.Critter(30f, -1.6f);
+		WalkyDude dude = Critter(30f, -1.6f);
 		EngineHost.Run(2.5f);
 		Assert.InRange(dude.xform.position.x, 34f, 38f);
 		Assert.InRange(dude.xform.position.y, 1.3f, 1.5f);
@@ -82,7 +43,7 @@ public class MovingPartsTests
 	[Fact]
 	public void SwitchedWaypointMoverReversesStopsAtItsEndsAndTriggersItsWaypoint()
 	{
-		Kit.PlayLevel();
+		Load();
 		Switchable power = null;
 		WaypointMover mover = null;
 		PoweredRotation gate = null;
@@ -126,13 +87,13 @@ public class MovingPartsTests
 	[Fact]
 	public void TeeterTotterTiltsTowardItsRiderAndLevelsWhenItDies()
 	{
-		Kit.PlayLevel();
+		Load();
 		TeeterTotterPlatform teeter = null;
 		EngineHost.Build(() => {
 			teeter = Layouts.Make<TeeterTotterPlatform>("Teeter");
 			teeter.platform = Lift(30f, -2f);
 		});
-		WalkyDude dude = Kit.Critter(31.8f, -1.6f);
+		WalkyDude dude = Critter(31.8f, -1.6f);
 		EngineHost.Run(1.5f);
 		Transform slab = teeter.platform.target.xform;
 		Assert.InRange(teeter.rotation, -10f, -6f);
@@ -149,7 +110,7 @@ public class MovingPartsTests
 	[Fact]
 	public void CablecarTakesACritterAcrossToTheOtherStation()
 	{
-		Kit.PlayLevel();
+		Load();
 		Cablecar car = null;
 		EngineHost.Build(() => {
 			Layouts.Block("Left", new Rect(24f, -3f, 6f, 1f));
@@ -159,7 +120,7 @@ public class MovingPartsTests
 			layer.z = 0f;
 			layer.critterLayer.value = 1 << Layers.CRITTER_INT;
 			car = Layouts.Make<Cablecar>("Cablecar");
-			car.cable = Kit.Rope(new Vector3(30f, -1f), Layouts.Empty("End", null, new Vector3(36f, -1f)));
+			car.cable = SoftRope(new Vector3(30f, -1f), Layouts.Empty("End", null, new Vector3(36f, -1f)));
 			car.cable.gameObject.AddComponent<LineRenderer>().gameObject.AddComponent<SimpleRopeRenderer>();
 			car.startArea = Layouts.Area<CablecarStationArea>("Station", new Rect(29f, -2f, 1f, 1.5f));
 			car.endArea = Layouts.Area<CablecarStationArea>("Station", new Rect(34f, -2f, 2f, 1.5f));
@@ -171,7 +132,7 @@ public class MovingPartsTests
 			car.basket = car.basketSprite.gameObject;
 			car.basketCritterAnchor = Layouts.Empty("Seat", car.basket.transform);
 		});
-		WalkyDude dude = Kit.Critter(27f, -1.6f);
+		WalkyDude dude = Critter(27f, -1.6f);
 		EngineHost.Run(9f);
 		Assert.True(dude.xform.position.x > 36f);
 		Assert.True(dude.isOnGround);

@@ -1,36 +1,10 @@
-using System;
-using System.IO;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
+using static Setup;
 
 // The pause screen over the example's shared level: what FlowTests' restart/exit path leaves out.
 public class PauseTests
 {
-	static void PlayFirstLevel()
-	{
-		EngineHost.Reset();
-		TransitionCard.isRunning = false;
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "pause-tests", Guid.NewGuid().ToString("N"));
-		GameModel.instance.Init();
-		GameModel.instance.ARMode = false;
-		Layouts.RegisterAll();
-		SceneManager.LoadScene(Scenes.TITLE);
-		EngineHost.Run(1f);
-		Click("Start", 6f);
-		Click(Globals.instance.FirstLevel.levelID, 8f);
-	}
-
-	static void Click(string name, float thenRun)
-	{
-		tk2dUIItem item = Array.Find(UnityEngine.Object.FindObjectsOfType<tk2dUIItem>(), i => i.name == name);
-		Input.SetMousePosition(Layouts.ScreenPosition(item));
-		Input.SetMouseButton(0, true);
-		EngineHost.Frame();
-		Input.SetMouseButton(0, false);
-		EngineHost.Run(thenRun);
-	}
-
 	static void Escape()
 	{
 		Input.SetKey(KeyCode.Escape, true);
@@ -42,7 +16,7 @@ public class PauseTests
 	[Fact]
 	public void ResumeRestoresTimeInputAndThePauseButton()
 	{
-		PlayFirstLevel();
+		Play("F1");
 		GameController game = GameController.instance;
 		WalkyDude critter = ObjectRegistry.friendlyCritters[0];
 		Click("Pause", 1f);
@@ -67,7 +41,7 @@ public class PauseTests
 	[Fact]
 	public void EscapeReopensAndClosesTheSameScreen()
 	{
-		PlayFirstLevel();
+		Play("F1");
 		Escape();
 		PauseScreen screen = UnityEngine.Object.FindObjectOfType<PauseScreen>();
 		Escape();
@@ -85,7 +59,7 @@ public class PauseTests
 	[Fact]
 	public void ControlsToggleMovesTheHandleToTheOtherSide()
 	{
-		PlayFirstLevel();
+		Play("F1");
 		try {
 			Click("Pause", 1f);
 			UnityEngine.Object.FindObjectOfType<PauseScreen>().ShowHiddenStuff();
@@ -95,12 +69,7 @@ public class PauseTests
 			Assert.True(Globals.instance.slideOtherSide);
 			Click("Resume", 1f);
 
-			Camera cam = GameController.instance.gameCamera;
-			for (int i = 0; i <= 11; i++) {
-				Input.SetMousePosition(cam.WorldToScreenPoint(Vector2.Lerp(new Vector2(0.5f, 3f), new Vector2(0.5f, -8f), i / 10f)));
-				Input.SetMouseButton(0, i <= 10);
-				EngineHost.Run(0.05f);
-			}
+			Drag(new Vector2(0.5f, 3f), new Vector2(0.5f, -8f), 0.05f);
 			EngineHost.Run(1f);
 			SplitData split = GameController.instance.splitManager.CurrentSplit;
 			Assert.True(split.start.y < split.end.y);

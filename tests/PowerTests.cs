@@ -1,21 +1,10 @@
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Xunit;
+using static Setup;
 
 // Power on the example's shared level: its critters walk right along the ledge (top y = -3) from x = -13.
 public class PowerTests
 {
-	internal static void PlayLevel()
-	{
-		EngineHost.Reset();
-		ObjectRegistry.Cleanup();
-		TransitionCard.isRunning = false;
-		GameController.levelConfig = default(GameController.LevelConfig);
-		Layouts.RegisterAll();
-		SceneManager.LoadScene(Scenes.LEVELSIMPLEINTRO);
-		EngineHost.Frame();
-	}
-
 	static void Wire(Component source, Component receiver)
 	{
 		var rope = Layouts.Make<Rope>("Wire");
@@ -39,7 +28,7 @@ public class PowerTests
 	[Fact]
 	public void CritterOnFloorSwitchOpensDoorThroughWire()
 	{
-		PlayLevel();
+		Load();
 		Powered power = null;
 		SplittableMesh piece = null;
 		EngineHost.Build(() => {
@@ -69,7 +58,7 @@ public class PowerTests
 	[Fact]
 	public void CuttingPowerToAWirelessLinkFreesTheCapsuleCritter()
 	{
-		PlayLevel();
+		Load();
 		Switchable generator = null;
 		PowerWirelessConnection far = null;
 		WalkyDude dude = null;

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -6,13 +5,6 @@ using Xunit;
 
 public class ProfileTests
 {
-	static void FreshProfile()
-	{
-		EngineHost.Reset();
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "profile-tests", Guid.NewGuid().ToString("N"));
-		GameModel.instance.Init();
-	}
-
 	static void WriteProfile(string json)
 	{
 		Directory.CreateDirectory(Application.persistentDataPath);
@@ -22,7 +14,7 @@ public class ProfileTests
 	[Fact]
 	public void CompletedLevelIsLoadedBackFromTheProfileFile()
 	{
-		FreshProfile();
+		Setup.Boot();
 		LevelData first = Globals.instance.FirstLevel;
 		new GameModel().CompleteLevel(first.levelID);
 
@@ -34,7 +26,7 @@ public class ProfileTests
 	[Fact]
 	public void SettingsFlagsSurviveReload()
 	{
-		FreshProfile();
+		Setup.Boot();
 		GameModel model = new GameModel();
 		model.MuteMusic = true;
 		model.EnableHaptics = false;
@@ -49,7 +41,7 @@ public class ProfileTests
 	[Fact]
 	public void FarthestUnlockedLevelNeverLandsOnABonusLevel()
 	{
-		FreshProfile();
+		Setup.Boot();
 		GameModel model = new GameModel();
 		LevelData first = Globals.instance.levelData[0];
 		Assert.Equal(first.levelID, model.FarthestUnlockedLevel());
@@ -75,7 +67,7 @@ public class ProfileTests
 	[Fact]
 	public void BonusPlanetsStayLockedUntilTheLastLevelIsWonAndTheyAreRevealed()
 	{
-		FreshProfile();
+		Setup.Boot();
 		LevelSelectBonusController bonus = new GameObject().AddComponent<LevelSelectBonusController>();
 		Assert.False(bonus.NeedsUnlock);
 
@@ -95,7 +87,7 @@ public class ProfileTests
 	[Fact]
 	public void UnlockAllLevelsCheatIsSaved()
 	{
-		FreshProfile();
+		Setup.Boot();
 		CheatPlanet._UnlockAllLevels(true);
 
 		GameModel reloaded = new GameModel();
@@ -107,7 +99,7 @@ public class ProfileTests
 	[Fact]
 	public void MigrationGrantsTheLostLevelAndTheFinalBonusMoon()
 	{
-		FreshProfile();
+		Setup.Boot();
 		WriteProfile("{\"completed_levels\":{\"qu\":1,\"Cg\":1},\"revealed_planets\":{}}");
 
 		GameModel model = new GameModel();
@@ -118,7 +110,7 @@ public class ProfileTests
 	[Fact]
 	public void RevealIsSavedWhenTheStoredRevealListWasNotAnObject()
 	{
-		FreshProfile();
+		Setup.Boot();
 		WriteProfile("{\"revealed_planets\":5}");
 
 		new GameModel().MarkBonusPlanetRevealed(101);
@@ -128,7 +120,7 @@ public class ProfileTests
 	[Fact]
 	public void SignInMergesCloudProgressAndSavesBackToTheCloud()
 	{
-		FreshProfile();
+		Setup.Boot();
 		string first = Globals.instance.FirstLevel.levelID;
 		GameModel.instance.CompleteLevel(first);
 		NativeServices.cloudSave = System.Text.Encoding.UTF8.GetBytes("{\"completed_levels\":{\"W1\":1},\"hwc\":true}");

@@ -1,12 +1,13 @@
 using UnityEngine;
 using Xunit;
+using static Setup;
 
 // Ropes hung in the example's shared level and cut the way the player cuts.
 public class RopeTests
 {
 	static Rope Hang(float x, float y, int segments = 10)
 	{
-		Rope rope = Kit.Rope(new Vector3(x, y), null, segments);
+		Rope rope = SoftRope(new Vector3(x, y), null, segments);
 		rope.cuttable = true;
 		rope.gameObject.AddComponent<MeshFilter>();
 		rope.gameObject.AddComponent<AdvancedRopeRenderer>();
@@ -31,30 +32,16 @@ public class RopeTests
 		return sticky;
 	}
 
-	// A swipe from a to b, released and then one more frame.
-	static void Swipe(Vector2 a, Vector2 b)
-	{
-		Camera cam = GameController.instance.gameCamera;
-		Input.SetMousePosition(cam.WorldToScreenPoint(a));
-		Input.SetMouseButton(0, true);
-		for (int i = 0; i <= 10; i++) {
-			Input.SetMousePosition(cam.WorldToScreenPoint(Vector2.Lerp(a, b, i / 10f)));
-			EngineHost.Run(0.05f);
-		}
-		Input.SetMouseButton(0, false);
-		EngineHost.Frame();
-	}
-
 	[Fact]
 	public void SwipeThroughARopeCutsItInTwo()
 	{
-		Kit.PlayLevel();
+		Load();
 		Rope rope = null;
 		EngineHost.Build(() => rope = Hang(10f, 4f));
 		EngineHost.Run(3f);
 		Assert.InRange(rope.EndPoint.y, -1f, -0.5f);
 
-		Swipe(new Vector2(6f, 2f), new Vector2(14f, 2f));
+		Drag(new Vector2(6f, 2f), new Vector2(14f, 2f), Tick);
 		Assert.Equal(2, ObjectRegistry.ropes.Count);
 		Rope piece = ObjectRegistry.ropes.Find(r => r != rope);
 		Assert.Equal(2f, rope.EndPoint.y, 1);
@@ -71,10 +58,10 @@ public class RopeTests
 	[Fact]
 	public void StickyRopeCatchesACritterReelsItInAndChompsIt()
 	{
-		Kit.PlayLevel();
+		Load();
 		StickyRope sticky = null;
 		EngineHost.Build(() => sticky = Dangler());
-		WalkyDude dude = Kit.Critter(29f, -1.6f);
+		WalkyDude dude = Critter(29f, -1.6f);
 		EngineHost.Run(3.6f);
 		Assert.Same(dude.RopeStuckState, dude.currentState);
 		Assert.Same(dude, Assert.Single(sticky.capturedCritters).dude);
@@ -90,17 +77,17 @@ public class RopeTests
 	[Fact]
 	public void CuttingAStickyRopeFreesItsCritter()
 	{
-		Kit.PlayLevel();
+		Load();
 		StickyRope sticky = null;
 		EngineHost.Build(() => {
 			sticky = Dangler();
 			sticky.retractOnCapture = false;
 		});
-		WalkyDude dude = Kit.Critter(29f, -1.6f);
+		WalkyDude dude = Critter(29f, -1.6f);
 		EngineHost.Run(3.6f);
 		Assert.Same(dude.RopeStuckState, dude.currentState);
 
-		Swipe(new Vector2(-5f, 0.5f), new Vector2(5f, 0.5f));
+		Drag(new Vector2(-5f, 0.5f), new Vector2(5f, 0.5f), Tick);
 		EngineHost.Run(2f);
 		Assert.Same(dude.walkState, dude.currentState);
 		Assert.Empty(sticky.capturedCritters);

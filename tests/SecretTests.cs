@@ -5,6 +5,7 @@ using System.IO;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
+using static Setup;
 
 // Hidden pictures, the artifact ending and achievements, in the shared level.
 public class SecretTests
@@ -25,7 +26,7 @@ public class SecretTests
 	[Fact]
 	public void CutAndSlideTheSecretPiecesTogetherRevealsThePicture()
 	{
-		PlayerOnLevel.Load();
+		Load();
 		GameObject picture = null;
 		SecretObjectPiece left = null, right = null;
 		EngineHost.Build(() => {
@@ -46,8 +47,8 @@ public class SecretTests
 		Assert.False(picture.activeSelf);
 		Assert.InRange(right.HintValue, 0.01f, 0.99f);
 
-		PlayerOnLevel.Drag(new Vector2(0.5f, 7f), new Vector2(0.5f, -8f));
-		PlayerOnLevel.Drag(new Vector2(5f, -6f), new Vector2(5f, -4f));
+		Drag(new Vector2(0.5f, 7f), new Vector2(0.5f, -8f));
+		Drag(new Vector2(5f, -6f), new Vector2(5f, -4f));
 		Assert.True(picture.activeSelf);
 		Assert.False(left.smesh.IsVisible);
 		Assert.False(right.smesh.IsVisible);
@@ -95,7 +96,7 @@ public class SecretTests
 	[Fact]
 	public void AligningTheArtifactFreesItsCritterAndWinsTheLevel()
 	{
-		PlayerOnLevel.Load();
+		Load();
 		ArtifactController artifact = null;
 		EngineHost.Build(() => {
 			var snap = Layouts.Make<AutoSnapLineManager>("SnapManager");
@@ -120,7 +121,7 @@ public class SecretTests
 			artifact.topLeftChunk = Chunk("TopLeft", new Vector3(-2f, 2f));
 			artifact.topRightChunk = Chunk("TopRight", new Vector3(2f, 2f));
 			artifact.bottomChunk = Chunk("Bottom", new Vector3(0f, -2f));
-			WalkyDude dude = artifact.critter = PlayerOnLevel.Critter(new Vector3(0.5f, 3f));
+			WalkyDude dude = artifact.critter = NewCritter(new Vector3(0.5f, 3f));
 			dude.brent.skeletonData.AddAnimation("idle_sit", 0.5f).AddAnimation("blink", 0.2f);
 			dude.blink = dude.gameObject.AddComponent<CritterBlink>();
 			dude.blink.spineAnim = dude.brent;
@@ -128,8 +129,8 @@ public class SecretTests
 		EngineHost.Run(4f);
 		Assert.False(artifact.critter.gameObject.activeSelf);
 
-		PlayerOnLevel.Drag(new Vector2(0.5f, 7f), new Vector2(0.5f, -8f));
-		PlayerOnLevel.Drag(new Vector2(5f, -6f), new Vector2(5f, -4f));
+		Drag(new Vector2(0.5f, 7f), new Vector2(0.5f, -8f));
+		Drag(new Vector2(5f, -6f), new Vector2(5f, -4f));
 		Assert.True(artifact.topLeftWire.poweredByDefault);
 		Assert.True(artifact.originalObject.gameObject.activeSelf);
 		Assert.False(GameController.instance.inputSystem.inputEnabled);
@@ -150,7 +151,7 @@ public class SecretTests
 	[Fact]
 	public void PlanetAchievementsReportOnlyForTheirPlanets()
 	{
-		PlayerOnLevel.Load();
+		Load();
 		TextWriter console = Console.Out;
 		foreach (PlanetData planet in Globals.instance.planetData) {
 			var log = new StringWriter();

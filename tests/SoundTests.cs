@@ -1,23 +1,12 @@
 using System;
-using System.IO;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
+using static Setup;
 
 // Music and sound effects through SceneAudio, TatMusic and the Tat sound pool on the example's level.
 public class SoundTests
 {
-	static void Load(string scene)
-	{
-		EngineHost.Reset();
-		TransitionCard.isRunning = false;
-		Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "sound-tests", Guid.NewGuid().ToString("N"));
-		GameModel.instance.Init();
-		Layouts.RegisterAll();
-		SceneManager.LoadScene(scene);
-		EngineHost.Frame();
-	}
-
 	static AudioSource Playing(AudioClip clip)
 	{
 		return Array.Find(UnityEngine.Object.FindObjectsOfType<AudioSource>(), s => s.clip == clip && s.isPlaying);
@@ -32,7 +21,7 @@ public class SoundTests
 	[Fact]
 	public void LevelMusicStartsAndWalkingCrittersStepAudibly()
 	{
-		Load(Scenes.LEVELSIMPLEINTRO);
+		Load();
 		var step = ScriptableObject.CreateInstance<TatSound>();
 		step.clips = new[] { new AudioClip { length = 0.2f } };
 		ObjectRegistry.friendlyCritters[0].soundConfig.footstep = step;
@@ -55,7 +44,7 @@ public class SoundTests
 	[Fact]
 	public void RestartFadesOnlyTheEffectsAndTheMusicPlaysOn()
 	{
-		Load(Scenes.LEVELSIMPLEINTRO);
+		Load();
 		EngineHost.Run(2f);
 		AudioClip track = Music().clip;
 		ObjectRegistry.friendlyCritters[0].Die(WalkyDude.DeathType.DeathArea);
@@ -97,7 +86,7 @@ public class SoundTests
 	[Fact]
 	public void MovingPlatformLoopsWhileItMovesAndStopsWhenItHalts()
 	{
-		Load(Scenes.LEVELSIMPLEINTRO);
+		Load();
 		var sounds = ScriptableObject.CreateInstance<MovingPlatformAudioLibrary>();
 		sounds.startSFX = Sound();
 		sounds.loopSFX = Sound(true);
@@ -131,7 +120,7 @@ public class SoundTests
 	[Fact]
 	public void ShipEngineFollowsTheShipsSpeedOnTakeoff()
 	{
-		Load(Scenes.LEVELSIMPLEINTRO);
+		Load();
 		TatSound engine = Sound(true);
 		AudioLibrary.instance.saucerEngineBypassFade = engine;
 		EngineHost.Run(3f);

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Xunit;
+using static Setup;
 
 // Cutting, shifting and undoing, through SplitManager with its Splitter, Cutter, SplitAnimator,
 // ShiftInputManager and InputSystem as the example's levels join them (Layouts.World); input goes through Input.Set*.
@@ -13,28 +14,12 @@ public class SplitTests
 	// A 4x2 block centred on the origin, seen by the level camera 15 units in front of it.
 	void BuildLevel()
 	{
-		CritterTests.Boot();
+		Boot();
 		EngineHost.Build(() => {
 			splitManager = Layouts.World().splitManager;
 			block = Layouts.Block("Block", new Rect(-2f, -1f, 4f, 2f));
 			blockCollider = block.GetComponent<PolygonCollider2D>();
 		});
-		EngineHost.Frame();
-	}
-
-	// Presses the mouse at from, drags it to to over a few frames and lets go there.
-	internal static void Drag(Vector2 from, Vector2 to, bool release = true)
-	{
-		Camera cam = GameController.instance.gameCamera;
-		Input.SetMousePosition(cam.WorldToScreenPoint(from));
-		Input.SetMouseButton(0, true);
-		EngineHost.Frame();
-		for (int i = 1; i <= 10; i++) {
-			Input.SetMousePosition(cam.WorldToScreenPoint(Vector2.Lerp(from, to, i / 10f)));
-			EngineHost.Frame();
-		}
-		if (!release) return;
-		Input.SetMouseButton(0, false);
 		EngineHost.Frame();
 	}
 
@@ -89,7 +74,7 @@ public class SplitTests
 	public void SwipeAcrossMeshCutsItIntoTwoSidesThatMoveApart()
 	{
 		BuildLevel();
-		Drag(new Vector2(0.5f, 3), new Vector2(0.5f, -3));
+		Drag(new Vector2(0.5f, 3), new Vector2(0.5f, -3), Tick, Tick);
 		EngineHost.Run(0.5f);
 
 		Assert.Equal(1, splitManager.NumSplits);
@@ -115,14 +100,14 @@ public class SplitTests
 	public void DragShiftsSplitAndTapUndoRestoresMesh()
 	{
 		BuildLevel();
-		Drag(new Vector2(0.5f, 3), new Vector2(0.5f, -3));
+		Drag(new Vector2(0.5f, 3), new Vector2(0.5f, -3), Tick, Tick);
 		EngineHost.Run(0.5f);
 		SplitData split = splitManager.CurrentSplit;
 		SplitMesh right = Piece(split, true), left = Piece(split, false);
 		float gapBefore = right.xform.position.y - left.xform.position.y;
 
 		// Dragging on the right side along the line slides the halves against each other.
-		Drag(new Vector2(1.5f, -1f), new Vector2(1.5f, 1f), false);
+		Drag(new Vector2(1.5f, -1f), new Vector2(1.5f, 1f), -1, Tick);
 		EngineHost.Run(0.2f);
 		Assert.True(split.IsUsed);
 		Assert.True(split.ShiftDistance > 1f);
@@ -203,11 +188,11 @@ public class SplitTests
 		EngineHost.Run(0.5f);
 
 		// Shifting uses (and locks) the split; at the limit a new swipe then cuts nothing.
-		Drag(new Vector2(1.5f, -1f), new Vector2(1.5f, 1f));
+		Drag(new Vector2(1.5f, -1f), new Vector2(1.5f, 1f), Tick, Tick);
 		EngineHost.Run(1.5f);
 		Assert.True(split.IsUsed && split.locked);
 		Assert.False(splitManager.CanSplit);
-		Drag(new Vector2(1, 3), new Vector2(1, -3));
+		Drag(new Vector2(1, 3), new Vector2(1, -3), Tick, Tick);
 		EngineHost.Run(0.5f);
 		Assert.Equal(1, splitManager.NumSplits);
 		Assert.Equal(-1f, splitManager.CurrentSplit.start.x, 2);
@@ -218,7 +203,7 @@ public class SplitTests
 	public void SwipeMissingEveryMeshCutsNothing()
 	{
 		BuildLevel();
-		Drag(new Vector2(5, 3), new Vector2(5, -3));
+		Drag(new Vector2(5, 3), new Vector2(5, -3), Tick, Tick);
 		EngineHost.Run(0.5f);
 
 		SplitData split = splitManager.CurrentSplit;

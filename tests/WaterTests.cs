@@ -1,5 +1,6 @@
 using UnityEngine;
 using Xunit;
+using static Setup;
 
 // Water and force areas in the example's shared level, with one of its critters walking into them.
 public class WaterTests
@@ -28,10 +29,10 @@ public class WaterTests
 	[Fact]
 	public void CritterJumpsIntoWaterSwimsAcrossAndClimbsOut()
 	{
-		Kit.PlayLevel();
+		Load();
 		WaterArea water = null;
 		EngineHost.Build(() => water = Pool());
-		WalkyDude dude = Kit.Critter(27f, -1.6f);
+		WalkyDude dude = Critter(27f, -1.6f);
 		dude.config.gapHopForce = new Vector2(1.5f, 3f);
 		EngineHost.Run(7f);
 		Assert.True(dude.isInWater);
@@ -52,7 +53,7 @@ public class WaterTests
 	[Fact]
 	public void ForceAreaLaunchesACritterAndTurnsIt()
 	{
-		Kit.PlayLevel();
+		Load();
 		EngineHost.Build(() => {
 			Layouts.Block("Floor", new Rect(24f, -3f, 16f, 1f));
 			var pad = Layouts.Area<ForceArea>("Pad", new Rect(30f, -2f, 1f, 1f));
@@ -63,7 +64,7 @@ public class WaterTests
 			pad.forceCritterDirection = true;
 			pad.critterDirection = WalkyDude.Direction.Left;
 		});
-		WalkyDude dude = Kit.Critter(28f, -1.6f);
+		WalkyDude dude = Critter(28f, -1.6f);
 		float top = float.MinValue;
 		for (int i = 0; i < 360; i++) {
 			EngineHost.Frame();
@@ -80,7 +81,7 @@ public class WaterTests
 	[Fact]
 	public void CritterDroppedIntoParticleWaterSwims()
 	{
-		Kit.PlayLevel();
+		Load();
 		EngineHost.Build(() => {
 			Basin();
 			var query = GameController.instance.colliderQuerySystem = Layouts.Make<ColliderQuerySystem>("Query");
@@ -98,7 +99,7 @@ public class WaterTests
 				go.AddComponent<TestWaterParticle>().spr = go.AddComponent<tk2dSprite>();
 			});
 		});
-		WalkyDude dude = Kit.Critter(31f, -1f);
+		WalkyDude dude = Critter(31f, -1f);
 		EngineHost.Run(4f);
 		Assert.Equal(8 * 5, UnityEngine.Object.FindObjectsOfType<TestWaterParticle>().Length);
 		Assert.True(dude.isInWater);
@@ -112,11 +113,11 @@ public class WaterTests
 	[Fact]
 	public void WindBlowsAHangingRopeAgainstTheMotion()
 	{
-		Kit.PlayLevel();
+		Load();
 		Rope rope = null;
 		WindManager wind = null;
 		EngineHost.Build(() => {
-			rope = Kit.Rope(new Vector3(10f, 4f), null);
+			rope = SoftRope(new Vector3(10f, 4f), null);
 			wind = Layouts.Make<WindManager>("Wind");
 		});
 		EngineHost.Run(1f);
