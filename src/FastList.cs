@@ -2,8 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-// A list of references with its backing array and length open for hot loops.
-public class FastList<T> : IList<T> where T : class {
+// A list with its backing array and length open for hot loops.
+public class FastList<T> : IList<T> {
 	public T[] array;
 	public int length;
 
@@ -58,7 +58,7 @@ public class FastList<T> : IList<T> where T : class {
 	public void RemoveAt (int index) {
 		length--;
 		Array.Copy(array, index + 1, array, index, length - index);
-		array[length] = null;
+		array[length] = default(T);
 	}
 
 	public T Pop () {
