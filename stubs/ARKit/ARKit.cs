@@ -1,4 +1,4 @@
-// Stand-in for the ARKit plug-in (UnityEngine.XR.iOS, off-device): a session that runs and pauses, with tracking, anchors, hit results and frames given by the host.
+// Stand-in for the ARKit plug-in (UnityEngine.XR.iOS, off-device): a session that runs and pauses, with tracking, hit results and interruptions given by the host.
 using System;
 using System.Collections.Generic;
 
@@ -57,8 +57,6 @@ namespace UnityEngine.XR.iOS
 		public static event Action<ARPlaneAnchor> ARAnchorAddedEvent, ARAnchorUpdatedEvent;
 
 		public bool running;
-		public ARKitWorldTrackingSessionConfiguration config;
-		public UnityARSessionRunOption lastRunOptions;
 		public UnityARCamera camera;
 		public Matrix4x4 cameraPose = Matrix4x4.identity, cameraProjection = Matrix4x4.identity;
 		public readonly List<ARHitTestResult> hitResults = new List<ARHitTestResult>();
@@ -82,8 +80,6 @@ namespace UnityEngine.XR.iOS
 
 		public void RunWithConfigAndOptions(ARKitWorldTrackingSessionConfiguration config, UnityARSessionRunOption options)
 		{
-			this.config = config;
-			lastRunOptions = options;
 			running = true;
 		}
 
@@ -102,20 +98,6 @@ namespace UnityEngine.XR.iOS
 			camera.trackingReason = reason;
 			ARSessionTrackingChangedEvent?.Invoke(camera);
 		}
-
-		public void HostFrame(float ambientIntensity)
-		{
-			camera.lightEstimation.ambientIntensity = ambientIntensity;
-			ARFrameUpdatedEvent?.Invoke(camera);
-		}
-
-		public void HostAnchor(ARPlaneAnchor anchor, bool added)
-		{
-			if (added) ARAnchorAddedEvent?.Invoke(anchor);
-			else ARAnchorUpdatedEvent?.Invoke(anchor);
-		}
-
-		public void HostFail(string error) { ARSessionFailedEvent?.Invoke(error); }
 
 		public void HostInterrupt(bool interrupted)
 		{

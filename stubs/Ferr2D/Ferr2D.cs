@@ -9,12 +9,9 @@ public interface Ferr2D_IPath
 
 public class Ferr2DT_PathTerrain : MonoBehaviour
 {
-	public Color _vertexColor = Color.white;
-	public int buildCount;
+	public Color vertexColor { get; set; } = Color.white;
 
-	public Color vertexColor { get { return _vertexColor; } set { _vertexColor = value; } }
-
-	public void Build(bool aFullRebuild) { buildCount++; }
+	public void Build(bool aFullRebuild) { }
 }
 
 public class Ferr2D_Path : MonoBehaviour

@@ -61,8 +61,7 @@ public static class Go
 				t.Tick(fixedStep ? Time.fixedDeltaTime : unscaled ? Time.unscaledDeltaTime : Time.deltaTime);
 			} catch (Exception e) {
 				t.destroy();
-				EngineHost.Errors.Add(e);
-				Console.WriteLine(e);
+				EngineHost.Report(e);
 			}
 		}
 		if (late) lateTicks++;

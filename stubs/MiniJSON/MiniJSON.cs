@@ -62,7 +62,6 @@ namespace MiniJSON
 		{
 			switch (Get(key)) {
 				case bool b: return b;
-				case string s: return bool.TryParse(s, out bool r) ? r : defaultValue;
 				case IConvertible n: return n.ToDouble(CultureInfo.InvariantCulture) != 0;
 				default: return defaultValue;
 			}

@@ -1,4 +1,4 @@
-// Stand-in for the device, store and sign-in services behind the game's platform wrappers: a desktop with this machine's cores and memory, a 1920x1080 display and window, a mouse cursor, no haptics engine, no screen recorder, nobody signed in, an empty cloud save slot, a review prompt that is only counted.
+// Stand-in for the device, store and sign-in services behind the game's platform wrappers: a desktop with this machine's cores and memory, a 1920x1080 display and window, a mouse cursor, no haptics engine, no screen recorder, nobody signed in, an empty cloud save slot, a review prompt that does nothing.
 using System;
 using UnityEngine;
 
@@ -19,12 +19,11 @@ public static class NativeServices
 	public static bool signedIn = false;
 	public static byte[] cloudSave;
 	public static Texture2D cloudSaveCover;
-	public static int reviewRequests;
 
 	public static void SetWindow(int width, int height, bool full) { windowWidth = width; windowHeight = height; fullscreen = full; }
 	public static void StartRecording() { }
 	public static void StopRecording(bool keep) { }
 	public static void PreviewRecording() { }
 	public static void SignIn(Action<bool> done) { done(signedIn); }
-	public static void RequestReview() { reviewRequests++; }
+	public static void RequestReview() { }
 }

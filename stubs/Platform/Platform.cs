@@ -10,11 +10,8 @@ namespace TapticPlugin
 
 	public static class TapticManager
 	{
-		public static ImpactFeedback? lastImpact;
-		public static NotificationFeedback? lastNotification;
-
-		public static void Impact(ImpactFeedback feedback) { lastImpact = feedback; }
-		public static void Notification(NotificationFeedback feedback) { lastNotification = feedback; }
+		public static void Impact(ImpactFeedback feedback) { }
+		public static void Notification(NotificationFeedback feedback) { }
 	}
 }
 
@@ -30,21 +27,16 @@ public class GoogleUniversalAnalytics
 public static class Analytics
 {
 	public static GoogleUniversalAnalytics gua = new GoogleUniversalAnalytics();
-	public static string currentScreen;
-
 	public static void changeScreen(string screenName)
 	{
-		currentScreen = screenName;
-		if (gua != null) gua.hits.Add("screen|" + screenName);
+		gua.hits.Add("screen|" + screenName);
 	}
 }
 
 public class TwitchIRC : MonoBehaviour
 {
 	public event Action<string, string> OnReceiveMessage;
-	public readonly List<string> sentCommands = new List<string>();
-
-	public void SendCommand(string command) { sentCommands.Add(command); }
+	public void SendCommand(string command) { }
 
 	public void HostReceive(string name, string message) { OnReceiveMessage?.Invoke(name, message); }
 }

@@ -67,7 +67,6 @@ namespace Spine
 	{
 		public string Name { get; private set; }
 		public float Rotation { get; set; }
-		public float X { get; set; }
 		public float Y { get; set; }
 		public Bone(string name) { Name = name; }
 	}

@@ -17,16 +17,11 @@ namespace UnityEngine
         public float pitch { get; set; } = 1f;
         public float panStereo { get; set; }
         public bool loop { get; set; }
-        public bool mute { get; set; }
-        public AudioClip lastOneShot { get; private set; }
 
         public bool isPlaying => playing && (loop || clip == null || Time.rt - startedAt + time < clip.length);
 
         public void Play() { playing = true; startedAt = Time.rt; }
         public void Stop() { playing = false; time = 0; }
-        public void Pause() => playing = false;
-        public void UnPause() => playing = true;
-        public void PlayOneShot(AudioClip clip, float volumeScale = 1f) => lastOneShot = clip;
     }
 
     public sealed class AudioListener : Behaviour { }

@@ -18,7 +18,6 @@ namespace UnityEngine
         public float depth { get; set; }
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; }
-        public RenderTexture targetTexture { get; set; }
         public Matrix4x4 projectionMatrix { get; set; }
         public TransparencySortMode transparencySortMode { get; set; }
         public Vector3 transparencySortAxis { get; set; }

@@ -44,9 +44,7 @@ namespace UnityEngine
     public class AsyncOperation : YieldInstruction
     {
         internal volatile bool done;
-        internal float _progress;
         public bool isDone => done;
-        public float progress => done ? 1f : _progress;
         public bool allowSceneActivation { get; set; } = true;
     }
 

@@ -250,7 +250,7 @@ namespace UnityEngine
             for (int n = loads.Count; n > 0; n--)
             {
                 var l = loads[0];
-                if (l.op != null && !l.op.allowSceneActivation) { l.op._progress = 0.9f; break; }
+                if (l.op != null && !l.op.allowSceneActivation) break;
                 loads.RemoveAt(0);
                 LoadNow(l.index, l.mode);
                 if (l.op != null) l.op.done = true;

@@ -31,7 +31,6 @@ namespace UnityEngine
         public string tag { get; set; } = "Untagged";
         public bool activeSelf => _active;
         public bool activeInHierarchy => _active && (_transform._parent == null || _transform._parent.go.activeInHierarchy);
-        public bool CompareTag(string tag) => this.tag == tag;
 
         public void SetActive(bool value)
         {
@@ -116,14 +115,6 @@ namespace UnityEngine
             Collect(results, includeInactive);
         }
 
-        public T GetComponentInParent<T>()
-        {
-            for (var t = _transform; t != null; t = t._parent)
-                if (t.go.activeInHierarchy)
-                    foreach (var c in t.go.components) if (c is T r) return r;
-            return default;
-        }
-
         void Collect<T>(List<T> l, bool includeInactive)
         {
             if (!includeInactive && !activeInHierarchy) return;
@@ -157,6 +148,12 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
         public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => go.GetComponentsInChildren(includeInactive, results);
-        public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
+
+        // The first T on this object or a parent, active or not (the body a collider belongs to).
+        internal T InParents<T>() where T : Component
+        {
+            for (var t = transform; t != null; t = t._parent) { var c = t.GetComponent<T>(); if (c != null) return c; }
+            return null;
+        }
     }
 }

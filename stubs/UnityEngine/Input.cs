@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: legacy Input (state set by the host; Down/Up edges last one frame).
+// Stand-in for the Unity engine: legacy Input (state set by the host; Down edges last one frame).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -9,7 +9,6 @@ namespace UnityEngine
     {
         public int fingerId { get; set; }
         public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
         public TouchPhase phase { get; set; }
         public float pressure { get; set; }
         public float maximumPossiblePressure { get; set; }
@@ -39,10 +38,8 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) => keys.Contains(key);
         public static bool GetKeyDown(KeyCode key) => keys.Contains(key) && !lastKeys.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => !keys.Contains(key) && lastKeys.Contains(key);
         public static bool GetMouseButton(int button) => buttons[button];
         public static bool GetMouseButtonDown(int button) => buttons[button] && !lastButtons[button];
-        public static bool GetMouseButtonUp(int button) => !buttons[button] && lastButtons[button];
 
         public static void SetMousePosition(Vector3 position) => mousePosition = position;
         public static void SetMouseButton(int button, bool down) => buttons[button] = down;

@@ -46,25 +46,15 @@ namespace UnityEngine
         sealed class LocalUser : ILocalUser
         {
             public bool authenticated => false;
-            public string userName => "";
-            public string id => "";
-            public void Authenticate(Action<bool> callback) => callback?.Invoke(false);
         }
     }
 }
 
 namespace UnityEngine.SocialPlatforms
 {
-    public interface IUserProfile
-    {
-        string userName { get; }
-        string id { get; }
-    }
-
-    public interface ILocalUser : IUserProfile
+    public interface ILocalUser
     {
         bool authenticated { get; }
-        void Authenticate(Action<bool> callback);
     }
 }
 
@@ -75,7 +65,7 @@ namespace UnityEngine.Networking
         public string text { get; internal set; } = "";
     }
 
-    public class UnityWebRequest : IDisposable
+    public class UnityWebRequest
     {
         static readonly HttpClient http = new HttpClient();
         string url;
@@ -100,7 +90,5 @@ namespace UnityEngine.Networking
             catch (Exception e) { Debug.LogError("UnityWebRequest " + url + ": " + e.Message); }
             finally { op.done = true; }
         }
-
-        public void Dispose() { }
     }
 }

@@ -26,7 +26,6 @@ namespace UnityEngine
         }
 
         public Material material { get { Instance(); return sharedMaterial; } set { sharedMaterial = value; instanced = true; } }
-        public Material[] materials { get { Instance(); return sharedMaterials; } set { sharedMaterials = value; instanced = true; } }
 
         void Instance()
         {
@@ -52,44 +51,26 @@ namespace UnityEngine
 
     public sealed class MeshFilter : Component
     {
-        Mesh shared;
-        [NonSerialized] bool instanced;
-        public Mesh sharedMesh { get => shared; set { shared = value; instanced = false; } }
-
-        public Mesh mesh
-        {
-            get
-            {
-                if (!instanced) { shared = shared == null ? new Mesh() : Object.Instantiate(shared); instanced = true; }
-                return shared;
-            }
-            set { shared = value; instanced = true; }
-        }
+        public Mesh sharedMesh { get; set; }
     }
 
     public class Mesh : Object
     {
-        Vector3[] verts = new Vector3[0], norms = new Vector3[0];
+        Vector3[] verts = new Vector3[0];
         Vector2[] uv0 = new Vector2[0], uv1 = new Vector2[0];
-        Color[] cols = new Color[0];
+        Color32[] cols = new Color32[0];
         int[] tris = new int[0];
 
         static T[] Copy<T>(T[] a) => a == null ? new T[0] : (T[])a.Clone();
 
         public Vector3[] vertices { get => Copy(verts); set => verts = Copy(value); }
-        public Vector3[] normals { get => Copy(norms); set => norms = Copy(value); }
         public Vector2[] uv { get => Copy(uv0); set => uv0 = Copy(value); }
         public Vector2[] uv2 { get => Copy(uv1); set => uv1 = Copy(value); }
-        public Color[] colors { get => Copy(cols); set => cols = Copy(value); }
         public int[] triangles { get => Copy(tris); set => tris = Copy(value); }
         public int vertexCount => verts.Length;
         public Bounds bounds { get; set; }
 
-        public Color32[] colors32
-        {
-            get => Array.ConvertAll(cols, c => (Color32)c);
-            set => cols = value == null ? new Color[0] : Array.ConvertAll(value, c => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f));
-        }
+        public Color32[] colors32 { get => Copy(cols); set => cols = Copy(value); }
 
         public void RecalculateBounds()
         {
@@ -103,8 +84,7 @@ namespace UnityEngine
             bounds = new Bounds((min + max) * 0.5f, max - min);
         }
 
-        public void Clear() { verts = new Vector3[0]; norms = new Vector3[0]; uv0 = new Vector2[0]; uv1 = new Vector2[0]; cols = new Color[0]; tris = new int[0]; }
-        public void MarkDynamic() { }
+        public void Clear() { verts = new Vector3[0]; uv0 = new Vector2[0]; uv1 = new Vector2[0]; cols = new Color32[0]; tris = new int[0]; }
     }
 
     public class Shader : Object
@@ -130,14 +110,9 @@ namespace UnityEngine
         Dictionary<int, object> props = new Dictionary<int, object>();
         static readonly int ColorId = Shader.PropertyToID("_Color"), TexId = Shader.PropertyToID("_MainTex"), STId = Shader.PropertyToID("_MainTex_ST");
 
-        public Shader shader { get; set; }
-        public int renderQueue { get; set; } = 2000;
-
-        public Material(Shader shader) { this.shader = shader; }
+        public Material(Shader shader) { }
         public Material(Material source)
         {
-            shader = source.shader;
-            renderQueue = source.renderQueue;
             props = new Dictionary<int, object>(source.props);
             _name = source._name;
         }
@@ -146,47 +121,32 @@ namespace UnityEngine
 
         T Get<T>(int id, T fallback) => props.TryGetValue(id, out var v) && v is T t ? t : fallback;
 
-        public Color color { get => GetColor(ColorId); set => SetColor(ColorId, value); }
-        public Texture mainTexture { get => GetTexture(TexId); set => SetTexture(TexId, value); }
+        public Color color { get => Get(ColorId, default(Color)); set => props[ColorId] = value; }
+        public Texture mainTexture { get => Get<Texture>(TexId, null); set => SetTexture(TexId, value); }
         Vector4 ST => Get(STId, new Vector4(1, 1, 0, 0));
         public Vector2 mainTextureScale { get => new Vector2(ST.x, ST.y); set => SetVector(STId, new Vector4(value.x, value.y, ST.z, ST.w)); }
         public Vector2 mainTextureOffset { get => new Vector2(ST.z, ST.w); set => SetVector(STId, new Vector4(ST.x, ST.y, value.x, value.y)); }
 
         public bool HasProperty(string name) => HasProperty(Shader.PropertyToID(name));
         public bool HasProperty(int nameID) => props.ContainsKey(nameID);
-        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
-        public void SetColor(int nameID, Color value) => props[nameID] = value;
-        public Color GetColor(string name) => GetColor(Shader.PropertyToID(name));
-        public Color GetColor(int nameID) => Get(nameID, default(Color));
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetFloat(int nameID, float value) => props[nameID] = value;
-        public float GetFloat(string name) => GetFloat(Shader.PropertyToID(name));
-        public float GetFloat(int nameID) => Get(nameID, 0f);
+        public float GetFloat(string name) => Get(Shader.PropertyToID(name), 0f);
         public void SetVector(string name, Vector4 value) => SetVector(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) => props[nameID] = value;
-        public Vector4 GetVector(string name) => GetVector(Shader.PropertyToID(name));
-        public Vector4 GetVector(int nameID) => Get(nameID, default(Vector4));
         public void SetTexture(string name, Texture value) => SetTexture(Shader.PropertyToID(name), value);
         public void SetTexture(int nameID, Texture value) => props[nameID] = value;
-        public Texture GetTexture(string name) => GetTexture(Shader.PropertyToID(name));
-        public Texture GetTexture(int nameID) => Get<Texture>(nameID, null);
+        public Texture GetTexture(string name) => Get<Texture>(Shader.PropertyToID(name), null);
     }
 
-    public class Texture : Object
-    {
-        public int width { get; set; }
-        public int height { get; set; }
-    }
+    public class Texture : Object { }
 
     public sealed class Texture2D : Texture
     {
-        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height) { }
     }
 
-    public class RenderTexture : Texture
-    {
-        public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
-    }
+    public class RenderTexture : Texture { }
 
     public enum LineAlignment { View, TransformZ }
     public enum LineTextureMode { Stretch, Tile, DistributePerSegment, RepeatPerSegment }
@@ -196,8 +156,6 @@ namespace UnityEngine
         Vector3[] points = new Vector3[0];
 
         public int positionCount { get => points.Length; set => Array.Resize(ref points, value); }
-        public float startWidth { get; set; } = 1f;
-        public float endWidth { get; set; } = 1f;
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
         public bool loop { get; set; }
@@ -206,18 +164,10 @@ namespace UnityEngine
         public LineTextureMode textureMode { get; set; }
 
         public void SetVertexCount(int count) => positionCount = count;
-        public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
-        public void SetColors(Color start, Color end) { startColor = start; endColor = end; }
+        public void SetWidth(float start, float end) { }
         public void SetPosition(int index, Vector3 position) => points[index] = position;
         public Vector3 GetPosition(int index) => points[index];
         public void SetPositions(Vector3[] positions) => Array.Copy(positions, points, Math.Min(positions.Length, points.Length));
-
-        public int GetPositions(Vector3[] positions)
-        {
-            int n = Math.Min(positions.Length, points.Length);
-            Array.Copy(points, positions, n);
-            return n;
-        }
 
         internal override Bounds WorldBounds()
         {
@@ -248,8 +198,6 @@ namespace UnityEngine
     public sealed class ParticleSystem : Component
     {
         Particle[] live = new Particle[0];
-
-        public int particleCount => live.Length;
 
         public int GetParticles(Particle[] particles)
         {

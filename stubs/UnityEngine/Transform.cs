@@ -38,20 +38,8 @@ namespace UnityEngine
 
         public Transform parent { get => _parent; set => SetParent(value, true); }
         public Transform root { get { var t = this; while (t._parent != null) t = t._parent; return t; } }
-        public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
-
-        public Transform Find(string n)
-        {
-            var t = this;
-            foreach (var part in n.Split('/'))
-            {
-                t = t.children.Find(c => c.name == part);
-                if (t == null) return null;
-            }
-            return t;
-        }
 
         public void SetParent(Transform p, bool worldPositionStays = true)
         {
@@ -107,8 +95,6 @@ namespace UnityEngine
             if (_parent != null) v = _parent.InverseTransformVector(v);
             return Div(Quaternion.Inverse(lr) * v, ls);
         }
-
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
         public void Translate(Vector3 translation, Space relativeTo = Space.Self) =>
             position += relativeTo == Space.World ? translation : TransformDirection(translation);

@@ -27,7 +27,7 @@ public class tk2dSprite : tk2dBaseSprite { }
 public class tk2dSlicedSprite : tk2dBaseSprite
 {
 	public Vector2 _dimensions = new Vector2(100f, 100f);
-	public float borderLeft, borderRight, borderTop, borderBottom;
+	public float borderLeft, borderTop;
 
 	public Vector2 dimensions { get { return _dimensions; } set { _dimensions = value; } }
 }
@@ -57,7 +57,6 @@ public class tk2dTextMesh : MonoBehaviour
 	public float characterWidth = 0.1f, lineHeight = 0.15f;
 
 	public string text { get { return _text; } set { _text = value ?? ""; Commit(); } }
-	public Color color { get { return _color; } set { _color = value; } }
 	public Color color2 { get { return _color2; } set { _color2 = value; } }
 	public Vector3 scale { get { return _scale; } set { _scale = value; } }
 	public float Alpha { get { return _color.a; } set { _color.a = value; } }

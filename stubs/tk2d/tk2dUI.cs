@@ -3,10 +3,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-public class tk2dUICamera : MonoBehaviour
-{
-	public Camera HostCamera { get { return GetComponent<Camera>(); } }
-}
+public class tk2dUICamera : MonoBehaviour { }
 
 public class tk2dUIItem : MonoBehaviour
 {
@@ -14,18 +11,17 @@ public class tk2dUIItem : MonoBehaviour
 	public string SendMessageOnDownMethodName = "";
 	public string SendMessageOnUpMethodName = "";
 	public string SendMessageOnClickMethodName = "";
-	public string SendMessageOnReleaseMethodName = "";
 	public bool isHoverEnabled;
 
-	public event Action OnDown, OnUp, OnClick, OnRelease, OnHoverOver, OnHoverOut;
+	public event Action OnDown, OnUp, OnClick, OnHoverOver, OnHoverOut;
 
 	void OnEnable() { tk2dUIInputDriver.Ensure(); }
 
 	internal void Raise(int kind)
 	{
-		Action a = kind == 0 ? OnDown : kind == 1 ? OnUp : kind == 2 ? OnClick : kind == 3 ? OnRelease : kind == 4 ? OnHoverOver : OnHoverOut;
+		Action a = kind == 0 ? OnDown : kind == 1 ? OnUp : kind == 2 ? OnClick : kind == 3 ? OnHoverOver : OnHoverOut;
 		a?.Invoke();
-		string method = kind == 0 ? SendMessageOnDownMethodName : kind == 1 ? SendMessageOnUpMethodName : kind == 2 ? SendMessageOnClickMethodName : kind == 3 ? SendMessageOnReleaseMethodName : null;
+		string method = kind == 0 ? SendMessageOnDownMethodName : kind == 1 ? SendMessageOnUpMethodName : kind == 2 ? SendMessageOnClickMethodName : null;
 		if (sendMessageTarget != null && !string.IsNullOrEmpty(method)) sendMessageTarget.SendMessage(method, SendMessageOptions.DontRequireReceiver);
 	}
 }
@@ -60,8 +56,8 @@ internal class tk2dUIInputDriver : MonoBehaviour
 		wasHeld = held;
 		var over = HitTest(pos);
 		if (over != hovered) {
-			if (hovered != null && hovered.isHoverEnabled) hovered.Raise(5);
-			if (over != null && over.isHoverEnabled) over.Raise(4);
+			if (hovered != null && hovered.isHoverEnabled) hovered.Raise(4);
+			if (over != null && over.isHoverEnabled) over.Raise(3);
 			hovered = over;
 		}
 		if (down && over != null) {
@@ -73,7 +69,6 @@ internal class tk2dUIInputDriver : MonoBehaviour
 			pressed = null;
 			p.Raise(1);
 			if (p == over) p.Raise(2);
-			p.Raise(3);
 		}
 	}
 
@@ -82,7 +77,7 @@ internal class tk2dUIInputDriver : MonoBehaviour
 		var cams = new List<Camera>();
 		var uiCams = EngineHost.FindAll<tk2dUICamera>(false);
 		foreach (var u in uiCams) {
-			var c = u.HostCamera;
+			var c = u.GetComponent<Camera>();
 			if (u.enabled && c != null && c.enabled) cams.Add(c);
 		}
 		if (uiCams.Count == 0 && Camera.main != null) cams.Add(Camera.main);

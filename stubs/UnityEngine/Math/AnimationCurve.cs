@@ -19,14 +19,11 @@ namespace UnityEngine
     {
         Keyframe[] k;
         public WrapMode postWrapMode;
-        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
-
-        public Keyframe[] keys
+        public AnimationCurve(params Keyframe[] keys)
         {
-            get => (Keyframe[])k.Clone();
-            set { k = (Keyframe[])(value ?? new Keyframe[0]).Clone(); Array.Sort(k, (a, b) => a.time.CompareTo(b.time)); }
+            k = (Keyframe[])keys.Clone();
+            Array.Sort(k, (a, b) => a.time.CompareTo(b.time));
         }
-        public int length => k.Length;
 
         public float Evaluate(float time)
         {

@@ -32,7 +32,6 @@ namespace UnityEngine
         public Bounds(Vector3 center, Vector3 size) { c = center; e = size * 0.5f; }
 
         public Vector3 center => c;
-        public Vector3 extents => e;
         public Vector3 size => e * 2f;
         public Vector3 min => c - e;
         public Vector3 max => c + e;
@@ -45,8 +44,6 @@ namespace UnityEngine
             c = (lo + hi) * 0.5f; e = (hi - lo) * 0.5f;
         }
 
-        public bool Contains(Vector3 p) =>
-            p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z;
         public bool Intersects(Bounds b) =>
             min.x <= b.max.x && max.x >= b.min.x && min.y <= b.max.y && max.y >= b.min.y && min.z <= b.max.z && max.z >= b.min.z;
     }

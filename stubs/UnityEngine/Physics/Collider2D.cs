@@ -24,17 +24,7 @@ namespace UnityEngine
 		Vector3 kp, ks;
 		Quaternion kr;
 
-		public Rigidbody2D attachedRigidbody
-		{
-			get
-			{
-				for (var t = transform; t != null; t = t.parent) {
-					var rb = t.GetComponent<Rigidbody2D>();
-					if (rb != null) return rb;
-				}
-				return null;
-			}
-		}
+		public Rigidbody2D attachedRigidbody => InParents<Rigidbody2D>();
 
 		public Bounds bounds { get { Sync(); var c = (Vector3)((min + max) * 0.5f); c.z = transform.position.z; return new Bounds(c, max - min); } }
 

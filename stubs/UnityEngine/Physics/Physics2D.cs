@@ -18,11 +18,8 @@ namespace UnityEngine
 
 	public class Collision2D
 	{
-		public Collider2D collider, otherCollider;
-		public Rigidbody2D rigidbody;
-		public Vector2 relativeVelocity;
+		public Collider2D collider;
 		public ContactPoint2D[] contacts;
-		public GameObject gameObject => collider.gameObject;
 	}
 
 	public static class Physics2D
@@ -91,7 +88,7 @@ namespace UnityEngine
 			foreach (var b in bodies) b.Step(step);
 			var cols = Live(AllLayers);
 			var now = new HashSet<(Collider2D, Collider2D)>();
-			var begun = new List<(Collider2D a, Collider2D b, Vector2 n, Vector2 p, Vector2 rv)>();
+			var begun = new List<(Collider2D a, Collider2D b, Vector2 n, Vector2 p)>();
 			for (int it = 0; it < 4; it++) {
 				foreach (var c in cols) if (c.body != null) c.Sync();
 				for (int i = 0; i < cols.Count; i++) {
@@ -102,13 +99,13 @@ namespace UnityEngine
 						if (b.isTrigger || b.body == a.body || GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer) || (b.body != null && j < i) || !a.Near(b.min, b.max, Skin)) continue;
 						if (!Contact(a, b, out var n, out float depth, out var p)) continue;
 						if (now.Add((a, b)) && !touching.Contains((a, b)) && !touching.Contains((b, a)))
-							begun.Add((a, b, n, p, Vel(b) - a.body.velocity));
+							begun.Add((a, b, n, p));
 						Resolve(a, b, n, depth);
 					}
 				}
 			}
 			touching = now;
-			foreach (var (a, b, n, p, rv) in begun) { Send(a, b, n, p, rv); Send(b, a, -n, p, -rv); }
+			foreach (var (a, b, n, p) in begun) { Send(a, b, n, p); Send(b, a, -n, p); }
 			return true;
 		}
 
@@ -118,11 +115,11 @@ namespace UnityEngine
 		static float Friction(Collider2D c) { var m = Mat(c); return m != null ? m.friction : 0.4f; }
 		static float Bounce(Collider2D c) { var m = Mat(c); return m != null ? m.bounciness : 0f; }
 
-		static void Send(Collider2D self, Collider2D other, Vector2 n, Vector2 p, Vector2 rv)
+		static void Send(Collider2D self, Collider2D other, Vector2 n, Vector2 p)
 		{
 			if (self == null || other == null) return;
 			self.gameObject.SendMessage("OnCollisionEnter2D", new Collision2D {
-				collider = other, otherCollider = self, rigidbody = other.attachedRigidbody, relativeVelocity = rv,
+				collider = other,
 				contacts = new[] { new ContactPoint2D { point = p, normal = n } }
 			}, SendMessageOptions.DontRequireReceiver);
 		}

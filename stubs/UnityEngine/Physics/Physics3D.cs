@@ -23,24 +23,13 @@ namespace UnityEngine
 		public Rigidbody rigidbody;
 		public Vector3 relativeVelocity, impulse;
 		public ContactPoint[] contacts;
-		public GameObject gameObject => collider.gameObject;
 		public Transform transform => collider.transform;
 	}
 
 	public class Collider : Component
 	{
 		public bool enabled { get; set; } = true;
-		public Rigidbody attachedRigidbody
-		{
-			get
-			{
-				for (var t = transform; t != null; t = t.parent) {
-					var rb = t.GetComponent<Rigidbody>();
-					if (rb != null) return rb;
-				}
-				return null;
-			}
-		}
+		public Rigidbody attachedRigidbody => InParents<Rigidbody>();
 		public virtual Bounds bounds => new Bounds(transform.position, Vector3.zero);
 	}
 
@@ -154,7 +143,7 @@ namespace UnityEngine
 
 	public class SpringJoint : Joint
 	{
-		public float spring = 10f, damper = 0.2f, minDistance, maxDistance;
+		public float spring = 10f, damper = 0.2f, maxDistance;
 
 		internal void Apply(float dt)
 		{

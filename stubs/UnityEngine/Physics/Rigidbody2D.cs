@@ -16,15 +16,12 @@ namespace UnityEngine
 		Vector2 force;
 		float torque;
 		Vector2? move;
-		float? turn;
 
 		public Vector2 position
 		{
 			get => transform.position;
 			set => transform.position = new Vector3(value.x, value.y, transform.position.z);
 		}
-
-		public float rotation { get => transform.eulerAngles.z; set => Turn(Mathf.DeltaAngle(rotation, value)); }
 
 		float inertia
 		{
@@ -47,17 +44,7 @@ namespace UnityEngine
 			if (mode == ForceMode2D.Impulse) angularVelocity += torque / inertia * Mathf.Rad2Deg; else this.torque += torque;
 		}
 
-		public void AddForceAtPosition(Vector2 force, Vector2 position, ForceMode2D mode = ForceMode2D.Force)
-		{
-			AddForce(force, mode);
-			var r = position - this.position;
-			AddTorque(r.x * force.y - r.y * force.x, mode);
-		}
-
 		public void MovePosition(Vector2 position) => move = position;
-		public void MoveRotation(float angle) => turn = angle;
-
-		void Turn(float deg) => transform.rotation = Quaternion.AngleAxis(deg, Vector3.forward) * transform.rotation;
 
 		internal void Step(float dt)
 		{
@@ -73,8 +60,7 @@ namespace UnityEngine
 				angularVelocity += torque / inertia * Mathf.Rad2Deg * dt;
 				angularVelocity *= 1f / (1f + dt * angularDrag);
 			}
-			if (turn is float a) { rotation = a; turn = null; }
-			else if (angularVelocity != 0) Turn(angularVelocity * dt);
+			if (angularVelocity != 0) transform.rotation = Quaternion.AngleAxis(angularVelocity * dt, Vector3.forward) * transform.rotation;
 			force = Vector2.zero;
 			torque = 0;
 		}
