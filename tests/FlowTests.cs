@@ -11,6 +11,11 @@ public class FlowTests
 	{
 		Load(Scenes.TITLE, 1f);
 		Assert.True(GameController.instance.isTitle);
+		var critter = ObjectRegistry.friendlyCritters[0];
+		float x = critter.xform.position.x;
+		EngineHost.Run(1f);
+		Assert.Equal(critter.walkState, critter.currentState);
+		Assert.NotEqual(x, critter.xform.position.x);
 		Click("Start", 6f);
 
 		Assert.Equal(Scenes.LEVEL_SELECT, SceneManager.GetActiveScene().name);
