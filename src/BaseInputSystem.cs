@@ -111,6 +111,7 @@ public abstract class BaseInputSystem : MonoBehaviour {
 		public TouchVisuals visuals;
 
 		public Vector2 currentPosition;
+		public Vector2 downPosition;
 		public Vector3 currentWorldPosition;
 		public Vector3 downWorldPosition;
 		public float downTime;
@@ -147,8 +148,10 @@ public abstract class BaseInputSystem : MonoBehaviour {
 			get { return currentWorldPosition; }
 		}
 
+		// The press's screen point is mapped through the camera as it is now, so a zoom or pan
+		// since the press moves no still finger.
 		public float DistanceFromWorldPress {
-			get { return Vector2.Distance(currentWorldPosition, downWorldPosition); }
+			get { return Vector2.Distance(currentWorldPosition, system.GetWorldPoint(downPosition)); }
 		}
 
 		public void Read () {
@@ -167,6 +170,7 @@ public abstract class BaseInputSystem : MonoBehaviour {
 			if(isDown || wasDown) currentWorldPosition = system.GetWorldPoint(currentPosition);
 			if(Pressed) {
 				downTime = Time.time;
+				downPosition = currentPosition;
 				downWorldPosition = currentWorldPosition;
 			}
 		}

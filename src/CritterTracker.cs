@@ -10,6 +10,7 @@ public class CritterTracker : MonoBehaviour
 	public float viewportInset = 0.25f;
 
 	bool lockedOut;
+	Vector3 lastCamPos;
 
 	void Start () {
 		GameController.instance.critterTracker = this;
@@ -27,7 +28,11 @@ public class CritterTracker : MonoBehaviour
 	void Update () {
 		GameController game = GameController.instance;
 		CameraController cam = game.cameraController;
-		if (lockedOut || game.disableCritterTracker || !game.HasLevelStarted || cam.IsMovingAround) return;
+		// Waits while the player pans or the camera still glides (more than 0.01 a frame) from a key scroll.
+		Vector3 camPos = cam.xform.position;
+		bool gliding = (camPos - lastCamPos).sqrMagnitude > 0.0001f;
+		lastCamPos = camPos;
+		if (lockedOut || game.disableCritterTracker || !game.HasLevelStarted || cam.isPanning || gliding) return;
 
 		Vector3 sum = Vector3.zero;
 		int count = 0;
@@ -48,6 +53,8 @@ public class CritterTracker : MonoBehaviour
 		Vector3 center = sum / count;
 		if (cam.IsPointOnscreen(center, viewportInset)) return;
 		Vector2 offset = center - cam.xform.position;
-		cam.AddPanShift(offset * Mathf.Clamp01(followSpeed * Time.deltaTime));
+		Vector2 shift = offset * Mathf.Clamp01(followSpeed * Time.deltaTime);
+		cam.AddPanShift(shift);
+		lastCamPos += (Vector3)shift;
 	}
 }

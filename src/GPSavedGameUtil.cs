@@ -15,9 +15,12 @@ public static class GPSavedGameUtil
 		saveTexture = tex;
 	}
 
+	/// <summary>
+	/// Uploads only while signed in and the player hasn't chosen to sign out in Settings.
+	/// </summary>
 	public static void Save( byte[] data )
 	{
-		if ( !NativeServices.signedIn ) {
+		if ( !NativeServices.signedIn || GameModel.instance.SignedOut ) {
 			return;
 		}
 		NativeServices.cloudSave = data;

@@ -71,6 +71,7 @@ public class LevelSelectController : MonoBehaviour
 		hasVisited = true;
 		_testPlanet.SetActive(false);
 		instance = this;
+		GameModel.instance.ARMode = false;
 		
 		var audioLibrary = AudioLibrary.instance;
 		

@@ -11,8 +11,8 @@ public class PrefabReplacer : MonoBehaviour
         if (forceZeroPosition) {
             xform.position = Vector3.zero;
         }
-        // The local transform is used for the copy under the same parent, so it appears where this
-        // placeholder sat.
-        Instantiate(prefab, xform.localPosition, xform.localRotation, xform.parent);
+        // The copy goes under the same parent at this placeholder's world pose, so it appears where
+        // the placeholder sat.
+        Instantiate(prefab, xform.position, xform.rotation, xform.parent);
     }
 }

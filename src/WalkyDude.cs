@@ -118,7 +118,7 @@ public class WalkyDude : MonoBehaviour, IArcTarget
 	}
 
 	public bool IsInsideCollider {
-		get { return Physics2D.OverlapPointNonAlloc(xform.position, overlapResults, sensorMask) > 0; }
+		get { return gameObject.activeInHierarchy && Physics2D.OverlapPointNonAlloc(xform.position, overlapResults, sensorMask) > 0; }
 	}
 
 	public bool CanBeTapped {
@@ -148,6 +148,8 @@ public class WalkyDude : MonoBehaviour, IArcTarget
 		defaultSortingOrder = meshRenderer.sortingOrder;
 		UpdateSensorMask();
 		radius = circleCollider.radius * Mathf.Abs(xform.localScale.x);
+		var target = GetComponent<BulletTarget>();
+		if (target != null) target.OnDie = () => Die(DeathType.Enemy);
 
 		walkState = NewState(new CritterWalkState());
 		stuckState = NewState(new CritterStuckState());

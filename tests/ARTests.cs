@@ -166,7 +166,8 @@ public class ARTests
 		Assert.Empty(EngineHost.Errors);
 	}
 
-	// Hopping critters get home on their own; the ship then flies out of the box and the AR session ends.
+	// Hopping critters get home on their own; the ship then flies out of the box, the AR session ends and the map is
+	// out of AR mode.
 	[Fact]
 	public void WinningFliesTheShipOutOfTheBox()
 	{
@@ -188,6 +189,7 @@ public class ARTests
 		Assert.True(GameModel.instance.HasCompletedLevel("A1"));
 		Assert.NotNull(LevelSelectController.instance);
 		Assert.False(session.running);
+		Assert.False(GameModel.instance.ARMode);
 	}
 
 	// A depth layer of a multilayer level: its physics and critter layers, and its own query system over its geometry.

@@ -83,6 +83,21 @@ public class CameraTests
 		Assert.Empty(EngineHost.Errors);
 	}
 
+	// An arrow key scrolls the camera off the critters; the tracker waits only while the view still glides, then
+	// brings them back.
+	[Fact]
+	public void TrackerFollowsAgainOnceAKeyScrollSettles()
+	{
+		PlayLevel();
+		Input.SetKey(KeyCode.RightArrow, true);
+		EngineHost.Run(0.3f);
+		Input.SetKey(KeyCode.RightArrow, false);
+		EngineHost.Run(1f);
+		Assert.False(Cam.IsPointOnscreen(CritterCenter(), 0.25f));
+		EngineHost.Run(3f);
+		Assert.True(Cam.IsPointOnscreen(CritterCenter(), 0.25f));
+	}
+
 	// Spreading the fingers widens the view about the point between them; past maxFoV the view gives only
 	// logarithmically and springs back to the limit when the fingers lift.
 	[Fact]
@@ -146,8 +161,8 @@ public class CameraTests
 		Assert.Empty(EngineHost.Errors);
 	}
 
-	// Under the single-finger scheme Globals offers, a held finger pans only after the hold delay, zooming the
-	// view to zoomFoV while it pans and back out to minFoV when it lifts.
+	// Under the single-finger scheme Globals offers, a held finger pans only after the hold delay (a still one
+	// makes no cut), zooming the view to zoomFoV while it pans and back out to minFoV when it lifts.
 	[Fact]
 	public void SingleFingerPansAfterTheHoldDelay()
 	{
@@ -155,13 +170,14 @@ public class CameraTests
 		Globals.instance.controlType = InputSystem.ControlType.SingleTouchPanDelayed;
 		try {
 			float x = Cam.xform.position.x;
-			Input.SetMousePosition(new Vector2(900f, 600f));
+			Input.SetMousePosition(new Vector2(300f, 600f));
 			Input.SetMouseButton(0, true);
 			EngineHost.Run(0.4f);
+			Assert.IsType<PanAltInputState>(GameController.instance.inputSystem.CurrentState);
 			Assert.Equal(x, Cam.xform.position.x);
 			Assert.Equal(Cam.zoomFoV, Cam.cam.fieldOfView);
 			EngineHost.Run(0.2f);
-			Input.SetMousePosition(new Vector2(1100f, 600f));
+			Input.SetMousePosition(new Vector2(500f, 600f));
 			EngineHost.Frame();
 			EngineHost.Frame();
 			Assert.InRange(Cam.xform.position.x, x + 8f, x + 12f);

@@ -79,14 +79,15 @@ public class DesignToolTests
 		Assert.Empty(EngineHost.Errors);
 	}
 
-	// A placeholder swaps in its prefab where it sits, a z fixer pins depth, a stairstep lays out its node chain.
+	// A placeholder swaps in its prefab where it sits under its moved parent, a z fixer pins depth, a stairstep lays out its node chain.
 	[Fact]
 	public void PlacementToolsPlaceWhatTheyHold()
 	{
 		Transform fixedZ = null, stairs = null;
 		Level(() => {
 			var replacer = Layouts.Make<PrefabReplacer>("Placeholder");
-			replacer.transform.position = new Vector3(2f, 3f);
+			replacer.transform.parent = Layouts.Empty("Room", null, new Vector3(10f, 0f));
+			replacer.transform.position = new Vector3(11f, 2f);
 			replacer.prefab = EngineHost.CreatePrefab("Rock", go => go.AddComponent<CircleCollider2D>());
 			replacer.forceZeroPosition = false;
 			fixedZ = Layouts.Empty("Decal", null, new Vector3(1f, 1f, 5f));
@@ -100,7 +101,7 @@ public class DesignToolTests
 		EngineHost.Frame();
 
 		CircleCollider2D rock = Object.FindObjectOfType<CircleCollider2D>();
-		Assert.Equal(new Vector3(2f, 3f), rock.transform.position);
+		Assert.Equal(new Vector3(11f, 2f), rock.transform.position);
 		Assert.Equal(new Vector3(1f, 1f, -0.025f), fixedZ.localPosition);
 		Assert.Equal(new Vector3(1f, 0.5f), stairs.localPosition);
 		Assert.Equal(new Vector3(1f, 1f), stairs.GetChild(0).GetChild(0).localPosition);

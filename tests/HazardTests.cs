@@ -8,15 +8,15 @@ using static Setup;
 // Turrets, bullets, drips and explosions added to the shared level, wired as a scene wires them.
 public class HazardTests
 {
-	// An enemy critter with 3 health standing on the ground at x = 6, and a turret above it wired to the game's
-	// bullet and explosion pools; the turret sees through everything but the World layer, its bullets hit
-	// critters and the Default layer.
-	static WalkyDude EnemyUnderTurret()
+	// A critter (an enemy unless told) with 3 health standing on the ground at x = 6, and a turret above it wired
+	// to the game's bullet and explosion pools, aimed at its kind; the turret sees through everything but the
+	// World layer, its bullets hit critters and the Default layer.
+	static WalkyDude EnemyUnderTurret(bool isEnemy = true)
 	{
 		WalkyDude enemy = null;
 		EngineHost.Build(() => {
 			enemy = NewCritter(new Vector3(6f, -4.55f));
-			enemy.isEnemy = true;
+			enemy.isEnemy = isEnemy;
 			enemy.gameObject.AddComponent<BulletTarget>().health = 3;
 			var game = GameController.instance;
 			game.bulletPool = Layouts.Make<ObjectPool>("BulletPool");
@@ -29,7 +29,8 @@ public class HazardTests
 			turret.targetRange = 6f;
 			turret.aimerRotateSpeed = 720f;
 			turret.randomSpread = 0f;
-			turret.targetCritters = false;
+			turret.targetCritters = !isEnemy;
+			turret.targetEnemies = isEnemy;
 			turret.raycastLayerMask.value = 1 << Layers.WORLD_INT;
 		});
 		return enemy;
@@ -37,20 +38,25 @@ public class HazardTests
 
 	static Explosion[] Explosions => GameController.instance.explosionPool.GetComponentsInChildren<Explosion>(true);
 
-	// The turret turns to the enemy and fires twice a second: each bullet that hits takes a point of health with a
-	// red burst, and at none the enemy is gone; the bursts go back to their pool.
-	[Fact]
-	public void TurretShootsAnEnemyUntilItFalls()
+	// The turret turns to the critter and fires twice a second: each bullet that hits takes a point of health with a
+	// red burst, and at none the critter dies as a critter does; a friendly one's death loses the level. The bursts
+	// go back to their pool.
+	[Theory]
+	[InlineData(true)]
+	[InlineData(false)]
+	public void TurretShootsACritterUntilItDies(bool isEnemy)
 	{
 		Load();
-		WalkyDude enemy = EnemyUnderTurret();
+		WalkyDude enemy = EnemyUnderTurret(isEnemy);
 		EngineHost.Run(1.3f);
 		Assert.Equal(2f, enemy.GetComponent<BulletTarget>().health);
 		Assert.Contains(Explosions, e => e.gameObject.activeSelf && e.explosionSprite.color.SetAlpha(1f) == Color.red);
+		Assert.False(enemy.isDead);
 		EngineHost.Run(1.5f);
 
-		Assert.False(enemy.gameObject.activeSelf);
-		Assert.InRange(enemy.xform.position.y, -4.7f, -4.5f);
+		Assert.True(enemy.isDead);
+		Assert.Equal(!isEnemy, GameController.instance.losing);
+		Assert.Equal(isEnemy ? 0 : 1, GameController.instance.numCrittersDead);
 		EngineHost.Run(1.2f);
 		Assert.DoesNotContain(Explosions, e => e.gameObject.activeSelf);
 		Assert.Empty(EngineHost.Errors);

@@ -117,16 +117,20 @@ public class ProfileTests
 		Assert.True(new GameModel().IsBonusPlanetRevealed(101));
 	}
 
+	// A player who signed out in Settings uploads nothing; signing in again merges the cloud progress and saves
+	// back to the cloud.
 	[Fact]
 	public void SignInMergesCloudProgressAndSavesBackToTheCloud()
 	{
 		Setup.Boot();
 		string first = Globals.instance.FirstLevel.levelID;
-		GameModel.instance.CompleteLevel(first);
 		NativeServices.cloudSave = System.Text.Encoding.UTF8.GetBytes("{\"completed_levels\":{\"W1\":1},\"hwc\":true}");
 		int merges = CloudSaveUtil.numMerges;
 		NativeServices.signedIn = true;
 		try {
+			GameModel.instance.SignedOut = true;
+			GameModel.instance.CompleteLevel(first);
+			Assert.DoesNotContain(first, System.Text.Encoding.UTF8.GetString(NativeServices.cloudSave));
 			SocialUtil.TitleLogin();
 		} finally {
 			NativeServices.signedIn = false;

@@ -92,7 +92,8 @@ public class SecretTests
 
 	// The artifact is aligned by a cut on its snap line (x = 0.5, y -6..-4) slid 2 units: its first wire lights,
 	// the whole artifact fades in over the pieces, its separators slide out to free the critter inside, which
-	// wakes and leaves with the ship, the separators close again and the level is won.
+	// wakes and leaves with the ship, the separators close again and the level is won. The critter hidden in the
+	// piece doesn't hold back the slide.
 	[Fact]
 	public void AligningTheArtifactFreesItsCritterAndWinsTheLevel()
 	{
@@ -121,7 +122,7 @@ public class SecretTests
 			artifact.topLeftChunk = Chunk("TopLeft", new Vector3(-2f, 2f));
 			artifact.topRightChunk = Chunk("TopRight", new Vector3(2f, 2f));
 			artifact.bottomChunk = Chunk("Bottom", new Vector3(0f, -2f));
-			WalkyDude dude = artifact.critter = NewCritter(new Vector3(0.5f, 3f));
+			WalkyDude dude = artifact.critter = NewCritter(new Vector3(0f, 3f));
 			dude.brent.skeletonData.AddAnimation("idle_sit", 0.5f).AddAnimation("blink", 0.2f);
 			dude.blink = dude.gameObject.AddComponent<CritterBlink>();
 			dude.blink.spineAnim = dude.brent;
@@ -130,7 +131,10 @@ public class SecretTests
 		Assert.False(artifact.critter.gameObject.activeSelf);
 
 		Drag(new Vector2(0.5f, 7f), new Vector2(0.5f, -8f));
-		Drag(new Vector2(5f, -6f), new Vector2(5f, -4f));
+		Drag(new Vector2(5f, -6f), new Vector2(5f, -4f), -1f);
+		Assert.True(GameController.instance.splitManager.GetSplit(0).ShiftDistance > 2f);
+		Input.SetMouseButton(0, false);
+		EngineHost.Run(1f);
 		Assert.True(artifact.topLeftWire.poweredByDefault);
 		Assert.True(artifact.originalObject.gameObject.activeSelf);
 		Assert.False(GameController.instance.inputSystem.inputEnabled);
