@@ -222,11 +222,26 @@ public static class Layouts
 		game.splitManager = splitManager;
 		game.cameraDrunkMovement = Make<DrunkMovement>("CameraDrunk");
 		game.uiCamera = UICamera();
+		game.pausePrefab = pausePrefab;
+		game.pauseButton = Button("Pause", null, UIRoot + new Vector3(8.9f, 4.8f), game.gameObject, "OnClickPause", "OnPressPause").gameObject;
+		game.cameraButton = Button("CameraReset", null, UIRoot + new Vector3(7.7f, 4.8f), null, "ResetCamera", "OnPress").gameObject.AddComponent<CameraButton>();
+		game.AR_refocusButton = Button("ARRefocus", null, UIRoot + new Vector3(6.5f, 4.8f), null, "OnClickRefocus", "OnPress").gameObject.AddComponent<ARRefocusButton>();
 		game.uiCenterAnchor = Empty("UICenter", null, UIRoot);
 		game.uiBottomAnchor = Empty("UIBottom", null, UIRoot + new Vector3(0f, -4.5f, 0f));
 		var undo = shift.undoButton = Make<UndoButton>("Undo");
 		undo.splitManager = splitManager;
 		undo.sprite = undo.gameObject.AddComponent<tk2dSprite>();
+		undo.rumbleCurve = new AnimationCurve(new Keyframe(0f, 0f, 1f, 1f), new Keyframe(1f, 1f, 1f, 1f));
+		var segments = new UndoButtonSegment[3];
+		for (int i = 0; i < segments.Length; i++) {
+			segments[i] = Make<UndoButtonSegment>("Segment" + i, undo.transform);
+			segments[i].undoButton = undo;
+			segments[i].index = i;
+			Fill(segments[i]);
+		}
+		undo.segmentOne = segments[0];
+		undo.segmentTwo = segments[1];
+		undo.segmentThree = segments[2];
 		Make<SceneAudio>("SceneAudio").settings = ScriptableObject.CreateInstance<AudioFaderSettings>();
 		return game;
 	}
@@ -241,6 +256,7 @@ public static class Layouts
 		config.wallCheckYOffset = 0.2f;
 		config.wallCheckYInterval = 0.3f;
 		config.numWallChecks = 2;
+		config.gapHopForce = new Vector2(2f, 4f);
 		var sounds = Silent(ScriptableObject.CreateInstance<WalkyDudeAudioLibrary>());
 		for (int i = 0; i < count; i++) {
 			var dude = Make<WalkyDude>("Critter" + i);
@@ -278,6 +294,7 @@ public static class Layouts
 	{
 		var game = World();
 		Make<WorldBGM>("WorldBGM");
+		Make<CritterTracker>("CritterTracker");
 		game.windManager = Make<WindManager>("Wind");
 		Block("Ledge", new Rect(-14f, -3.5f, 15f, 0.5f));
 		Block("Ground", new Rect(-2f, -8f, 16f, 3f));
@@ -313,10 +330,6 @@ public static class Layouts
 		game.parallaxLocker = Make<ParallaxLocker>("Parallax");
 		game.parallaxLocker.splitManager = game.splitManager;
 		game.parallaxLocker.cameraController = game.cameraController;
-		game.pausePrefab = pausePrefab;
-		game.pauseButton = Button("Pause", null, UIRoot + new Vector3(8.9f, 4.8f), game.gameObject, "OnClickPause", "OnPressPause").gameObject;
-		game.cameraButton = Button("CameraReset", null, UIRoot + new Vector3(7.7f, 4.8f), null, "ResetCamera", "OnPress").gameObject.AddComponent<CameraButton>();
-		game.AR_refocusButton = Button("ARRefocus", null, UIRoot + new Vector3(6.5f, 4.8f), null, "OnClickRefocus", "OnPress").gameObject.AddComponent<ARRefocusButton>();
 		var undo = game.splitManager.input.undoButton;
 		var item = Button("UndoItem", undo.transform, UIRoot + new Vector3(-8.9f, 4.8f), undo.gameObject, "OnClickUndoButton", "OnPressUndoButton");
 		item.SendMessageOnUpMethodName = "OnReleaseUndoButton";
@@ -418,7 +431,7 @@ public static class Layouts
 		lsc.settingsButton = Button("Settings", null, UIRoot + new Vector3(8.5f, 4.5f), lsc.gameObject, "OnClickSettings", "OnPressButton").gameObject;
 		lsc.ARButtonContainer = Empty("ARButtons", null, UIRoot).gameObject;
 		lsc.AREnterButton = Button("AREnter", lsc.ARButtonContainer.transform, UIRoot + new Vector3(8.5f, -4.5f), lsc.gameObject, "ClickARMode", "OnPressButton").gameObject;
-		lsc.ARCloseButton = Button("ARClose", lsc.ARButtonContainer.transform, UIRoot + new Vector3(8.5f, -4.5f), lsc.gameObject, "CloseARMode", "OnPressButton").gameObject;
+		lsc.ARCloseButton = Button("ARClose", lsc.ARButtonContainer.transform, UIRoot + new Vector3(-8.5f, -4.5f), lsc.gameObject, "CloseARMode", "OnPressButton").gameObject;
 		lsc.ARButton_Label_AR = Empty("AR", lsc.AREnterButton.transform).gameObject;
 		lsc.ARButton_Label_RA = Empty("RA", lsc.AREnterButton.transform).gameObject;
 		var tween = new SuperSimpleTweenSettings(1f, GoEaseType.SineInOut);
@@ -442,6 +455,7 @@ public static class Layouts
 		ending.shipStart = Empty("EndShipStart", null, new Vector3(30f, 10f, 0f));
 		ending.cameraTween = ending.shipTween = new TweenSettings { duration = 2f };
 		ending.deathRay = Empty("DeathRay").gameObject;
+		ending.deathRay.SetActive(false);
 		bonus.postCreditsShot = new LevelSelectBonusController.PostCreditsRevealSettings {
 			panStart = Empty("PanStart", null, new Vector3(20f, 0f, 0f)), panEnd = Empty("PanEnd", null, new Vector3(-60f, -25f, 0f)),
 			shipStart = Empty("ShipStart", null, new Vector3(30f, 10f, 0f)), shipEnd = Empty("ShipEnd", null, new Vector3(-60f, -15f, 0f)), duration = 2f,
@@ -526,7 +540,7 @@ public static class Layouts
 		return c;
 	}
 
-	// The AR system a level instantiates in AR mode: cameras, target finder, box, portal and the floor drop.
+	// The AR system a level instantiates in AR mode: cameras, ambient light, target finder, box, portal and the floor drop.
 	static void ARSystem(GameObject go)
 	{
 		var ar = Make<ARController>("ARController", go.transform);
@@ -540,6 +554,7 @@ public static class Layouts
 		ar.manager.arCamera = link.arCamera;
 		ar.manager.arController = ar;
 		ar.manager.scaleLink = link;
+		Make<Light>("AmbientLight", ar.transform).gameObject.AddComponent<UnityEngine.XR.iOS.UnityARAmbient>();
 		var finder = ar.targetFinder = ar.manager.targetFinder = Make<TargetFinder>("TargetFinder", ar.transform);
 		finder.arCamera = link.arCamera;
 		finder.controller = ar;

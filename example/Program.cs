@@ -19,9 +19,11 @@ static class Program
 		Layouts.RegisterAll();
 		SceneManager.LoadScene(Scenes.TITLE);
 		EngineHost.Frame();
+		bool quit = false;
+		Application.quitting += () => quit = true;
 		string line;
 		int reported = 0;
-		while ((line = Console.ReadLine()) != null) {
+		while (!quit && (line = Console.ReadLine()) != null) {
 			string[] a = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
 			if (a.Length == 0 || a[0].StartsWith("#")) continue;
 			screen.WriteLine("> " + line);
@@ -48,6 +50,7 @@ static class Program
 				if (seen.Add(e.ToString())) screen.WriteLine("error: " + e.ToString().Split('\n')[0]);
 			reported = EngineHost.Errors.Count;
 		}
+		if (quit) screen.WriteLine("the game quit");
 	}
 
 	static string At(Camera cam, Vector3 p)

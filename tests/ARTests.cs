@@ -78,6 +78,36 @@ public class ARTests
 		Assert.True(Lead.xform.position.x > -9f);
 	}
 
+	// Frames light the scene by their light estimate, and a floor plane found 5 cm above the box's target, before
+	// the box is placed, starts the target's snap onto it.
+	[Fact]
+	public void FramesSetTheAmbientLightAndAPlaneAnchorSnapsTheTarget()
+	{
+		ARController ar = Enter();
+		session.HostFrame(250f);
+		Assert.Equal(Color.Lerp(Color.black, Color.white, 0.5f), RenderSettings.ambientLight);
+
+		FieldInfo snap = typeof(TargetFinder).GetField("anchorTween", BindingFlags.NonPublic | BindingFlags.Instance);
+		Assert.Null(snap.GetValue(ar.targetFinder));
+		Vector3 target = ar.scaleLink.arTarget.position + new Vector3(0f, 0.05f, 0f);
+		session.HostAnchor(new ARPlaneAnchor { identifier = "plane", extent = new Vector3(2f, 0f, 2f), transform = Pose(target, Vector3.forward) }, true);
+		Assert.NotNull(snap.GetValue(ar.targetFinder));
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	// A failed session turns the views black; the app's next focus restarts the level.
+	[Fact]
+	public void ASessionFailureRestartsTheLevelOnTheNextFocus()
+	{
+		ARController ar = Enter();
+		session.HostFail("camera unavailable");
+		Assert.Equal(Color.black, ar.WorldCamera.backgroundColor);
+		EngineHost.Focus(true);
+		EngineHost.Run(3f);
+		Assert.NotSame(ar, GameController.instance.arController);
+		Assert.Empty(EngineHost.Errors);
+	}
+
 	// With the phone looking ahead, away from the floor, the box drops into the air and hangs there on two wires.
 	[Fact]
 	public void LookingAwayFromTheFloorHangsTheBoxInMidair()
@@ -175,7 +205,6 @@ public class ARTests
 		PressPlay(ar, 0.1f);
 		foreach (WalkyDude dude in ObjectRegistry.friendlyCritters) dude.canHopGaps = true;
 		Lead.config.gapHopDistance = 2.5f;
-		Lead.config.gapHopForce = new Vector2(2f, 4f);
 		Transform ship = GameController.instance.spaceship.shakeyShip.transform, target = ar.shipController.takeoffTarget;
 		for (int i = 0; i < 40 * 60 && ship.parent == GameController.instance.spaceship.transform; i++) EngineHost.Frame();
 		Assert.True(GameController.instance.winning);

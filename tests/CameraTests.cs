@@ -12,7 +12,7 @@ public class CameraTests
 	static void PlayLevel(Action build = null)
 	{
 		Load();
-		EngineHost.Build(() => { Layouts.Make<CritterTracker>("CritterTracker"); build?.Invoke(); });
+		if (build != null) EngineHost.Build(build);
 		EngineHost.Run(4f);
 	}
 

@@ -65,7 +65,6 @@ public class CritterTests
 		WalkyDude dude = Play();
 		dude.canHopGaps = true;
 		dude.config.gapHopDistance = 2.5f;
-		dude.config.gapHopForce = new Vector2(2f, 4f);
 		EngineHost.Run(15f);
 		Assert.True(dude.xform.position.x > 1f);
 		Assert.Equal(-4.6f, dude.xform.position.y, 2);

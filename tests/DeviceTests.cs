@@ -49,6 +49,30 @@ public class DeviceTests
 		Assert.Empty(EngineHost.Errors);
 	}
 
+	// On a phone the undo button shows a segment per cut; a cut past the split limit highlights it, shaking it more
+	// the further the finger drags.
+	[Fact]
+	public void OnAPhoneTheUndoButtonCountsCutsAndRumblesAtTheLimit()
+	{
+		Boot();
+		NativeServices.isDesktop = false;
+		try {
+			PlayLevel();
+			UndoButton undo = GameController.instance.splitManager.input.undoButton;
+			GameController.instance.splitManager.maxSplits = 1;
+			Drag(new Vector2(0.5f, 3f), new Vector2(0.5f, -8f));
+			Drag(new Vector2(5f, -6f), new Vector2(5f, -4f));
+			Assert.Equal(Vector3.one, undo.segmentOne.transform.localScale);
+			Drag(new Vector2(-3f, 3f), new Vector2(-3f, -8f), -1f);
+			Assert.True(undo.highlightTime > 0f);
+			Assert.True(undo.highlightVal > 1f);
+			Input.SetMouseButton(0, false);
+			EngineHost.Run(1f);
+		}
+		finally { NativeServices.isDesktop = true; }
+		Assert.Empty(EngineHost.Errors);
+	}
+
 	// Leaving mid-level reports an abort, after which the next attempt counts as a fresh start; a replay of a completed level reports nothing.
 	[Fact]
 	public void AbortIsReportedFreshAndAReplayIsNotReported()

@@ -115,6 +115,7 @@ public class FlowTests
 		Assert.Equal(Scenes.LEVEL_SELECT, SceneManager.GetActiveScene().name);
 		Assert.Equal(LevelMarker.Status.Unlocked, Marker("F1").status);
 		Assert.True(LevelSelectController.instance.inputSystem.InputEnabled);
+		Assert.False(LevelSelectController.instance.introSequence.deathRay.activeSelf);
 		Assert.Empty(EngineHost.Errors);
 	}
 
@@ -171,10 +172,17 @@ public class FlowTests
 		Assert.Empty(EngineHost.Errors);
 	}
 
+	// The AR button zooms to the AR planet and its close button back to where the map was; entered again, the
+	// planet's marker plays its level in AR mode.
 	[Fact]
 	public void ARPlanetMarkerPlaysItsLevelInARMode()
 	{
 		Play();
+		Vector3 map = LevelSelectController.instance.cameraController.xform.position;
+		Click("AREnter", 3f);
+		Assert.NotEqual(map, LevelSelectController.instance.cameraController.xform.position);
+		Click("ARClose", 2f);
+		Assert.Equal(map, LevelSelectController.instance.cameraController.xform.position);
 		Click("AREnter", 3f);
 		Click("A1", 6f);
 

@@ -94,10 +94,8 @@ public class GeometryTests
 			cube.mat = new Material(Shader.Find("dashes"));
 			var rope = Layouts.Make<Rope>("Rope");
 			rope.oppositeAnchor = Layouts.Empty("End", null, new Vector3(4f, 0f));
-			rope.settings = ScriptableObject.CreateInstance<RopeSettings>();
+			rope.settings = SoftSettings();
 			rope.settings.gravity = Vector2.zero;
-			rope.settings.springConstant = 100f;
-			rope.settings.springLength = 0.5f;
 			power = Make<ElectricityVisuals>("Power");
 			power.gameObject.AddComponent<MeshRenderer>();
 			power.rope = rope;

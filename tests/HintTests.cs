@@ -13,7 +13,6 @@ public class HintTests
 		Load();
 		LevelHint hint = null;
 		EngineHost.Build(() => {
-			Layouts.Make<CritterTracker>("CritterTracker");
 			tk2dUIItem button = Layouts.Button("Hint", null, Layouts.UIRoot + new Vector3(5.3f, 4.8f), null, "");
 			button.gameObject.AddComponent<CommonButton>().settings = ScriptableObject.CreateInstance<CommonButtonSettings>();
 			button.gameObject.SetActive(false);

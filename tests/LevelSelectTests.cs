@@ -56,4 +56,21 @@ public class LevelSelectTests
 		Assert.Equal(LevelMarker.Status.Unlocked, Marker("B1").status);
 		Assert.Equal(LevelMarker.Status.Locked, Marker("B2").status);
 	}
+
+	// Escape on the map quits the game (on a desktop; iOS apps don't quit themselves).
+	[Fact]
+	public void EscapeOnTheMapQuitsTheGame()
+	{
+		Play();
+		bool quit = false;
+		System.Action onQuit = () => quit = true;
+		Application.quitting += onQuit;
+		try {
+			Input.SetKey(KeyCode.Escape, true);
+			EngineHost.Frame();
+			Input.SetKey(KeyCode.Escape, false);
+		}
+		finally { Application.quitting -= onQuit; }
+		Assert.True(quit);
+	}
 }

@@ -121,7 +121,7 @@ public class MovingPartsTests
 			layer.critterLayer.value = 1 << Layers.CRITTER_INT;
 			car = Layouts.Make<Cablecar>("Cablecar");
 			car.cable = SoftRope(new Vector3(30f, -1f), Layouts.Empty("End", null, new Vector3(36f, -1f)));
-			car.cable.gameObject.AddComponent<LineRenderer>().gameObject.AddComponent<SimpleRopeRenderer>();
+			car.cable.gameObject.AddComponent<LineRenderer>().gameObject.AddComponent<SimpleRopeRenderer>().startWidth = 0.2f;
 			car.startArea = Layouts.Area<CablecarStationArea>("Station", new Rect(29f, -2f, 1f, 1.5f));
 			car.endArea = Layouts.Area<CablecarStationArea>("Station", new Rect(34f, -2f, 2f, 1.5f));
 			foreach (var station in new[] { car.startArea, car.endArea }) {
@@ -139,6 +139,9 @@ public class MovingPartsTests
 		Assert.Same(dude.walkState, dude.currentState);
 		Assert.True(car.endArea.active);
 		Assert.False(car.startArea.active);
+		LineRenderer line = car.cable.GetComponent<LineRenderer>();
+		Assert.Equal(0.2f, line.startWidth);
+		Assert.Equal(car.cable.segments[3].Position, line.GetPosition(3));
 		Assert.Empty(EngineHost.Errors);
 	}
 }

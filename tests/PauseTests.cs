@@ -55,6 +55,19 @@ public class PauseTests
 		Assert.Empty(EngineHost.Errors);
 	}
 
+	// Escape on the bridge and in the credits pauses (or leaves) and a second one lets time run again, without error.
+	[Theory]
+	[InlineData(Scenes.SHIPBRIDGE)]
+	[InlineData(Scenes.CREDITS)]
+	public void EscapeOutsideALevelPausesAndResumes(string scene)
+	{
+		Load(scene, 1f);
+		Escape();
+		Escape();
+		Assert.Equal(1f, Time.timeScale);
+		Assert.Empty(EngineHost.Errors);
+	}
+
 	// The hidden toggles switch the handle side (and the slide side); a downward swipe then keeps its bottom end as the start.
 	[Fact]
 	public void ControlsToggleMovesTheHandleToTheOtherSide()

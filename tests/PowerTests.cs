@@ -8,7 +8,7 @@ public class PowerTests
 	static void Wire(Component source, Component receiver)
 	{
 		var rope = Layouts.Make<Rope>("Wire");
-		rope.settings = ScriptableObject.CreateInstance<RopeSettings>();
+		rope.settings = SoftSettings();
 		var wire = rope.gameObject.AddComponent<PowerWire>();
 		wire.rope = rope;
 		wire.source = source.gameObject;
@@ -46,6 +46,7 @@ public class PowerTests
 		EngineHost.Run(5f);
 		Assert.True(power.IsPowered);
 		Assert.Equal(new Vector3(5f, 3f, 0f), piece.transform.position);
+		Assert.All(Object.FindObjectOfType<Rope>().segments, s => Assert.InRange(s.Position.y, -10f, 5f));
 
 		EngineHost.Run(5f);
 		Assert.False(power.IsPowered);

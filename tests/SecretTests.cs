@@ -61,7 +61,7 @@ public class SecretTests
 	{
 		var rope = Layouts.Make<Rope>(name);
 		rope.gameObject.AddComponent<WorldObject>();
-		rope.settings = ScriptableObject.CreateInstance<RopeSettings>();
+		rope.settings = SoftSettings();
 		rope.numSegments = 10;
 		var wire = rope.gameObject.AddComponent<PowerWire>();
 		wire.rope = rope;
@@ -151,7 +151,7 @@ public class SecretTests
 	}
 
 	// Completing a level of a planet with an achievement reports its progress, which is dropped with a log line
-	// while no player is signed in; planets without one report nothing.
+	// while no player is signed in and recorded for a signed-in one; planets without one report nothing.
 	[Fact]
 	public void PlanetAchievementsReportOnlyForTheirPlanets()
 	{
@@ -164,5 +164,12 @@ public class SecretTests
 			finally { Console.SetOut(console); }
 			Assert.Equal(planet.hasAchievement, log.ToString().Contains("Achievement failed. localUser not authenticated."));
 		}
+		Social.reported.Clear();
+		NativeServices.signedIn = true;
+		try {
+			foreach (PlanetData planet in Globals.instance.planetData) GameModel.instance.CompleteLevel(planet.levelIDs[1]);
+		} finally { NativeServices.signedIn = false; }
+		Assert.Equal(Globals.instance.planetData.FindAll(p => p.hasAchievement).Count, Social.reported.Count);
+		Assert.All(Social.reported.Values, v => Assert.InRange(v, 1.0, 100.0));
 	}
 }

@@ -105,16 +105,23 @@ static class Setup
 		return Array.Find(UnityEngine.Object.FindObjectsOfType<WalkyDude>(), d => !ObjectRegistry.allCritters.Contains(d));
 	}
 
-	// A rope from its anchor to another, or hanging; soft springs, as the stock constant is too stiff for a 0.02 s step.
+	// A rope from its anchor to another, or hanging, with soft springs.
 	internal static Rope SoftRope(Vector3 from, Transform to, int segments = 10)
 	{
 		var rope = Layouts.Make<Rope>("Rope");
 		rope.transform.position = from;
 		rope.oppositeAnchor = to;
 		rope.numSegments = segments;
-		rope.settings = ScriptableObject.CreateInstance<RopeSettings>();
-		rope.settings.springConstant = 100f;
-		rope.settings.springLength = 0.5f;
+		rope.settings = SoftSettings();
 		return rope;
+	}
+
+	// Rope settings stable at the 0.02 s step (the stock spring constant is too stiff for it: see RopeSettings).
+	internal static RopeSettings SoftSettings()
+	{
+		var settings = ScriptableObject.CreateInstance<RopeSettings>();
+		settings.springConstant = 100f;
+		settings.springLength = 0.5f;
+		return settings;
 	}
 }

@@ -53,7 +53,7 @@ public class TwitchTests
 	}
 
 	// The viewer list is fetched from chattersURL with the channel filled in (a local server stands in for the chat
-	// host) and read from its chatters' viewers.
+	// host) and read from its chatters' viewers; the tester's command goes out on the IRC client.
 	[Fact]
 	public void ChattersOfTheChannelAreFetchedAsViewerNames()
 	{
@@ -73,12 +73,16 @@ public class TwitchTests
 		});
 		var oauth = new GameObject("oauth").AddComponent<TestTwitchOAuth>();
 		oauth.chattersURL = host + "group/user/{0}/chatters";
+		oauth.ircThing = oauth.gameObject.AddComponent<TwitchIRC>();
+		oauth.command = "JOIN #somechannel";
+		oauth.sendCommand = true;
 		List<string> names = null;
 		oauth.GetChatters("somechannel", n => names = n);
 
 		Assert.True(SpinWait.SpinUntil(() => { EngineHost.Frame(); return names != null; }, 5000));
 		Assert.Equal("/group/user/somechannel/chatters", asked);
 		Assert.Equal(new[] { "alice", "Bob_42" }, names);
+		Assert.Equal("JOIN #somechannel", Assert.Single(oauth.ircThing.sentCommands));
 		Assert.Empty(EngineHost.Errors);
 	}
 

@@ -33,7 +33,6 @@ public class WaterTests
 		WaterArea water = null;
 		EngineHost.Build(() => water = Pool());
 		WalkyDude dude = Critter(27f, -1.6f);
-		dude.config.gapHopForce = new Vector2(1.5f, 3f);
 		EngineHost.Run(7f);
 		Assert.True(dude.isInWater);
 		Assert.Equal(dude.swimAnimName, dude.brent.AnimationName);

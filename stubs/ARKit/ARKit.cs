@@ -1,4 +1,4 @@
-// Stand-in for the ARKit plug-in (UnityEngine.XR.iOS, off-device): a session that runs and pauses, with tracking, hit results and interruptions given by the host.
+// Stand-in for the ARKit plug-in (UnityEngine.XR.iOS, off-device): a session that runs and pauses, with tracking, hit results, interruptions, failures, frames (light estimate) and plane anchors given by the host.
 using System;
 using System.Collections.Generic;
 
@@ -103,6 +103,23 @@ namespace UnityEngine.XR.iOS
 		{
 			if (interrupted) ARSessionInterruptedEvent?.Invoke();
 			else ARSessioninterruptionEndedEvent?.Invoke();
+		}
+
+		public void HostFail(string error)
+		{
+			running = false;
+			ARSessionFailedEvent?.Invoke(error);
+		}
+
+		public void HostFrame(float ambientIntensity)
+		{
+			camera.lightEstimation.ambientIntensity = ambientIntensity;
+			ARFrameUpdatedEvent?.Invoke(camera);
+		}
+
+		public void HostAnchor(ARPlaneAnchor anchor, bool added)
+		{
+			(added ? ARAnchorAddedEvent : ARAnchorUpdatedEvent)?.Invoke(anchor);
 		}
 	}
 

@@ -36,7 +36,8 @@ public static class Analytics
 public class TwitchIRC : MonoBehaviour
 {
 	public event Action<string, string> OnReceiveMessage;
-	public void SendCommand(string command) { }
+	public readonly List<string> sentCommands = new List<string>();
+	public void SendCommand(string command) { sentCommands.Add(command); }
 
 	public void HostReceive(string name, string message) { OnReceiveMessage?.Invoke(name, message); }
 }

@@ -144,11 +144,14 @@ namespace UnityEngine
             return any;
         }
 
-        internal static void Broadcast(string method)
+        internal static void Broadcast(string method, params object[] args)
         {
             foreach (var b in behaviours.ToArray())
-                if (!b.destroyed) Call(b, Msgs.Find(b.GetType(), method, 0), Array.Empty<object>());
+                if (!b.destroyed) Call(b, Msgs.Find(b.GetType(), method, args.Length), args);
         }
+
+        // The app window gains or loses the focus.
+        public static void Focus(bool hasFocus) => Broadcast("OnApplicationFocus", hasFocus);
 
         static void CallAll(Func<Msgs, MethodInfo> select)
         {

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: Debug, Gizmos, Resources, TextAsset, Social (never signed in), UnityWebRequest.
+// Stand-in for the Unity engine: Debug, Gizmos, Resources, TextAsset, Social (signed in with the sign-in service, keeps the reported progress), UnityWebRequest.
 using System;
+using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
 using UnityEngine.SocialPlatforms;
@@ -41,11 +42,18 @@ namespace UnityEngine
     public static class Social
     {
         public static ILocalUser localUser { get; } = new LocalUser();
-        public static void ReportProgress(string achievementID, double progress, Action<bool> callback) => callback?.Invoke(false);
+        // The progress the platform recorded, by achievement id; only a signed-in player's reports are kept.
+        public static readonly Dictionary<string, double> reported = new Dictionary<string, double>();
+
+        public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
+        {
+            if (NativeServices.signedIn) reported[achievementID] = progress;
+            callback?.Invoke(NativeServices.signedIn);
+        }
 
         sealed class LocalUser : ILocalUser
         {
-            public bool authenticated => false;
+            public bool authenticated => NativeServices.signedIn;
         }
     }
 }

@@ -158,13 +158,15 @@ namespace UnityEngine
         public int positionCount { get => points.Length; set => Array.Resize(ref points, value); }
         public Color startColor { get; set; } = Color.white;
         public Color endColor { get; set; } = Color.white;
+        public float startWidth { get; set; } = 1f;
+        public float endWidth { get; set; } = 1f;
         public bool loop { get; set; }
         public bool useWorldSpace { get; set; } = true;
         public LineAlignment alignment { get; set; }
         public LineTextureMode textureMode { get; set; }
 
         public void SetVertexCount(int count) => positionCount = count;
-        public void SetWidth(float start, float end) { }
+        public void SetWidth(float start, float end) { startWidth = start; endWidth = end; }
         public void SetPosition(int index, Vector3 position) => points[index] = position;
         public Vector3 GetPosition(int index) => points[index];
         public void SetPositions(Vector3[] positions) => Array.Copy(positions, points, Math.Min(positions.Length, points.Length));

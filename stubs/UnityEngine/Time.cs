@@ -60,6 +60,11 @@ namespace UnityEngine
         public static SystemLanguage systemLanguage => SystemLanguage.English;
         public static string persistentDataPath { get; set; } = Path.Combine(Path.GetTempPath(), "unity-persistent");
         public static void OpenURL(string url) => Debug.Log("OpenURL: " + url);
-        public static void Quit() => EngineHost.Broadcast("OnApplicationQuit");
+        public static event Action quitting;
+        public static void Quit()
+        {
+            EngineHost.Broadcast("OnApplicationQuit");
+            quitting?.Invoke();
+        }
     }
 }
