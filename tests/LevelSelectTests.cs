@@ -65,11 +65,7 @@ public class LevelSelectTests
 		bool quit = false;
 		System.Action onQuit = () => quit = true;
 		Application.quitting += onQuit;
-		try {
-			Input.SetKey(KeyCode.Escape, true);
-			EngineHost.Frame();
-			Input.SetKey(KeyCode.Escape, false);
-		}
+		try { Escape(); }
 		finally { Application.quitting -= onQuit; }
 		Assert.True(quit);
 	}

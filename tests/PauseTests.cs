@@ -5,14 +5,6 @@ using static Setup;
 // The pause screen over the example's shared level: what FlowTests' restart/exit path leaves out.
 public class PauseTests
 {
-	static void Escape()
-	{
-		Input.SetKey(KeyCode.Escape, true);
-		EngineHost.Frame();
-		Input.SetKey(KeyCode.Escape, false);
-		EngineHost.Run(1f);
-	}
-
 	[Fact]
 	public void ResumeRestoresTimeInputAndThePauseButton()
 	{

@@ -71,6 +71,15 @@ static class Setup
 		EngineHost.Run(thenRun);
 	}
 
+	// Escape pressed for a frame, then a second run.
+	internal static void Escape()
+	{
+		Input.SetKey(KeyCode.Escape, true);
+		EngineHost.Frame();
+		Input.SetKey(KeyCode.Escape, false);
+		EngineHost.Run(1f);
+	}
+
 	// The mouse pressed at from and moved to to in ten steps of the given time, then let go and thenRun run (held if < 0).
 	internal static void Drag(Vector2 from, Vector2 to, float thenRun = 1f, float step = 0.05f)
 	{
