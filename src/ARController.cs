@@ -583,6 +583,7 @@ public class ARController : MonoBehaviour
 
     public void PauseGameWorld(bool val)
     {
+        gameWorldPaused = val;
         if (val)
         {
             // Input state is saved only when pausing. Pausing twice without unpausing overwrites

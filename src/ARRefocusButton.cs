@@ -18,6 +18,7 @@ public class ARRefocusButton : MonoBehaviour {
 		gameObject.SetActive (false);
 		// keep localscale at zero to prevent flickers
 		transform.localScale = Vector3.zero;
+		UIItem.enabled = false;
 	}
 	
 	public void OnClickRefocus () {

@@ -216,6 +216,7 @@ public class ARShipController : MonoBehaviour {
 		ship.OnTakeoffEnd();
 
 		Destroy(shipContainer);
+		Destroy(movementTarget);
 			
 
 		yield return new WaitForSeconds(0.5f);

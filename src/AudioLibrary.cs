@@ -109,6 +109,8 @@ public class AudioLibrary : MonoBehaviour
     /// </summary>
     public static void sfxPointDelayed(TatSoundObject sound, Transform xform, float delay)
     {
+        if (sound == null)
+            return;
 
         Go.to(sound, delay, new GoTweenConfig().onComplete((x) =>
         {

@@ -27,6 +27,7 @@ public class CameraButton : MonoBehaviour
         // Starts hidden at zero scale so the first Show can grow it from nothing.
         gameObject.SetActive(false);
         transform.localScale = Vector3.zero;
+        UIItem.enabled = false;
 	}
 
 	public void OnPress()

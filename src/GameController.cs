@@ -618,7 +618,7 @@ public class GameController : MonoBehaviour
         if (duration <= 0f) {
             pauseButton.transform.localScale = Vector3.zero;
         } else {
-            pauseButton.transform.TweenLocalScale(0.0f, 0.25f, GoEaseType.SineIn);
+            pauseButton.transform.TweenLocalScale(0.0f, duration, GoEaseType.SineIn);
 		}
 
 		cameraButton.Hide();
@@ -634,7 +634,7 @@ public class GameController : MonoBehaviour
 
 		Go.killAllTweensWithTarget(pauseButton.transform);
 		
-		pauseButton.transform.TweenLocalScale(1f, 0.5f, GoEaseType.BackOut, GoUpdateType.TimeScaleIndependentUpdate);
+		pauseButton.transform.TweenLocalScale(1f, duration, GoEaseType.BackOut, GoUpdateType.TimeScaleIndependentUpdate);
 		foreach (Collider2D col in pauseButton.GetComponentsInChildren<Collider2D>()) {
 			col.enabled = true;
 		}
@@ -697,6 +697,9 @@ public class GameController : MonoBehaviour
                     return false;
                 }
 
+            } else {
+                // A link that names no level data has nothing to advance to.
+                return false;
             }
             
 

@@ -85,6 +85,7 @@ public class LandingBeacon : MonoBehaviour {
 
     private IEnumerator _ActivationSequence() {
         activated = true;
+        numSignals = signalsToTransmit;
         if (animationSwitchable != null) {
             SwitchArea.TriggerAction(animationSwitchable, animStartAction);
         }

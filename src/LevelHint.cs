@@ -114,8 +114,8 @@ public class LevelHint : MonoBehaviour {
 
 		yield return new WaitForSeconds(0.3f);
 
-		// An odd marker count would index past the end on the last pair.
-		for (var i = 0; i < cutMarkers.Count; i += 2) {
+		// With an odd marker count the last marker has no pair and is skipped.
+		for (var i = 0; i + 1 < cutMarkers.Count; i += 2) {
 			Transform cutStart = cutMarkers[i];
 			Transform cutEnd = cutMarkers[i + 1];
 

@@ -106,6 +106,8 @@ public class ShippyDude : MonoBehaviour
 	private void DoARandomThing()
 	{
 		SetAnim(false);
+		// Ends a GetPumped burst: the anims play at normal speed again.
+		spineAnim.timeScale = 1f;
 		// An active walk is just stopped; a new random action waits for the next countdown.
 		if(this.walking || this.movingToSlot)
 		{

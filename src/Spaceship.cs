@@ -220,9 +220,8 @@ public class Spaceship : MonoBehaviour
 	}
     int ShipDudeSorter(ShippyDude dudeOne, ShippyDude dudeTwo)
     {
-        // The difference is cast to int, so critters less than one unit apart compare as equal and
-        // keep no set order.
-        return (int) (dudeOne.transform.localPosition.x - dudeTwo.transform.localPosition.x);
+        // Orders by x, left to right.
+        return dudeOne.transform.localPosition.x.CompareTo(dudeTwo.transform.localPosition.x);
     }
     
     bool _isEnabled = true;

@@ -57,8 +57,10 @@ public class TestTwitchOAuth : MonoBehaviour
 
             GetChatters(channelName, chatters =>
             {
-                // This throws on an empty list. The index stays below Count only while
-                // Random.value is under 1.
+                // An empty list (no viewers) logs nothing. The index stays below Count only
+                // while Random.value is under 1.
+                if (chatters.Count == 0)
+                    return;
                 Debug.Log("Random Viewer: " + chatters[Mathf.FloorToInt(chatters.Count * UnityEngine.Random.value)]);
                 Debug.Log("Random Viewer: " + chatters[Mathf.FloorToInt(chatters.Count * UnityEngine.Random.value)]);
                 Debug.Log("Random Viewer: " + chatters[Mathf.FloorToInt(chatters.Count * UnityEngine.Random.value)]);

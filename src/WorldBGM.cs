@@ -15,7 +15,8 @@ public class WorldBGM : MonoBehaviour {
 
     private void OnDestroy()
     {
-        instance = null;
+        if (instance == this)
+            instance = null;
     }
 	
 }

@@ -40,6 +40,17 @@ public class SoundTests
 		Assert.Empty(EngineHost.Errors);
 	}
 
+	// A second WorldBGM replaces the first, whose destruction leaves the new one in place.
+	[Fact]
+	public void ASecondWorldBGMStaysTheInstance()
+	{
+		Load();
+		WorldBGM second = null;
+		EngineHost.Build(() => second = Layouts.Make<WorldBGM>("WorldBGM2"));
+		EngineHost.Frame();
+		Assert.Same(second, WorldBGM.instance);
+	}
+
 	// A death fades the effects out for the restart but not the music, which plays on into the new attempt.
 	[Fact]
 	public void RestartFadesOnlyTheEffectsAndTheMusicPlaysOn()
