@@ -45,7 +45,7 @@ public class ArrayConversionUtil {
 
 		// Inefficient, only for rare cases.
 		Vector2[] retVal = new Vector2[count];
-		list.array.CopyTo(retVal, 0);
+		list.CopyTo(retVal, 0);
 		return retVal;
 	}
 }

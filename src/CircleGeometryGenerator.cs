@@ -134,6 +134,10 @@ public class CircleGeometryGenerator : MonoBehaviour
 				}
 				
 				meshBuilder.AddVertex( Vector3.zero, GetUVCoord( botLeft, Vector3.zero ), baseColor );
+
+				if ( generateUV2 ) {
+					uv2s.Add( GetUV2( Vector3.zero ) );
+				}
 				
 				float currentAngle = startAngle * Mathf.Deg2Rad;
 				float angleStep    = ( endAngle * Mathf.Deg2Rad ) / (float)numPoints;
@@ -252,7 +256,7 @@ public class CircleGeometryGenerator : MonoBehaviour
 
 			int currentTriangle = meshBuilder.currentVertex;
 
-			for ( int i = 0; i < numPoints + 2; i++ ) {
+			for ( int i = 0; i < numPoints + 1; i++ ) {
 				Vector3 posOuter1 = new Vector3( Mathf.Cos( currentAngle ) * innerRadius, Mathf.Sin( currentAngle ) * innerRadius, 0.0f );
 				Vector3 posOuter2 = new Vector3( Mathf.Cos( currentAngle ) * innerEdgeRadius, Mathf.Sin( currentAngle ) * innerEdgeRadius, 0.0f );
 				
@@ -264,7 +268,7 @@ public class CircleGeometryGenerator : MonoBehaviour
 					uv2s.Add( GetUV2( posOuter2 ) );
 				}
 
-				if ( i <= numPoints ) { 
+				if ( i < numPoints ) { 
 					int vertPos = currentTriangle + ( i * 2 );
 					
 					meshBuilder.AddTriangle( vertPos, vertPos + 1, vertPos + 3 );
@@ -322,8 +326,8 @@ public class CircleGeometryGenerator : MonoBehaviour
 	Vector2 GetBoxProjectedUVCoord( Vector3 position, UVRect texRect )
 	{
 		// Maps the position into the rect relative to the circle's bounds. With radius 1, x = 0,
-		// rect x 0.2 and xMax 0.8, u = 0.2 + 0.5 * 0.8 = 0.6.
-		return new Vector2( texRect.x + ( ( position.x + radius ) / ( radius * 2.0f ) ) * texRect.xMax, texRect.y + ( ( position.y + radius ) / ( radius * 2.0f ) ) * texRect.yMax );
+		// rect x 0.2 and width 0.6, u = 0.2 + 0.5 * 0.6 = 0.5.
+		return new Vector2( texRect.x + ( ( position.x + radius ) / ( radius * 2.0f ) ) * texRect.width, texRect.y + ( ( position.y + radius ) / ( radius * 2.0f ) ) * texRect.height );
 	}
 
 	Vector2 GetUV2( Vector3 pos )

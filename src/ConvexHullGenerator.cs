@@ -10,8 +10,9 @@ public class ConvexHullGenerator
 	private static List<Vector2> meshVertexList = new List<Vector2>(1024);
 
 	public static void Compute(List<Vector2> points, List<Vector2> outputList) {
-		// Lower hull grows upward from the buffer midpoint, upper hull downward from it, so up to
-		// 512 points fit per side.
+		// Lower hull grows upward from the buffer midpoint, upper hull downward from it, so the
+		// buffer is grown to hold every point on either side.
+		if (pointBuffer.Length < points.Count * 2) pointBuffer = new Vector2[points.Count * 2];
 		int pointBufferHalfLen = pointBuffer.Length/2; 
 		int bufferStart = pointBufferHalfLen;
 		int k = pointBufferHalfLen;

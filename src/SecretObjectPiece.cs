@@ -56,4 +56,10 @@ public class SecretObjectPiece : MonoBehaviour
 		// The hint scales a sine pulse, so a piece close to its place flickers brighter.
 		mat.color = Color.Lerp(BASE_COLOR, HIGHLIGHT_COLOR, hintValue * sineWave.GetValue());
 	}
+
+	void OnDestroy()
+	{
+		if (mat != null)
+			Destroy(mat);
+	}
 }

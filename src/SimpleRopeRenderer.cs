@@ -40,9 +40,15 @@ public class SimpleRopeRenderer : RopeRenderer
 			// Clones the material so each rope's texture tiling is its own; for example length 3
 			// with autoRepeatUnits 0.5 repeats it 6 times.
 			material = new Material(lineRenderer.sharedMaterial);
-			material.SetVector(SHADERPROP_MainTex_ST, new Vector4(numTextureRepeats, 1, numTextureRepeats, 1));
+			material.SetVector(SHADERPROP_MainTex_ST, new Vector4(numTextureRepeats, 1, 0, 0));
 			lineRenderer.sharedMaterial = material;
 		}
+	}
+
+	void OnDestroy()
+	{
+		if (material != null)
+			Destroy(material);
 	}
 
 	public override void Init()

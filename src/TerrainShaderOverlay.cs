@@ -70,7 +70,7 @@ public class TerrainShaderOverlay : MonoBehaviour
 		builder.ApplyToObject(gameObject, true);
 
 		MeshRenderer mr = GetComponent<MeshRenderer>();
-		// The material is rebuilt only when the texture changes. Each rebuild creates a new
+		// The material is rebuilt only when the texture changes. Each rebuild replaces the previous
 		// Material instance.
 		if (mr.sharedMaterial == null || mr.sharedMaterial.mainTexture != texture)
 		{
@@ -81,6 +81,8 @@ public class TerrainShaderOverlay : MonoBehaviour
 
 	void ApplyTexture()
 	{
+		if (material != null)
+			Destroy(material);
 		material = new Material(baseMaterial);
 		material.mainTexture = texture;
 		meshRenderer.sharedMaterial = material;

@@ -214,10 +214,9 @@ public class TornEdgeGeometry : MonoBehaviour
         var start = new Vector2(maskStart.x * dimensions.x, maskStart.y * dimensions.y);
         var end = new Vector2(dimensions.x * maskEnd.x, dimensions.y * maskEnd.y);
 
-        // The start v is offset by uvRect.y while the end v is scaled by uvRect.height, so the two
-        // are not worked out the same way.
-        var uvStartY = start.y / texSize.y + uvRect.y;
-        var uvEndY = end.y / texSize.y * uvRect.height;
+        // v runs one texture height per texSize.y units, scaled by uvRect.height and offset by uvRect.y.
+        var uvStartY = start.y / texSize.y * uvRect.height + uvRect.y;
+        var uvEndY = end.y / texSize.y * uvRect.height + uvRect.y;
 
         //[0]--[2]
         // |  / |
@@ -256,7 +255,7 @@ public class TornEdgeGeometry : MonoBehaviour
         {
             var alphaEnd = end;
             alphaEnd.y += alphaTopExtend;
-            float uvEndY2 = alphaEnd.y / texSize.y;
+            float uvEndY2 = alphaEnd.y / texSize.y * uvRect.height + uvRect.y;
             Color32 ttColorT = ttColor;
             ttColorT.a = 0;
 
@@ -275,7 +274,7 @@ public class TornEdgeGeometry : MonoBehaviour
         {
             var alphaStart = start;
             alphaStart.y -= alphaBottomExtend;
-            float uvStartY2 = alphaStart.y / texSize.y;
+            float uvStartY2 = alphaStart.y / texSize.y * uvRect.height + uvRect.y;
             Color32 tbColorT = tbColor;
             tbColorT.a = 0;
             //[0]--[2]

@@ -45,6 +45,8 @@ public class WaterMaterialScroller : MonoBehaviour {
     /// The materials are shared assets, so offset and scale are reset to their defaults here.
     /// </summary>
     void OnDestroy() {
+        if (instance != this)
+            return;
         edgeMaterial.mainTextureOffset = Vector2.zero;
         edgeMaterial.mainTextureScale = Vector2.one;
         fillMaterial.mainTextureOffset = Vector2.zero;

@@ -43,16 +43,21 @@ public class GeometryTests
 			fan = Make<CircleGeometryGenerator>("Fan");
 			fan.numPoints = 8;
 			fan.radius = 2f;
+			fan.boxProjectUVcoords = fan.generateUV2 = true;
+			fan.textureRect = new UVRect(0.2f, 0.2f, 0.6f, 0.6f);
+			fan.textureRect2 = new UVRect(0f, 0f, 1f, 1f);
 			ring = Make<CircleGeometryGenerator>("Ring");
 			ring.numPoints = 8;
 			ring.innerRadius = 1f;
 			ring.radius = 2f;
 			ring.loop = false;
 			ring.outerEdgeAA = 0.5f;
+			ring.innerEdgeAA = 0.5f;
 			edge = Make<TornEdgeGeometry>("Edge");
 			edge.dimensions = new Vector2(4f, 2f);
 			edge.texSize = new Vector2(4f, 2f);
 			edge.alphaTopExtend = 1f;
+			edge.uvRect = new UVRect(0f, 0.5f, 1f, 0.5f);
 			frame = Make<TerrainShaderOverlay>("Frame");
 			frame.meshRenderer = frame.gameObject.AddComponent<MeshRenderer>();
 			frame.baseMaterial = new Material(Shader.Find("overlay"));
@@ -63,11 +68,17 @@ public class GeometryTests
 		var tex = new Texture2D(8, 8);
 		frame.Regenerate(2f, 1f, 3f, 2f, tex);
 
-		// An 8-point fan of radius 2; an open ring from 1 to 2 (7 quads) with a 0.5 soft rim (8 quads).
+		// An 8-point fan of radius 2; an open ring from 1 to 2 (7 quads) with 0.5 soft rims out and in (8 quads each).
 		AssertShape(fan.gameObject, 9, 8, Vector3.zero, new Vector3(4f, 4f));
-		AssertShape(ring.gameObject, 34, 30, Vector3.zero, new Vector3(5f, 5f));
-		// A 4x2 strip centred on its anchor with a 1-unit fade above; a new width rebuilds it at the frame's end.
+		AssertShape(ring.gameObject, 52, 46, Vector3.zero, new Vector3(5f, 5f));
+		// The fan's centre maps to the middle of each texture rect, its first rim point (2, 0) to the right edge.
+		Mesh fanMesh = fan.GetComponent<MeshFilter>().sharedMesh;
+		Assert.Equal(new Vector2(0.5f, 0.5f), fanMesh.uv[0]);
+		Assert.Equal(new[] { new Vector2(0.5f, 0.5f), new Vector2(1f, 0.5f) }, fanMesh.uv2[..2]);
+		// A 4x2 strip centred on its anchor with a 1-unit fade above, v running up the rect's upper half; a new width rebuilds it at the frame's end.
 		AssertShape(edge.gameObject, 6, 4, new Vector3(0f, 0.5f), new Vector3(4f, 3f));
+		float[] v = System.Array.ConvertAll(edge.GetComponent<MeshFilter>().sharedMesh.uv[..6], uv => uv.y);
+		Assert.Equal(new[] { 0.5f, 0.5f, 1f, 1f, 1.25f, 1.25f }, v);
 		edge.Dimensions = new Vector2(6f, 2f);
 		EngineHost.Frame();
 		AssertShape(edge.gameObject, 6, 4, new Vector3(0f, 0.5f), new Vector3(6f, 3f));
@@ -122,6 +133,15 @@ public class GeometryTests
 		var hull = new List<Vector2>();
 		ConvexHullGenerator.Compute(new List<Vector2> { new Vector2(0f, 0f), new Vector2(1f, 1f), new Vector2(2f, 0f), new Vector2(1f, 0f), new Vector2(2f, 2f), new Vector2(0f, 2f), new Vector2(1.5f, 0.5f) }, hull);
 		Assert.Equal(new[] { new Vector2(0f, 0f), new Vector2(0f, 2f), new Vector2(2f, 2f), new Vector2(2f, 0f) }, hull);
+		// A finely cut round outline of 1200 points keeps them all; a long point list becomes an array of its own length.
+		var round = new List<Vector2>();
+		for (int i = 0; i < 1200; i++) round.Add(new Vector2(Mathf.Cos(i * 0.3f * Mathf.Deg2Rad), Mathf.Sin(i * 0.3f * Mathf.Deg2Rad)) * 10f);
+		hull.Clear();
+		ConvexHullGenerator.Compute(round, hull);
+		Assert.Equal(1200, hull.Count);
+		var points = new FastValueList<Vector2>(round.GetRange(0, 200));
+		points.Add(Vector2.one);
+		Assert.Equal(points, ArrayConversionUtil.FastListToArrayTEMP(points));
 		Assert.Empty(EngineHost.Errors);
 	}
 
