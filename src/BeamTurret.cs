@@ -288,6 +288,7 @@ public class BeamTurret : MonoBehaviour
 		ObjectRegistry.lasers.Remove(this);
 
 		ShutdownAllBeams();
+		wasBeamActive = false;
 	}
 
 	bool allowOneShotSFX = true;
@@ -498,9 +499,10 @@ public class BeamTurret : MonoBehaviour
 	{
 		UpdateBeam();
 
-		// A changed aim angle makes the aimer mesh re-split.
+		// A changed aim angle turns the aimer and makes its mesh re-split.
 		if(angle != lastAimerAngle)
 		{
+			UpdateAimerRotation();
 			aimer.GetComponent<SplittableMesh>().DynamicResplit();
 		}
 		lastAimerAngle = angle;

@@ -41,9 +41,10 @@ public class Bullet : MonoBehaviour {
     RaycastHit2D[] results = new RaycastHit2D[4];
     void FixedUpdate() {
         lifetime -= Time.fixedDeltaTime;
-        // An expired bullet is pooled but still moves and tests hits this step.
+        // An expired bullet is pooled and neither moves nor tests hits this step.
         if (lifetime < 0) {
             ReturnToPool();
+            return;
         }
 
         Vector3 offset = direction * speed * Time.fixedDeltaTime;
@@ -54,7 +55,7 @@ public class Bullet : MonoBehaviour {
         // don't skip thin colliders.
         offset *= 2;
 
-        // Results holds 4, so at most 4 hits are handled per step.
+        // Results holds 4 hits; the first target or wall hit stops the bullet.
         int hits = Physics2D.LinecastNonAlloc(lastPos - offset, lastPos, results, raycastLayerMask.value);
         if (hits > 0) {
             for (int i = 0; i < hits; i++) {
@@ -72,9 +73,11 @@ public class Bullet : MonoBehaviour {
                         }
                         other.HitByBullet(this);
                         Explode(result.point, Color.red);
+                        break;
                     }
                 } else if (result.collider.gameObject.layer == 0) {
                     Explode(result.point, Color.white);
+                    break;
                 }
             }
         }

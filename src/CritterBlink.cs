@@ -49,7 +49,7 @@ public class CritterBlink : MonoBehaviour
 
         if (timeTilBlink <= 0)
         {
-            // The random speed is passed as the mix duration argument of SetAnimation.
+            // The random speed is passed as the time scale argument of SetAnimation.
             BlinkNow(blinkRandomSpeed.GetValue());
         }
     }

@@ -55,9 +55,10 @@ public class CritterPrisonState : CritterAIState
         dude.xform.rotation = capsule.center.rotation;
         dude.SetFloorAngle (dude.xform.eulerAngles.z);
 
-        // Saved so Exit can put the critter back even after the mesh was split around.
+        // Saved, the world position unsplit, so Exit can put the critter back even after the mesh
+        // was split around.
         origLocalPos = dude.brent.transform.localPosition;
-        origWorldPos = dude.xform.position;
+        origWorldPos = GameController.instance.splitManager.GetUnsplitPosition(dude.xform.position);
         
         smesh = dude.brent.gameObject.AddComponent<SplittableMesh>();
         

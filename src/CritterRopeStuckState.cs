@@ -42,6 +42,7 @@ public class CritterRopeStuckState : CritterAIState
         dude.body.gravityScale = 0;
         dude.body.sharedMaterial = dude.config.waterPhysicsMaterial;
         insideTerrain = false;
+        lastGoodPosition = GameController.instance.splitManager.GetUnsplitPosition(dude.xform.position);
     }
 
     public override void Exit()

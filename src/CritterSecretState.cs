@@ -9,6 +9,7 @@ public class CritterSecretState : CritterAIState
     float oldAngularDrag;
     float oldDrag;
     PhysicsMaterial2D oldPhysMat;
+    PhysicsMaterial2D bouncyPhysMat;
     
     public void ActivateSecret()
     {
@@ -30,8 +31,10 @@ public class CritterSecretState : CritterAIState
         dude.body.angularDrag = 0;
 
         dude.isRolling = true;
-        // A new material on every entry, with bounciness 0.75 and friction 0.3.
-        dude.circleCollider.sharedMaterial = new PhysicsMaterial2D() { bounciness = 0.75f, friction = 0.3f };
+        // One material per critter, made on the first entry, with bounciness 0.75 and friction 0.3.
+        if (bouncyPhysMat == null)
+            bouncyPhysMat = new PhysicsMaterial2D() { bounciness = 0.75f, friction = 0.3f };
+        dude.circleCollider.sharedMaterial = bouncyPhysMat;
         dude.isOnGround = false;
         dude.body.AddForce(new Vector2(Random.Range(-1f, 1f), 1f).normalized * Random.Range(2f, 3f), ForceMode2D.Impulse);
         dude.body.AddTorque(UnityEngine.Random.Range(.4f, .6f) * MathUtil.RandomSign(),ForceMode2D.Impulse);

@@ -375,14 +375,16 @@ public class CritterElectrocutedState : CritterAIState
         if(electrocuteSound != null)
             electrocuteSound.InputParameter01 = Mathf.Clamp01(t);
 
-        // After the critter dies the sound is cleared, so the null check above stops it from being
-        // updated again. Stop is called without a null check, so it relies on the loop sound
-        // having been started.
+        // After the critter dies the sound is cleared, so the null checks stop it from being
+        // updated or stopped again.
         if(stateTime >= dude.config.electrocutionTime)
         {
             dude.Die(WalkyDude.DeathType.Electrified);
-            electrocuteSound.Stop(1.5f);
-            electrocuteSound = null;
+            if(electrocuteSound != null)
+            {
+                electrocuteSound.Stop(1.5f);
+                electrocuteSound = null;
+            }
         }
 
         float colorT = stateTime / dude.config.electrocutionTime;

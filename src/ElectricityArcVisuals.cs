@@ -155,7 +155,7 @@ public class ElectricityArcVisuals : MonoBehaviour
 		if (useWirePower)
 		{
 			// Power on/off
-			if (powerWire.HasPower() && audioLoop == null)
+			if (hasSound && powerWire.HasPower() && audioLoop == null)
 			{
 				audioLoop = this.SFXTriggerTracked(arcLoopSFX);
 

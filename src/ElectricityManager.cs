@@ -98,5 +98,18 @@ public class ElectricityManager : MonoBehaviour
 				}
 			}
 		}
+
+		// Arcs of sources and targets that left the registry go with their table entries.
+		foreach(IArcSource src in new List<IArcSource>(arcTable.Keys))
+		{
+			bool sourceGone = !ObjectRegistry.arcSources.Contains(src as PowerArcSource);
+			foreach(IArcTarget dst in new List<IArcTarget>(arcTable[src].Keys))
+			{
+				if(sourceGone || !ObjectRegistry.arcTargets.Contains(dst))
+					DestroyArc(src, dst);
+			}
+			if(sourceGone)
+				arcTable.Remove(src);
+		}
 	}
 }

@@ -253,7 +253,8 @@ public class PowerArcSource : MonoBehaviour, IArcSource {
         for (int i = 0; i < targetsInRange.Count; i++)
         {
             TargetInfo info = targetsInRange[i];
-            if (info.target == null)
+            // A destroyed target is null only through its engine object.
+            if (info.target == null || (info.target as Object) == null)
             {
                 removeList.Add(info);
                 continue;

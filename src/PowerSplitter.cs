@@ -47,6 +47,9 @@ public class PowerSplitter : MonoBehaviour, IPowerReceiver, IPowerSource {
         }
         for (int i = 0; i < outputs.Length; i++) {
             GameObject obj = outputs[i];
+            if (obj == null) {
+                continue;
+            }
             var receiver = obj.GetComponent<IPowerReceiver>();
             outputReceivers[i] = receiver;
             if (receiver == null) {

@@ -113,9 +113,10 @@ public class PoweredCritter : MonoBehaviour, IPowerReceiver
 
     void OnPowerStop()
     {
-        // Called only after OnPowerStart has made gaugeLoop, since the charge must have risen
-        // above zero first.
-        gaugeLoop.Stop();
-        gaugeLoop = null;
+        // gaugeLoop is missing when the charge started above zero or the sound is unset.
+        if (gaugeLoop != null) {
+            gaugeLoop.Stop();
+            gaugeLoop = null;
+        }
     }
 }

@@ -18,7 +18,8 @@ public class PoweredSwitch : MonoBehaviour, IPowerReceiver {
 
 	void Start() {
 	    if (!hasPower) {
-    	    SetPower(hasPower); // force all targets to appropriate state
+    	    hasPower = true; // SetPower acts only on a change
+    	    SetPower(false); // force all targets to appropriate state
 		}
 	}
 

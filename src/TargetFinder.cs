@@ -254,7 +254,7 @@ public class TargetFinder : MonoBehaviour
 		newWallRotation = Quaternion.LookRotation(arCamera.transform.forward, Vector3.up);
 
 		// midair target hit
-		if (averageAirPositions.Count > NUM_AVG_AIR_POSITIONS) {
+		if (averageAirPositions.Count == NUM_AVG_AIR_POSITIONS) {
 			averageAirPositions.RemoveAt(0);	
 		}
 		averageAirPositions.Add(newMidairPos);

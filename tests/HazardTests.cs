@@ -62,6 +62,22 @@ public class HazardTests
 		Assert.Empty(EngineHost.Errors);
 	}
 
+	// Where two enemies stand together, a bullet stops at the first it hits: the first shot takes one point in all.
+	[Fact]
+	public void BulletHitsOnlyOneOfTwoEnemiesStandingTogether()
+	{
+		Load();
+		WalkyDude enemy = EnemyUnderTurret(), other = null;
+		EngineHost.Build(() => {
+			other = NewCritter(new Vector3(6f, -4.55f));
+			other.isEnemy = true;
+			other.gameObject.AddComponent<BulletTarget>().health = 3;
+		});
+		EngineHost.Run(1.3f);
+		Assert.Equal(5f, enemy.GetComponent<BulletTarget>().health + other.GetComponent<BulletTarget>().health);
+		Assert.Empty(EngineHost.Errors);
+	}
+
 	// A wall between turret and enemy blocks the turret's sight only on a layer the turret looks for; on the
 	// Default layer the turret fires and the wall takes the bullets.
 	[Theory]

@@ -63,6 +63,26 @@ public class LaserTests
 		Assert.True(GameController.instance.losing);
 	}
 
+	// The turret's angle changed in play turns its aimer, and the beam with it (angle 180 aims up).
+	[Fact]
+	public void ChangedAngleTurnsTheBeam()
+	{
+		Load();
+		BeamTurret turret = null;
+		EngineHost.Build(() => {
+			turret = Turret(-6f, 2f, -90f);
+			turret.aimer.gameObject.AddComponent<SplittableMesh>();
+		});
+		EngineHost.Run(0.5f);
+		Assert.True(turret.endpoint.x > -5f);
+		turret.angle = 180f;
+		EngineHost.Run(0.5f);
+
+		Assert.Equal(-6f, turret.endpoint.x, 2);
+		Assert.True(turret.endpoint.y > 2.5f);
+		Assert.Empty(EngineHost.Errors);
+	}
+
 	// While a cut is held open, a beam reaching the gap goes on from its far edge as if the gap were closed.
 	[Fact]
 	public void BeamJumpsTheGapOfAHeldCut()

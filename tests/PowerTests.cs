@@ -139,6 +139,7 @@ public class PowerTests
 		Assert.Empty(EngineHost.Errors);
 	}
 
+	// An empty output slot is passed over.
 	[Fact]
 	public void SplitterNeedsEveryInputUnlessTold()
 	{
@@ -152,7 +153,7 @@ public class PowerTests
 			output = Layouts.Make<PowerCapacitor>("out");
 			splitter = Layouts.Make<PowerSplitter>("splitter");
 			splitter.inputs = new[] { on.gameObject, off.gameObject };
-			splitter.outputs = new[] { output.gameObject };
+			splitter.outputs = new[] { null, output.gameObject };
 		});
 		EngineHost.Frame();
 		Assert.False(splitter.HasPower());
@@ -161,5 +162,117 @@ public class PowerTests
 		splitter.requireAllInputs = false;
 		splitter.UpdateStatus();
 		Assert.True(output.IsReceivingPower);
+	}
+
+	// A capsule that starts on a shelf a cut has slid lets its critter go where it sat.
+	[Fact]
+	public void CapsuleCritterLeavesWhereItSatAfterACut()
+	{
+		Load();
+		SplittableMesh shelf = null;
+		EngineHost.Build(() => shelf = Layouts.Block("Shelf", new Rect(0f, 0f, 1f, 0.2f), new Vector3(6f, 2f, 0f)));
+		Drag(new Vector2(0.5f, 8f), new Vector2(0.5f, -8f));
+		Drag(new Vector2(5f, -6f), new Vector2(5f, -4f));
+		CritterCapsule capsule = null;
+		WalkyDude dude = ObjectRegistry.friendlyCritters[0];
+		EngineHost.Build(() => {
+			capsule = Layouts.Make<CritterCapsule>("Capsule");
+			capsule.critter = dude;
+			capsule.critterList = new System.Collections.Generic.List<WalkyDude>();
+			capsule.center = Layouts.Empty("Center", shelf.transform, shelf.transform.position + new Vector3(0.5f, 0.6f));
+			capsule.spineAnim = Layouts.Skeleton("Spine", capsule.transform, "open", "close");
+			capsule.openAnimName = "open";
+			capsule.closeAnimName = "close";
+		});
+		EngineHost.Frame();
+		Assert.NotEqual(new Vector3(6.5f, 2.6f), capsule.center.position);
+		capsule.SetPower(false);
+		for (int i = 0; i < 300 && dude.currentState is CritterPrisonState; i++) EngineHost.Frame();
+
+		Assert.Same(dude.waitState, dude.currentState);
+		Assert.Equal(capsule.center.position.x, dude.xform.position.x, 2);
+		Assert.Equal(capsule.center.position.y, dude.xform.position.y, 1);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	// A critter in an arc shakes for its electrocution time and dies, also where the level has no electrocution sound.
+	[Fact]
+	public void ArcElectrocutesCritterToDeath()
+	{
+		Load();
+		EngineHost.Build(() => {
+			var zapper = Layouts.Make<PowerArcSource>("Zapper");
+			zapper.transform.position = new Vector3(-10f, 0f, 0f);
+			zapper.config = ScriptableObject.CreateInstance<PowerArcConfig>();
+			zapper.allowInstaKill = false;
+		});
+		AudioLibrary.instance.critterElectrocutionLoop = null;
+		WalkyDude dude = ObjectRegistry.friendlyCritters[0];
+		EngineHost.Run(1f);
+		Assert.Same(dude.electrocutedState, dude.currentState);
+		EngineHost.Run(3f);
+
+		Assert.True(dude.isDead);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	// A node destroyed while an arc reaches it takes its arcs along: the source's and the electricity manager's.
+	[Fact]
+	public void DestroyedNodeLeavesNoArcs()
+	{
+		Load();
+		PowerWirelessConnection node = null;
+		EngineHost.Build(() => {
+			var source = Layouts.Make<PowerArcSource>("Source");
+			source.transform.position = new Vector3(-4f, 6f, 0f);
+			source.config = ScriptableObject.CreateInstance<PowerArcConfig>();
+			node = Node(-2f, 6f);
+			Layouts.Make<ElectricityManager>("Electricity");
+		});
+		EngineHost.Run(0.5f);
+		Assert.True(node.HasPower());
+		Assert.Contains(Object.FindObjectsOfType<ElectricityArcVisuals>(), a => a.transform.parent == null);
+
+		Object.Destroy(node.gameObject);
+		EngineHost.Run(0.5f);
+		Assert.Empty(Object.FindObjectsOfType<ElectricityArcVisuals>());
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	// A switch that starts without power puts its target in the unpowered state.
+	[Fact]
+	public void UnpoweredSwitchTurnsItsTargetOffAtStart()
+	{
+		EngineHost.Reset();
+		Switchable target = null;
+		EngineHost.Build(() => {
+			target = Layouts.Make<Switchable>("Target");
+			Layouts.Make<PoweredSwitch>("Switch").defaultTarget = target;
+		});
+		EngineHost.Frame();
+		Assert.False(target.IsActive);
+	}
+
+	// A robot critter that starts charged but unpowered runs down and stops.
+	[Fact]
+	public void ChargedRobotWithoutPowerRunsDown()
+	{
+		Load();
+		PoweredCritter robot = null;
+		EngineHost.Build(() => {
+			WalkyDude dude = NewCritter(new Vector3(-9f, -2.6f));
+			dude.needsPower = true;
+			dude.brent.skeletonData.AddAnimation("disabled", 0.5f);
+			robot = dude.gameObject.AddComponent<PoweredCritter>();
+			robot.dude = dude;
+			robot.spineAnim = dude.brent;
+			robot.chargeAnim = "idle";
+			robot.currentCharge = 0.5f;
+		});
+		EngineHost.Run(1.5f);
+
+		Assert.Equal(0f, robot.currentCharge);
+		Assert.Same(robot.unpoweredState, robot.dude.currentState);
+		Assert.Empty(EngineHost.Errors);
 	}
 }
