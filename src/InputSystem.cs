@@ -127,7 +127,7 @@ public class InputSystem : BaseInputSystem {
 				// Each new press restores speedup permission, which ResetSpeedup cleared.
 				canSpeedup = true; changedTime = false;
 				if(touchTwo.Pressed) panState.Activate();
-				else if (splitManager.CurrentSplit != null && !splitManager.CurrentSplit.locked) shiftState.Activate(touchOne, touchOne.currentWorldPosition);
+				else if (splitManager != null && splitManager.CurrentSplit != null && !splitManager.CurrentSplit.locked) shiftState.Activate(touchOne, touchOne.currentWorldPosition);
 				else splitState.Activate(touchOne, touchOne.currentWorldPosition);
 			}
 		}

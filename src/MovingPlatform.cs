@@ -157,6 +157,7 @@ public class MovingPlatform : MonoBehaviour
             // platform as it moves.
             offsetPos = xform.InverseTransformPoint(target.transform.position);
             origOffset = offsetPos;
+            origRotation = Quaternion.Inverse(xform.rotation) * target.transform.rotation;
 
             target.canPhysicsSnap = false; //since the platform is moving
 
@@ -164,7 +165,7 @@ public class MovingPlatform : MonoBehaviour
 
         InitWaypoints();
 
-        lastPos = xform.position;
+        lastPos = target.unsplitPosition;
 
         if (autostartAudio)
         {
@@ -172,7 +173,7 @@ public class MovingPlatform : MonoBehaviour
         }
 
         // Stored in radians to match what UpdateRotation compares against. Euler z lies in 0..360,
-        // so wrapping past 0 gives a delta of about 2π.
+        // so UpdateRotation takes the shortest signed angle between steps.
         lastRotation = xform.eulerAngles.z * Mathf.Deg2Rad;
     }
 
@@ -209,7 +210,7 @@ public class MovingPlatform : MonoBehaviour
             return;
         }
 
-        if (audioConfig.stopSFX != null)
+        if (audioConfig.stopSFX != null && loopSound != null)
         {
             this.SFXTrigger(audioConfig.stopSFX);
         }
@@ -314,7 +315,7 @@ public class MovingPlatform : MonoBehaviour
             target.xform.rotation = (rot * origRotation);
         }
 
-        deltaRotation = radians - lastRotation;
+        deltaRotation = Mathf.DeltaAngle(lastRotation * Mathf.Rad2Deg, euler) * Mathf.Deg2Rad;
         lastRotation = radians;
 
     }
@@ -516,8 +517,7 @@ public class MovingPlatform : MonoBehaviour
 
         GameController.instance.cameraController.shaker.Shake(distPerc, .5f);
 
-        // audioConfig is not null-checked here, so impact waypoints require an audio config.
-        if (audioConfig.impactSFX != null)
+        if (audioConfig != null && audioConfig.impactSFX != null)
         {
             this.SFXTrigger(audioConfig.impactSFX);
         }

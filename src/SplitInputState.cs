@@ -34,7 +34,7 @@ public class SplitInputState : BaseInputSystem.InputState {
         primaryTouch.otherTouch.visuals.UpdatePosition(anchorPos);
         valid = false;
 
-        if (splitManager.CurrentSplit != null) {
+        if (splitManager != null && splitManager.CurrentSplit != null) {
             if (splitManager.CurrentSplit.lineVisuals != null && !splitManager.CurrentSplit.locked) {
                 // show neutral-colored line immediately
                 splitManager.CurrentSplit.lineVisuals.OnNewSplitStarted();
@@ -44,7 +44,7 @@ public class SplitInputState : BaseInputSystem.InputState {
 
     public void OnQuickTap() {
         if (Globals.instance.tapAnywhereUnsplit) {
-            if (splitManager.CanUnsplit && system.allowUnsplits)
+            if (splitManager != null && splitManager.CanUnsplit && system.allowUnsplits)
                 PerformUnsplit();
         }
         else if (Globals.instance.tapToToggleLineLock) {
@@ -119,7 +119,7 @@ public class SplitInputState : BaseInputSystem.InputState {
                     PerformSplit();
                 }
                 // if the player hasn't moved the touch and they lifted quickly, this counts as a tap
-                else if (Time.time - primaryTouch.downTime <=
+                else if (splitManager != null && Time.time - primaryTouch.downTime <=
                          splitManager.input.quickHandlePressUnsplitTime && wasStationary) {
                     OnQuickTap();
                 }
@@ -456,7 +456,7 @@ public class SplitInputState : BaseInputSystem.InputState {
         touchTwo.visuals.Deactivate();
         system.ResetSpeedup();
 
-        if (splitManager.CurrentSplit != null) {
+        if (splitManager != null && splitManager.CurrentSplit != null) {
             if (!valid && splitManager.CurrentSplit.lineVisuals != null && !splitManager.CurrentSplit.locked) {
                 // the line didn't work out so tell it to go away
                 splitManager.CurrentSplit.lineVisuals.OnNewSplitCancelled();

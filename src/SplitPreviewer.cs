@@ -84,8 +84,8 @@ public class SplitPreviewer : MonoBehaviour
         {
             previewSound = AudioLibrary.sfx(AudioLibrary.instance.splitPreviewStart);
         }
-        // The rotation sound ignores MuteSFX, unlike the preview sound above.
-        rotationSound = AudioLibrary.sfx(AudioLibrary.instance.splitRotateStart);
+        // The rotation sound follows MuteSFX too, and none is kept while muted.
+        rotationSound = GameModel.instance.MuteSFX ? null : AudioLibrary.sfx(AudioLibrary.instance.splitRotateStart);
     }
     
     void UpdatePreviewRotation(Vector2 from, Vector2 to)

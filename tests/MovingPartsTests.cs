@@ -15,6 +15,7 @@ public class MovingPartsTests
 		return platform;
 	}
 
+	// The platform knocks the ground at the top (no sounds given) and goes on.
 	[Fact]
 	public void PlatformCarriesACritterAlongItsWaypoints()
 	{
@@ -24,6 +25,7 @@ public class MovingPartsTests
 			platform.waypoints.Add(Layouts.Empty("Top", null, new Vector3(36f, 1f)));
 			platform.tweenSettings = new SuperSimpleTweenSettings(2f, GoEaseType.Linear);
 			platform.delayBetweenWaypoints = 1f;
+			platform.impactGroundIndex.Add(1);
 		});
 		WalkyDude dude = Critter(30f, -1.6f);
 		EngineHost.Run(2.5f);
@@ -35,6 +37,30 @@ public class MovingPartsTests
 		Assert.InRange(dude.xform.position.x, 28f, 32f);
 		Assert.InRange(dude.xform.position.y, -1.7f, -1.5f);
 		Assert.True(dude.isOnGround);
+		Assert.Empty(EngineHost.Errors);
+	}
+
+	// Tilted across 0 degrees by its waypoint, the platform turns its slab with it in small steps.
+	[Fact]
+	public void PlatformTurnsItsSlabAcrossZeroInSmallSteps()
+	{
+		Load();
+		MovingPlatform platform = null;
+		EngineHost.Build(() => {
+			platform = Lift(30f, -2f);
+			platform.tweenRotation = true;
+			platform.waypoints.Add(Layouts.Empty("Tilt", null, new Vector3(30f, -2f)));
+			platform.waypoints[0].rotation = Quaternion.AngleAxis(-20f, Vector3.forward);
+			platform.tweenSettings = new SuperSimpleTweenSettings(1f, GoEaseType.Linear);
+			platform.delayBetweenWaypoints = 1f;
+		});
+		float largest = 0f;
+		for (int i = 0; i < 75; i++) {
+			EngineHost.Frame();
+			largest = Mathf.Max(largest, Mathf.Abs(platform.deltaRotation));
+		}
+		Assert.Equal(340f, platform.target.xform.eulerAngles.z, 1);
+		Assert.InRange(largest, 0.001f, 0.05f);
 		Assert.Empty(EngineHost.Errors);
 	}
 

@@ -85,6 +85,19 @@ public class SoundTests
 		Assert.Equal(1f, TatGroupFader.Instance.SFXVolume);
 	}
 
+	// With the effects muted, aiming a cut starts no rotation sound.
+	[Fact]
+	public void MutedEffectsKeepTheAimedCutSilent()
+	{
+		Load();
+		TatSound rotate = Sound(true);
+		AudioLibrary.instance.splitRotateStart = rotate;
+		GameModel.instance.MuteSFX = true;
+		Drag(new Vector2(0f, 3f), new Vector2(0f, -3f), -1f);
+		Assert.True(GameController.instance.inputSystem.splitState.IsValid);
+		Assert.Null(Playing(rotate.clips[0]));
+	}
+
 	static TatSound Sound(bool loop = false)
 	{
 		var sound = ScriptableObject.CreateInstance<TatSound>();

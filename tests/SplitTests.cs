@@ -213,4 +213,15 @@ public class SplitTests
 		Assert.Contains(block, split.leftList);
 		Assert.Equal((Vector3)split.leftOffset, block.xform.position);
 	}
+
+	// An input system given no split manager takes a swipe and a tap, and cuts nothing.
+	[Fact]
+	public void InputWithoutASplitManagerTakesASwipeAndATap()
+	{
+		GameController game = World(() => Object.FindObjectOfType<InputSystem>().splitManager = null);
+		Drag(new Vector2(0.5f, 3), new Vector2(0.5f, -3), Tick, Tick);
+		Drag(Vector2.zero, Vector2.zero, 0.5f, Tick);
+		Assert.Equal(0, game.splitManager.NumSplits);
+		Assert.Empty(EngineHost.Errors);
+	}
 }
