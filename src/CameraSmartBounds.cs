@@ -64,7 +64,7 @@ public class CameraSmartBounds : MonoBehaviour {
 			xform = GetComponent<RectTransform>();
 		}
 		Gizmos.color = Color.yellow;
-        Gizmos.DrawWireCube(xform.position, xform.rect.size + paddingSize);
+        Gizmos.DrawWireCube(xform.position, xform.rect.size + paddingSize * 2);
 
         Gizmos.color = Color.red;
         Gizmos.DrawWireCube(xform.position, xform.rect.size + visibilityPadding);

@@ -39,8 +39,8 @@ public class DrunkMovement : MonoBehaviour {
 	/// grows in smoothly.
 	/// </summary>
 	public void begin(float durationScaler=1f, float target=1f) {
-		enabled = true;
 		scaler = 0f;
+		enabled = true;
 		Go.to(this, beginTween.duration * durationScaler, beginTween.Config.floatProp("Scaler", target));
 	}
 
@@ -48,8 +48,8 @@ public class DrunkMovement : MonoBehaviour {
 	/// Starts at half strength and decays to 0, then disables the component.
 	/// </summary>
 	public void levelIntro() {
-		enabled = true;
 		scaler = 0.5f;
+		enabled = true;
 		Go.to(this, levelIntroTween.duration, levelIntroTween.Config.floatProp("Scaler", 0f).onComplete(OnComplete));
 	}
 

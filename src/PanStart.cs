@@ -27,11 +27,11 @@ public class PanStart : MonoBehaviour {
         }
     }
 
-    public float GetDuration(Vector3 toPos)
+    public float GetDuration(Vector3 toPos, Vector3 fromPos)
     {
         // The distance is measured in XY only, so a difference in camera depth does not lengthen
         // the pan.
-        float magnitude = ((Vector2)(toPos - transform.position)).magnitude;
+        float magnitude = ((Vector2)(toPos - fromPos)).magnitude;
 
         // For example, 40 units at 20 per second gives a 2-second pan. A distancePerSecond of 0
         // gives an infinite duration.
@@ -60,20 +60,22 @@ public class PanStart : MonoBehaviour {
             yield break;
         }
 
-        // Each leg is timed from this object's position, not from the previous node.
+        // Each leg is timed from the previous node, the first from this object's position.
+        Vector3 fromPos = transform.position;
         for (int i = 0; i < extraNodes.Length; i++)
         {
             Transform node = extraNodes[i];
             Vector3 targPos = node.position;
 
-            float duration = GetDuration(targPos);
+            float duration = GetDuration(targPos, fromPos);
+            fromPos = targPos;
 
             cam.transform.TweenPosition(targPos, duration, easeType);
 
             yield return new WaitForSeconds(duration);
         }
 
-        float panDuration = GetDuration(targetPos);
+        float panDuration = GetDuration(targetPos, fromPos);
 
         cam.transform.TweenPosition(targetPos, panDuration, easeType);
 

@@ -13,9 +13,8 @@ public class PhysicsTester : MonoBehaviour
 	// Update is called once per frame
 	void Update ()
     {
-        // The angle grows with Time.time, so each frame turns further than the last and the spin
-        // keeps speeding up; a steady spin would use Time.deltaTime.
-        transform.Rotate(Vector3.forward, Time.time * rotateSpeed, Space.World);
+        // Turns rotateSpeed degrees per second, a steady spin.
+        transform.Rotate(Vector3.forward, Time.deltaTime * rotateSpeed, Space.World);
 
         CheckRay(transform.position, transform.TransformDirection(new Vector3(1f, 0f, 0f)), rayLength);
         CheckRay(transform.position, transform.TransformDirection(new Vector3(-1f, 0f, 0f)), rayLength);

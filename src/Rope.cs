@@ -554,6 +554,8 @@ public class Rope : MonoBehaviour
 			segments.Insert(1, newSeg);
 			newSeg.nextSegment = sampleSegment;
 			sampleSegment.prevSegment = newSeg;
+			newSeg.prevSegment = segments[0];
+			segments[0].nextSegment = newSeg;
 		}
 
 		numSegments++;

@@ -126,10 +126,9 @@ public class RopeCutter : MonoBehaviour
 		// zero.
 		float segmentTValue = dist / mass;
 
-		// can divide by N here because there is no termination segment, so 
-		// number of segments = number of intervals between them 
-		// (unlike pt count vs joint count, which are one off)
-		float tValue = ((float) intersectionIndex / (float) (rope.numSegments-1)) + (segmentTValue * (1f / rope.numSegments));
+		// N segments are N points along the rope, with N-1 intervals between them, so both terms
+		// divide by N-1
+		float tValue = ((float) intersectionIndex / (float) (rope.numSegments-1)) + (segmentTValue * (1f / (rope.numSegments-1)));
 		
 		
 		//We use this later to set the initial velocity of the new segment.

@@ -154,8 +154,8 @@ public class SecretObject : MonoBehaviour
 			pieces[i].HintValue = hintVal;
 		}
 
-		// With no links this is true at once.
-		if (goodLinks >= links.Count)
+		// With no links there is nothing to connect.
+		if (links.Count > 0 && goodLinks >= links.Count)
 		{
 			ConnectLinks();
 		}

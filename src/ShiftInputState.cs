@@ -39,9 +39,8 @@ public class ShiftInputState : BaseInputSystem.InputState {
 			// finger and anchors at the lifted point.
 			if(primaryTouch.otherTouch.IsTouching && Globals.instance.twoTouchSplitting) {
 				anchorPos = GetTouchWorldPos(primaryTouch);
-				// Sets touchOne regardless of which touch was primary.
-				primaryTouch = system.touchOne;
-				system.touchTwo.visuals.UpdatePosition(anchorPos);
+				primaryTouch = primaryTouch.otherTouch;
+				primaryTouch.otherTouch.visuals.UpdatePosition(anchorPos);
 			}
 			else {
 				Deactivate();

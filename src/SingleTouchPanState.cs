@@ -51,6 +51,7 @@ public class SingleTouchPanState : BaseInputSystem.InputState {
 	void StartPan() {
 		if(isPanning) return;
 		isPanning = true;
+		veloTracker = VelocityTracker.Create(2);
 		// Stores a screen position, which is converted to world points each frame.
 		lastWorldPos = touchOne.ScreenPosition;
 		cameraController.OnStartPan();

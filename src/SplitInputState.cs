@@ -101,8 +101,8 @@ public class SplitInputState : BaseInputSystem.InputState {
             if (primaryTouch.otherTouch.IsTouching && Globals.instance.twoTouchSplitting) {
                 // switching to two-touch splitting!
                 anchorPos = primaryTouch.currentWorldPosition;
-                primaryTouch = system.touchOne;
-                system.touchTwo.visuals.UpdatePosition(anchorPos);
+                primaryTouch = primaryTouch.otherTouch;
+                primaryTouch.otherTouch.visuals.UpdatePosition(anchorPos);
             }
             else {
                 // completely released

@@ -10,6 +10,9 @@ public class TestAreaUtil : MonoBehaviour
     {
         // Runs every frame, so area and testPt must both be set or each frame throws.
         Vector2 closestPoint = area.GetClosestPointToArea(testPt.position);
-        DebugUtil.DebugDrawCircle(closestPoint, 1f, Color.yellow);
+        if (showClosestPoint)
+        {
+            DebugUtil.DebugDrawCircle(closestPoint, 1f, Color.yellow);
+        }
     }
 }

@@ -257,9 +257,8 @@ public class WaypointMover : MonoBehaviour {
             duration = 0.001f;
         }
         currentTween = Go.to(xform, duration, tweenConfig);
-        // Set from the signed speed here; Update later uses the absolute value, since direction
-        // comes from the index order.
-        currentTween.timeScale = playbackSpeed;
+        // The absolute speed, as in Update, since direction comes from the index order.
+        currentTween.timeScale = Mathf.Abs(playbackSpeed);
     }
 
     void OnReachWaypoint(MovingPlatformWaypoint waypoint) {

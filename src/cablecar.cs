@@ -158,7 +158,7 @@ public class Cablecar : MonoBehaviour {
         float startTime = Time.time;
         // Waits until the basket swings within 20 degrees of upright, giving up after 2 seconds so
         // the critter is never stuck.
-        while (Mathf.Abs(basket.transform.localEulerAngles.z) % 360 > 20 && Time.time - startTime < 2) { yield return null; }
+        while (Mathf.Abs(Mathf.DeltaAngle(0, basket.transform.localEulerAngles.z)) > 20 && Time.time - startTime < 2) { yield return null; }
         Debug.Log(basket.transform.localEulerAngles);
 
         dude.SFXTrigger(AudioLibrary.instance.cablecarCritterExit);

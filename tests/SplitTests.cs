@@ -224,4 +224,42 @@ public class SplitTests
 		Assert.Equal(0, game.splitManager.NumSplits);
 		Assert.Empty(EngineHost.Errors);
 	}
+
+	// With two-touch splitting, a second finger goes down while the first cuts (or shifts a cut), the first lifts, then
+	// the second: the gesture ends, the cut running from where the first finger lifted.
+	[Theory]
+	[InlineData(false)]
+	[InlineData(true)]
+	public void FirstFingerLiftingHandsTheGestureToTheSecond(bool shift)
+	{
+		BuildLevel();
+		if (shift) Drag(new Vector2(0.5f, 3), new Vector2(0.5f, -3), 1f, Tick);
+		Camera cam = GameController.instance.gameCamera;
+		Vector2 liftPoint = new Vector2(-0.5f, shift ? 1f : -3f);
+		Vector2 a = cam.WorldToScreenPoint(shift ? new Vector3(1.5f, -1f) : new Vector3(-0.5f, 3f));
+		Vector2 lift = cam.WorldToScreenPoint(liftPoint), b = cam.WorldToScreenPoint(new Vector3(3f, 3f));
+		Globals.instance.twoTouchSplitting = true;
+		try {
+			for (int i = 0; i <= 10; i++) {
+				Input.SetTouches(new Touch { position = Vector2.Lerp(a, lift, i / 10f), phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved });
+				EngineHost.Frame();
+			}
+			EngineHost.Run(0.5f);
+			Input.SetTouches(new Touch { position = lift, phase = TouchPhase.Moved }, new Touch { fingerId = 1, position = b, phase = TouchPhase.Began });
+			EngineHost.Run(0.5f);
+			Input.SetTouches(new Touch { position = lift, phase = TouchPhase.Ended }, new Touch { fingerId = 1, position = b, phase = TouchPhase.Moved });
+			EngineHost.Frame();
+			Input.SetTouches(new Touch { fingerId = 1, position = b, phase = TouchPhase.Ended });
+			EngineHost.Frame();
+			Input.SetTouches();
+			EngineHost.Run(1f);
+		}
+		finally { Globals.instance.twoTouchSplitting = false; }
+		Assert.Null(GameController.instance.inputSystem.CurrentState);
+		Assert.False(splitManager.input.IsShifting);
+		SplitData split = splitManager.CurrentSplit;
+		Assert.Equal(1, splitManager.NumSplits);
+		if (!shift) Assert.True(Mathf.Min(Vector2.Distance(split.start, liftPoint), Vector2.Distance(split.end, liftPoint)) < 0.01f);
+		Assert.Empty(EngineHost.Errors);
+	}
 }
