@@ -15,11 +15,17 @@ public class PowerTests
 		wire.receiver = receiver.gameObject;
 	}
 
-	static PowerWirelessConnection Node(float x, float y)
+	static PowerArcSource ArcSource(float x, float y)
 	{
 		var arc = Layouts.Make<PowerArcSource>("Node");
 		arc.transform.position = new Vector3(x, y, 0f);
 		arc.config = ScriptableObject.CreateInstance<PowerArcConfig>();
+		return arc;
+	}
+
+	static PowerWirelessConnection Node(float x, float y)
+	{
+		var arc = ArcSource(x, y);
 		var node = arc.gameObject.AddComponent<PowerWirelessConnection>();
 		node.arcSource = arc;
 		return node;
@@ -201,10 +207,7 @@ public class PowerTests
 	{
 		Load();
 		EngineHost.Build(() => {
-			var zapper = Layouts.Make<PowerArcSource>("Zapper");
-			zapper.transform.position = new Vector3(-10f, 0f, 0f);
-			zapper.config = ScriptableObject.CreateInstance<PowerArcConfig>();
-			zapper.allowInstaKill = false;
+			ArcSource(-10f, 0f).allowInstaKill = false;
 		});
 		AudioLibrary.instance.critterElectrocutionLoop = null;
 		WalkyDude dude = ObjectRegistry.friendlyCritters[0];
@@ -223,9 +226,7 @@ public class PowerTests
 		Load();
 		PowerWirelessConnection node = null;
 		EngineHost.Build(() => {
-			var source = Layouts.Make<PowerArcSource>("Source");
-			source.transform.position = new Vector3(-4f, 6f, 0f);
-			source.config = ScriptableObject.CreateInstance<PowerArcConfig>();
+			ArcSource(-4f, 6f);
 			node = Node(-2f, 6f);
 			Layouts.Make<ElectricityManager>("Electricity");
 		});
