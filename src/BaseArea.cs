@@ -116,7 +116,7 @@ public class BaseArea : MonoBehaviour {
 
 	public bool IsPointInside( Vector3 testPos ) {
 		// transform point into local space
-		testPos = (Vector3)xform.InverseTransformPoint( testPos );
+		testPos = xform.InverseTransformPoint( testPos );
 
 		for( int i = 0; i < subAreas.Count; i++ ) {
 			var subArea = subAreas[ i ];
@@ -134,7 +134,7 @@ public class BaseArea : MonoBehaviour {
 
 	public bool IsCircleTouching( Vector3 testPos, float radius ) {
 		// transform point into local space
-		testPos = (Vector3)xform.InverseTransformPoint( testPos );
+		testPos = xform.InverseTransformPoint( testPos );
 
 		for( int i = 0; i < subAreas.Count; i++ ) {
 			var subArea = subAreas[ i ];

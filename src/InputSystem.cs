@@ -164,7 +164,7 @@ public class InputSystem : BaseInputSystem {
 		if(splitManager.CurrentSplit != null) LockSplitLine(!splitManager.CurrentSplit.locked);
 	}
 	public static bool IsPressureSupported {
-		get {bool ret = Input.touchPressureSupported; return ret;}
+		get {return Input.touchPressureSupported;}
 	}
 
 	public void RunSpeedup(float pressTime, int touchIndex) {

@@ -195,7 +195,7 @@ public class RopeCutter : MonoBehaviour
 		// we need the first rope to be part of hte final pieces
 
 		// new rope copy code !
-		GameObject newObj = (GameObject)Instantiate(rope.gameObject, intersection, Quaternion.identity);
+		GameObject newObj = Instantiate(rope.gameObject, intersection, Quaternion.identity);
 		Rope newRope = newObj.GetComponent<Rope>();
 		for (int i=0; i<efterSegments.Count; i++)
 		{

@@ -279,8 +279,7 @@ public class ShiftInputManager : MonoBehaviour
                 // 0.1.
                 queuedUnsplitTimeScaler *= timeSpeedupPerQueuedSplit;
                 queuedUnsplitTimeScaler = Mathf.Max(0.1f, queuedUnsplitTimeScaler);
-                float y = queuedUnsplitTimeScaler;
-                TryUnsplit(false, y);
+                TryUnsplit(false, queuedUnsplitTimeScaler);
                 return;
             }
             else if (!splitManager.HasSplit)

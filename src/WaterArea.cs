@@ -88,6 +88,6 @@ public class WaterArea : ForceArea
 
 		// Rotation follows the body's velocity, turned plus 90 degrees on entry and minus 90 on
 		// exit.
-		GameObject newSplash = (GameObject)GameObject.Instantiate(splashEffect, splashPos, Quaternion.AngleAxis(Extensions.VectorToDeg(body.velocity) + 90f * (entering ? 1 : -1), Vector3.forward));
+		GameObject newSplash = GameObject.Instantiate(splashEffect, splashPos, Quaternion.AngleAxis(Extensions.VectorToDeg(body.velocity) + 90f * (entering ? 1 : -1), Vector3.forward));
 	}
 }
