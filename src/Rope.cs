@@ -495,10 +495,10 @@ public class Rope : MonoBehaviour
 		// link, or -1 when there is no link.
 		for (int i = 1; i < numSegments; i++)
 		{
-			RopeSegment prevSeg = segments[i];
+			RopeSegment nextSeg = segments[i];
 
-			Vector2 closestPtOnLine = MathUtil.GetClosestPointOnLine(seg.position, prevSeg.position, worldPos, true);
-			Debug.DrawLine(seg.position, prevSeg.position, Color.black);
+			Vector2 closestPtOnLine = MathUtil.GetClosestPointOnLine(seg.position, nextSeg.position, worldPos, true);
+			Debug.DrawLine(seg.position, nextSeg.position, Color.black);
 
 			float dist = Vector2.Distance(closestPtOnLine, worldPos);
 			if (dist < closestDist)
@@ -508,7 +508,7 @@ public class Rope : MonoBehaviour
 				closestIndex = i - 1;
 			}
 
-			seg = prevSeg;
+			seg = nextSeg;
 		}
 
 		segmentIndex = closestIndex;

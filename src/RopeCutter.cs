@@ -120,11 +120,10 @@ public class RopeCutter : MonoBehaviour
 
 		// lerped distance for joint info
 		float dist = (intersection - ropeA.position).magnitude;
-		float mass = (ropeA.position - ropeB.position).magnitude;
-		// Fraction of the cut segment's length at which the cut falls. The variable named mass
-		// holds the segment length. If the two segments sit at the same position, this divides by
-		// zero.
-		float segmentTValue = dist / mass;
+		float segmentLength = (ropeA.position - ropeB.position).magnitude;
+		// Fraction of the cut segment's length at which the cut falls. If the two segments sit at
+		// the same position, this divides by zero.
+		float segmentTValue = dist / segmentLength;
 
 		// N segments are N points along the rope, with N-1 intervals between them, so both terms
 		// divide by N-1

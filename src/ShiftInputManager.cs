@@ -573,7 +573,7 @@ public class ShiftInputManager : MonoBehaviour
 
                         float bestDist = float.MaxValue;
                         Vector3 bestPos = Vector2.zero;
-                        Vector3 bestPosName = Vector2.zero;
+                        Vector3 bestMatchPos = Vector2.zero;
 
                         Vector3 leftShiftSettled = split.leftShift;
                         Vector3 rightShiftSettled = split.rightShift;
@@ -605,7 +605,7 @@ public class ShiftInputManager : MonoBehaviour
                                 {
                                     bestDist = dist;
                                     bestPos = leftP + leftShiftSettled;
-                                    bestPosName = rightP + rightShiftSettled;
+                                    bestMatchPos = rightP + rightShiftSettled;
                                 }
 
                                 dist = Vector3.Distance(leftP + rightShiftSettled, rightP + leftShiftSettled);
@@ -613,7 +613,7 @@ public class ShiftInputManager : MonoBehaviour
                                 {
                                     bestDist = dist;
                                     bestPos = rightP + leftShiftSettled;
-                                    bestPosName = leftP + rightShiftSettled;
+                                    bestMatchPos = leftP + rightShiftSettled;
                                 }
 
 
@@ -629,7 +629,7 @@ public class ShiftInputManager : MonoBehaviour
                         {
                             bestDist = split.ShiftDistance;
                             bestPos = split.center + split.leftShift;
-                            bestPosName = split.center + split.rightShift;
+                            bestMatchPos = split.center + split.rightShift;
                         }
 
                         if (bestDist < float.MaxValue)
@@ -642,14 +642,14 @@ public class ShiftInputManager : MonoBehaviour
                                 // distance, signed along the normal; customAmount adds half the
                                 // gap between the matched points in the same units.
                                 float mainAmount = (split.rightShift.magnitude / (splitManager.maxSplitDist * 0.5f)) * Mathf.Sign(Vector3.Dot(split.rightShift, split.normal));
-                                Vector2 delta = bestPos - bestPosName;
+                                Vector2 delta = bestPos - bestMatchPos;
                                 float customAmount = (((delta.magnitude * 0.5f) / (splitManager.maxSplitDist * 0.5f))) * Mathf.Sign(Vector2.Dot(delta, split.normal));
                                 float amount = mainAmount + customAmount;
 
                                 // Closer matches snap faster: the duration goes from 0.1 at zero
                                 // gap up to the full autoAlignTween duration at the threshold.
-                                float faddon = Mathf.Lerp(0.1f, autoAlignTween.duration, bestDist / threshold);
-                                var goTo = ShiftTween(split, true, faddon, autoAlignTween.easeType, amount * 0.5f, 0, true);
+                                float snapDuration = Mathf.Lerp(0.1f, autoAlignTween.duration, bestDist / threshold);
+                                var goTo = ShiftTween(split, true, snapDuration, autoAlignTween.easeType, amount * 0.5f, 0, true);
                                 // When the result is close to zero the halves line up again, so
                                 // the split is removed when the tween ends.
                                 if (Mathf.Abs(amount) < 0.01f && enableAutoAlignUnsplit)
@@ -726,14 +726,14 @@ public class ShiftInputManager : MonoBehaviour
         bool arphysics = GameController.instance.arController != null;
         for (int i = 0; i < meshes.Count; i++)
         {
-            float forwardFator = (meshes[i].xform.position.z - camz) / farClip / forwardScaler;
+            float forwardFactor = (meshes[i].xform.position.z - camz) / farClip / forwardScaler;
             if (arphysics)
             {
-                forwardFator = 1;
+                forwardFactor = 1;
             }
             Vector3 pos = meshes[i].xform.position;
-            pos.x += totalShift.x * forwardFator;
-            pos.y += totalShift.y * forwardFator;
+            pos.x += totalShift.x * forwardFactor;
+            pos.y += totalShift.y * forwardFactor;
             meshes[i].xform.position = pos;
         }
 

@@ -34,7 +34,7 @@ public class TeeterTotterPlatform : MonoBehaviour {
 
 	void FixedUpdate() {
 		
-		float totalWeig = 0;
+		float totalWeight = 0;
 		
 		// Dead or destroyed riders are dropped from the list here.
 		for (int i = 0; i < platform.dudes.length; i++) {
@@ -50,13 +50,13 @@ public class TeeterTotterPlatform : MonoBehaviour {
 			float weight = localpos.x / halfWidth;
 			weight = Mathf.Clamp(weight, -1, 1);
 			
-			totalWeig += weight;
+			totalWeight += weight;
 			
 			
 		}
-		float combinedWeight = totalWeig;
+		float combinedWeight = totalWeight;
 		if (platform.dudes.length > 0) {
-			totalWeig /= platform.dudes.length;
+			totalWeight /= platform.dudes.length;
 		}
 		// Uses the summed weight, so two riders at the far right give 1.5 and extrapolate past
 		// rightConstraint.

@@ -18,13 +18,13 @@ public class WaterArea : ForceArea
 	{
 		base.ObjectEntered(obj);
 		// Remembers the earlier water state so a splash plays only on a real change into water.
-		bool tempIsInWater = obj.isInWater;
+		bool wasInWater = obj.isInWater;
 		obj.SetInWater(true);
 
 		// A creature still in the level start state and nearly at rest makes no entry splash.
 		bool startedNotUsingTurbo = obj.currentState is CritterLevelStartState ? obj.body.velocity.magnitude < 0.1f : false;
 
-		if (obj.isInWater && !tempIsInWater && !startedNotUsingTurbo)
+		if (obj.isInWater && !wasInWater && !startedNotUsingTurbo)
 		{
 			MakeSplash(obj.body, true);
 		}

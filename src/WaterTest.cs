@@ -27,20 +27,20 @@ public class WaterTest : MonoBehaviour
 
 		// The grid step is offset, which must be positive or the loops never end. For example, 0.5
 		// over a 2×1 rect gives 8 points.
-		float _minX = rect.min.x;
-		while (_minX < rect.max.x) {
-			float _minY = rect.min.y;
-			while (_minY < rect.max.y) {
-				pos = rt.TransformPoint (new Vector3 (_minX, _minY, 0f));
+		float x = rect.min.x;
+		while (x < rect.max.x) {
+			float y = rect.min.y;
+			while (y < rect.max.y) {
+				pos = rt.TransformPoint (new Vector3 (x, y, 0f));
 				var iGotColliders = GameController.instance.colliderQuerySystem.QueryPoint (pos);
 
 				if (!iGotColliders) {
 					SpawnParticle (pos);
 				}
 
-				_minY += offset;
+				y += offset;
 			}
-			_minX += offset;
+			x += offset;
 		}
 
 		// Allocated after spawning so its capacity fits every particle; it is refilled each
