@@ -3,7 +3,7 @@ using UnityEngine;
 public class PanAltInputState : BaseInputSystem.InputState {
 	public CameraController cameraController;
 	private float delay = 0f;
-	private Vector3 lastWorldPos;
+	private Vector3 lastScreenPos;
 	private bool isPanning = false;
 	public InputSystem system;
 
@@ -61,8 +61,8 @@ public class PanAltInputState : BaseInputSystem.InputState {
 	void StartPan() {
 		if(isPanning) return;
 		isPanning = true;
-		// Stores a screen position despite the name; UpdatePan converts both ends to world points.
-		lastWorldPos = touchOne.ScreenPosition;
+		// Stores a screen position; UpdatePan converts both ends to world points.
+		lastScreenPos = touchOne.ScreenPosition;
 		Go.killAllTweensWithTarget(cameraController);
 		// Zooms to zoomFoV during the pan, and EndPan zooms back to minFoV.
 		Go.to(cameraController, cameraController.zoomStartTween.duration, cameraController.zoomStartTween.Config.floatProp("TargetFoV", cameraController.zoomFoV));
@@ -72,12 +72,12 @@ public class PanAltInputState : BaseInputSystem.InputState {
 	void UpdatePan() {
 		if(!isPanning) return;
 		Vector3 pos = touchOne.ScreenPosition;
-		Vector3 dir = system.GetWorldPoint(pos) - system.GetWorldPoint(lastWorldPos);
+		Vector3 dir = system.GetWorldPoint(pos) - system.GetWorldPoint(lastScreenPos);
 		dir.z = 0;
 		dir.x *= cameraController.panScaler;
 		dir.y *= cameraController.panScaler;
 		cameraController.AddPanShift((Vector2)dir);
-		lastWorldPos = touchOne.ScreenPosition;
+		lastScreenPos = touchOne.ScreenPosition;
 	}
 	
 	void EndPan() {

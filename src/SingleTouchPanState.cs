@@ -7,7 +7,7 @@ using UnityEngine;
 public class SingleTouchPanState : BaseInputSystem.InputState {
 	public CameraController cameraController;
 	public BaseInputSystem.InputState doubleTouchState;
-	Vector3 lastWorldPos;
+	Vector3 lastScreenPos;
 	bool isPanning = false;
 	VelocityTracker veloTracker = VelocityTracker.Create(2);
 	
@@ -53,21 +53,21 @@ public class SingleTouchPanState : BaseInputSystem.InputState {
 		isPanning = true;
 		veloTracker = VelocityTracker.Create(2);
 		// Stores a screen position, which is converted to world points each frame.
-		lastWorldPos = touchOne.ScreenPosition;
+		lastScreenPos = touchOne.ScreenPosition;
 		cameraController.OnStartPan();
 	}
 	
 	void UpdatePan() {
 		if(!isPanning) return;
 		Vector3 pos = touchOne.ScreenPosition;
-		Vector3 dir = system.GetWorldPoint(pos)-system.GetWorldPoint(lastWorldPos);
+		Vector3 dir = system.GetWorldPoint(pos)-system.GetWorldPoint(lastScreenPos);
 		dir.z = 0;
 		dir.x *= cameraController.panScaler;
 		dir.y *= cameraController.panScaler;
 		// Tracks recent deltas so a release can throw the camera.
 		veloTracker.AddValue(dir);
 		cameraController.AddPanShift((Vector2)dir);
-		lastWorldPos = touchOne.ScreenPosition;
+		lastScreenPos = touchOne.ScreenPosition;
 	}
 	
 	void EndPan(bool throwVelocity = true) {
