@@ -78,12 +78,12 @@ public class WaypointMover : MonoBehaviour {
         Switchable.Initialize(this, CheckActiveStatus, CheckActiveStatus);
         Powered.Initialize(this, CheckActiveStatus, CheckActiveStatus);
         // Runs before the start waypoint is made, so that playbackSpeed already holds the value
-        // GenerateStartWapoint reads.
+        // GenerateStartWaypoint reads.
         CheckActiveStatus();
         playbackSpeed = targetPlaybackSpeed;
         lastPlaybackSpeed = playbackSpeed;
         if (generateStartWaypoint) {
-            GenerateStartWapoint();
+            GenerateStartWaypoint();
             // Cleared so a later Start cannot insert a second start waypoint.
             generateStartWaypoint = false;
         }
@@ -145,7 +145,7 @@ public class WaypointMover : MonoBehaviour {
         return waypoint;
     }
 
-    void GenerateStartWapoint() {
+    void GenerateStartWaypoint() {
         MovingPlatformWaypoint waypoint = GenerateWaypoint(xform.position, xform.rotation);
         waypoints.Insert(0, waypoint);
         if (playbackSpeed > 0) {
