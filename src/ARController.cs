@@ -247,7 +247,7 @@ public class ARController : MonoBehaviour
 
         var geo = GameController.instance.splitManager.previewer.previewLine;
         geo.transform.localScale = new Vector3(0.3f, 0.3f, 0.3f);
-        geo.gameObject.layer = 5;
+        geo.gameObject.layer = Layers.UI_INT;
         GameController.instance.splitManager.input.splitRealignThreshold = 0.001f;
         GameController.instance.splitManager.input.autoAlignDistanceThreshold = overrideAutoAlignDistance;
 

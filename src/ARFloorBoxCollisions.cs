@@ -5,7 +5,7 @@ public class ARFloorBoxCollisions : MonoBehaviour {
 	float lastHitTime = -1;
 
 	void OnCollisionEnter (Collision c) {
-		if (c.transform.CompareTag ("ARFloorPlane")) {
+		if (c.transform.CompareTag (Tags.AR_FLOOR_PLANE)) {
 			Debug.Log("COLLIDED WITH FLOOR. " + c.impulse + " " + c.relativeVelocity);
 			// Contacts within 0.05 s of the last counted hit are dropped, so one bounce that
 			// reports several contacts plays a single sound and vibration.

@@ -67,9 +67,9 @@ public class ARShipController : MonoBehaviour {
 		// update layer for ship
 		var layer = 0;
 		if(GameController.instance.arController.portalManager.IsBehindBox) {
-			layer = 30;
+			layer = Layers.ARPORTALOUTSIDE_INT;
 		} else {
-			layer = 0;
+			layer = Layers.DEFAULT_INT;
 		}
 
 		// The layer is assigned only when it changes. It is 30 while behind the box and 0

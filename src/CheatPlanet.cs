@@ -31,6 +31,6 @@ public class CheatPlanet : MonoBehaviour
 	public void ClearProgress()
 	{
 		GameModel.instance.ResetData();
-		SceneManager.LoadScene("Title");
+		SceneManager.LoadScene(Scenes.TITLE);
 	}
 }

@@ -51,7 +51,7 @@ public class CreditsController : MonoBehaviour
     public static void Load(bool _isGameEnd)
     {
         isGameEnd = _isGameEnd;
-        UnityEngine.SceneManagement.SceneManager.LoadScene("Credits");
+        UnityEngine.SceneManagement.SceneManager.LoadScene(Scenes.CREDITS);
     }
 
     void Awake()

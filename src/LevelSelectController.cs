@@ -608,7 +608,7 @@ public class LevelSelectController : MonoBehaviour
 	
 	public void ZoomToShip(Transform targetXForm)
 	{
-		StartCoroutine(_ZoomToTargetSequence(targetXForm, delegate() { SceneManager.LoadScene("Ship_Bridge"); }));
+		StartCoroutine(_ZoomToTargetSequence(targetXForm, delegate() { SceneManager.LoadScene(Scenes.SHIPBRIDGE); }));
 	}
 	
 	private IEnumerator _ZoomToTargetSequence(Transform targetXForm, System.Action onComplete)
@@ -699,14 +699,14 @@ public class LevelSelectController : MonoBehaviour
 	{
 		allowTest = false;
 		
-		SceneManager.LoadScene("LevelSelect");
+		SceneManager.LoadScene(Scenes.LEVEL_SELECT);
 	}
 	
 	public static void LoadAdditive ()
 	{
 		allowTest = false;
 		
-		SceneManager.LoadScene("LevelSelect", LoadSceneMode.Additive);
+		SceneManager.LoadScene(Scenes.LEVEL_SELECT, LoadSceneMode.Additive);
 	}
 
 	private static EntrySequenceType entrySequenceType = EntrySequenceType.None;
@@ -1232,7 +1232,7 @@ public class LevelSelectController : MonoBehaviour
 				Analytics.gua.sendEventHit("Secret", "Cat", null);
 			}
 
-			SceneManager.LoadScene("Test_Reassembler");
+			SceneManager.LoadScene(Scenes.TESTREASSEMBLER);
 		}
 		
 		__lastTap = Time.time;
