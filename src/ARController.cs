@@ -276,7 +276,7 @@ public class ARController : MonoBehaviour
         {
             instance = null;
         }
-        if (GameController.instance != null && (Object)GameController.instance.arController == this)
+        if (GameController.instance != null && GameController.instance.arController == this)
         {
             GameController.instance.arController = null;
         }

@@ -51,8 +51,7 @@ public class CameraButton : MonoBehaviour
 		// button after it has been shown.
 		Go.killAllTweensWithTarget(transform);
 		transform.TweenLocalScale(1f, 0.5f, GoEaseType.BackOut);
-		Collider2D[] componentsInChildren = GetComponentsInChildren<Collider2D>();
-		foreach (Collider2D collider2D in componentsInChildren)
+		foreach (Collider2D collider2D in GetComponentsInChildren<Collider2D>())
 		{
 			collider2D.enabled = true;
 		}
@@ -64,9 +63,8 @@ public class CameraButton : MonoBehaviour
 
 		Go.killAllTweensWithTarget(transform);
 		transform.TweenLocalScale(0f, 0.25f, GoEaseType.SineIn).setOnCompleteHandler(x => gameObject.SetActive(false));
-		Collider2D[] componentsInChildren = GetComponentsInChildren<Collider2D>();
 
-		foreach (Collider2D collider2D in componentsInChildren)
+		foreach (Collider2D collider2D in GetComponentsInChildren<Collider2D>())
 		{
 			collider2D.enabled = false;
 		}

@@ -42,17 +42,17 @@ public class LevelHint : MonoBehaviour {
 
 		yield return new WaitForSeconds(revealTime);
 
-		((Component)GameController.instance.hintButton).gameObject.SetActive(true);
-		Go.killAllTweensWithTarget(((Component)GameController.instance.hintButton).transform);
-		Vector3 origButtonBaseScale = ((Component) GameController.instance.hintButton).transform.localScale;
-		((Component) GameController.instance.hintButton).gameObject.SetActive(true);
-		((Component) GameController.instance.hintButton).transform.localScale = Vector3.zero;
-		((Component) GameController.instance.hintButton).transform.TweenLocalScale(1f, buttonShowTween.duration, buttonShowTween.easeType);
+		GameController.instance.hintButton.gameObject.SetActive(true);
+		Go.killAllTweensWithTarget(GameController.instance.hintButton.transform);
+		Vector3 origButtonBaseScale = GameController.instance.hintButton.transform.localScale;
+		GameController.instance.hintButton.gameObject.SetActive(true);
+		GameController.instance.hintButton.transform.localScale = Vector3.zero;
+		GameController.instance.hintButton.transform.TweenLocalScale(1f, buttonShowTween.duration, buttonShowTween.easeType);
 
 		// The base scale is restored one frame later, after the button has begun its tween.
 		yield return null;
 
-		((Component)GameController.instance.hintButton).GetComponent<CommonButton>().BaseScale = origButtonBaseScale;
+		GameController.instance.hintButton.GetComponent<CommonButton>().BaseScale = origButtonBaseScale;
 	}
 
 	public bool running;
@@ -68,8 +68,8 @@ public class LevelHint : MonoBehaviour {
 			return;
 		}
 		
-		Go.killAllTweensWithTarget(((Component)GameController.instance.hintButton).transform);
-		((Component) GameController.instance.hintButton).transform.TweenLocalScale( 0f, buttonHideTween.duration, buttonHideTween.easeType);
+		Go.killAllTweensWithTarget(GameController.instance.hintButton.transform);
+		GameController.instance.hintButton.transform.TweenLocalScale( 0f, buttonHideTween.duration, buttonHideTween.easeType);
 
 		GameController.instance.hintButton.enabled = false;
 
@@ -135,7 +135,7 @@ public class LevelHint : MonoBehaviour {
 		
 		running = false;
 
-		((Component) GameController.instance.hintButton).transform.TweenLocalScale(1f, buttonShowTween.duration, buttonShowTween.easeType);
+		GameController.instance.hintButton.transform.TweenLocalScale(1f, buttonShowTween.duration, buttonShowTween.easeType);
 		GameController.instance.hintButton.enabled = true;
 	}
 
@@ -190,7 +190,7 @@ public class LevelHint : MonoBehaviour {
 		}
 
 		sprite.dimensions = sprite.dimensions.SetY(0);
-		var finalDims = ((Vector2)sprite.dimensions).SetY(finalHeight);
+		var finalDims = sprite.dimensions.SetY(finalHeight);
 		Go.to(sprite, lineTween.duration, lineTween.Config.vector2Prop("dimensions", finalDims).onUpdate(SplitRefresh));
 
 		Go.to(sprite, 1f, Go.GetConfig.floatProp("Alpha", 0f).setEaseType(GoEaseType.ExpoOut).setDelay(4f).onUpdate(SplitRefresh));
