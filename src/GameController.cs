@@ -871,10 +871,10 @@ public class GameController : MonoBehaviour
 		}
 		else if (pauseObject != null)
 		{
-			PauseScreen component = pauseObject.GetComponent<PauseScreen>();
-			if (component != null)
+			PauseScreen pauseScreen = pauseObject.GetComponent<PauseScreen>();
+			if (pauseScreen != null)
 			{
-				component.Close();
+				pauseScreen.Close();
 			}
 		}
 

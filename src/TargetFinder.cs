@@ -326,8 +326,8 @@ public class TargetFinder : MonoBehaviour
 		var relativePos = focusPlane.position - arCamera.transform.position;
 		// Yaw that turns the plane to face along the horizontal line from the camera; height is
 		// ignored.
-		var torame = -Mathf.Atan2(relativePos.z, relativePos.x) * Mathf.Rad2Deg;
-		focusPlane.localEulerAngles = new Vector3(0, torame + 90, 0);
+		var yaw = -Mathf.Atan2(relativePos.z, relativePos.x) * Mathf.Rad2Deg;
+		focusPlane.localEulerAngles = new Vector3(0, yaw + 90, 0);
 
 		if (!isMidairHit) {
 
