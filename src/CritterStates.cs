@@ -469,7 +469,7 @@ public class CritterCablecarState : CritterAIState
 
         dude.body.simulated = true;
 
-        ((Spine.Unity.SkeletonRenderer)dude.brent).renderWhenDisabled = false;
+        dude.brent.renderWhenDisabled = false;
         
         dude.xform.parent = oldParent;
         dude.xform.SetWorldZ(targetStation.backgroundLayer.z);

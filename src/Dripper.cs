@@ -30,7 +30,7 @@ public class Dripper : MonoBehaviour {
     }
 
     public void SpawnDrip() {
-        GameObject obj = Instantiate(dripPrefab, xform.position, Quaternion.identity) as GameObject;
+        GameObject obj = Instantiate(dripPrefab, xform.position, Quaternion.identity);
         obj.SetActive(true);
         Drip drip = obj.GetComponent<Drip>();
         // The drip reports back here on impact so this dripper decides how it is removed.

@@ -79,8 +79,7 @@ public class Powered : MonoBehaviour, IPowerReceiver {
     public static bool HasPower(MonoBehaviour component) {
         var dep = component.GetComponent<Powered>();
         // An object without a Powered component always counts as powered.
-        bool hasdep = dep != null ? dep.IsPowered : true;
-        return hasdep;
+        return dep != null ? dep.IsPowered : true;
     }
 
     public static void Initialize(MonoBehaviour component, Action onHandler, Action offHandler) {

@@ -89,8 +89,7 @@ public class Switchable : MonoBehaviour
 		Switchable switchable = component.GetComponent<Switchable>();
 
 		// A component with no Switchable counts as switched on.
-		bool val = switchable != null ? switchable.IsActive : true;
-		return val;
+		return switchable != null ? switchable.IsActive : true;
 	}
 
 	// subscribe to switchable's delegates, only if they exist

@@ -91,8 +91,7 @@ public class Turret : MonoBehaviour
 
     public void TrackTarget(MonoBehaviour target)
     {
-        MonoBehaviour t = target;
-        Vector3 tPos = t.transform.position;
+        Vector3 tPos = target.transform.position;
         float Dist = Vector3.Distance(selfPos, tPos);
 
         if (Dist > targetRange)
@@ -107,7 +106,7 @@ public class Turret : MonoBehaviour
             return;
         }
 
-        targets.Add(t);
+        targets.Add(target);
     }
 
     public bool Fire(Vector2 direction)
