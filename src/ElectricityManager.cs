@@ -69,7 +69,7 @@ public class ElectricityManager : MonoBehaviour
 	void UpdateElectricityArcs()
 	{
 		// loop over our generators
-		foreach(PowerArcSource proto in ObjectRegistry.arcSources)
+		foreach(PowerArcSource source in ObjectRegistry.arcSources)
 		{
 			Vector3 closestDstPos;
 			
@@ -79,22 +79,22 @@ public class ElectricityManager : MonoBehaviour
 				IArcTarget dst = ObjectRegistry.arcTargets[i];
 				
 				// don't connect the generator to itself.
-				if(proto == dst)
+				if(source == dst)
 					continue;
 				
 				Vector3 dstPos = dst.ArcPosition;
 				
 				// The arc runs from the closest point CanArcTo reports, not from the source's own
 				// position.
-				if(proto.CanArcTo(dst, dstPos, out closestDstPos))
+				if(source.CanArcTo(dst, dstPos, out closestDstPos))
 				{
 					// create a new arc for this combo of generator and receiver, or update the one we already have.
-					CreateOrUpdateArc(proto, dst, closestDstPos, dstPos);
+					CreateOrUpdateArc(source, dst, closestDstPos, dstPos);
 				}
 				else
 				{
 					// if it can't arc, then wipe out the reference.
-					DestroyArc(proto, dst);
+					DestroyArc(source, dst);
 				}
 			}
 		}

@@ -123,11 +123,11 @@ public class SecretObject : MonoBehaviour
 			float curAngle = (posOne - posTwo).VectorToDeg();
 
 			//calculate angle and distance error.
-			float angleDelta = Mathf.Abs(curDist - link.distance);
-			float distDelta = Mathf.Abs(Mathf.DeltaAngle(curAngle, link.angle));
+			float distDelta = Mathf.Abs(curDist - link.distance);
+			float angleDelta = Mathf.Abs(Mathf.DeltaAngle(curAngle, link.angle));
 			// Each error maps to 1 at a perfect match down to 0 at its threshold; the worse of the
 			// two wins. With distanceThreshold 3, an error of 0.6 gives 0.8.
-			float linkValue = Mathf.Min(1 - Mathf.Clamp01(angleDelta / distanceThreshold), 1 - Mathf.Clamp01(distDelta / angleThreshold));
+			float linkValue = Mathf.Min(1 - Mathf.Clamp01(distDelta / distanceThreshold), 1 - Mathf.Clamp01(angleDelta / angleThreshold));
 			if (linkValue >= minLinkValue)
 			{
 				goodLinks++;
@@ -141,7 +141,7 @@ public class SecretObject : MonoBehaviour
 			if (debugLog)
 				Debug.DrawLine(posOne, posTwo, Color.yellow);
 
-			if (debugLog) Debug.Log("linkValue " + linkValue + "     deltaDist: " + angleDelta + "  deltaAngle: " + distDelta, link.anchorOne);
+			if (debugLog) Debug.Log("linkValue " + linkValue + "     deltaDist: " + distDelta + "  deltaAngle: " + angleDelta, link.anchorOne);
 		}
 
 		for (int i = 0; i < pieces.Count; i++)

@@ -23,8 +23,8 @@ public class SoundKit : MonoBehaviour {
 			source.panStereo = Mathf.Clamp(d.x / PAN_WIDTH, -1f, 1f);
 		}
 
-		public void setTracked (Transform source, Transform listener) {
-			tracked = source;
+		public void setTracked (Transform target, Transform listener) {
+			tracked = target;
 			this.listener = listener;
 			Update();
 		}

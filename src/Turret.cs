@@ -54,11 +54,11 @@ public class Turret : MonoBehaviour
 
         if (currentTarget != null)
         {
-            Vector3 printPos = currentTarget.transform.position;
-            Debug.DrawLine(selfPos, printPos, Color.green);
+            Vector3 targetPos = currentTarget.transform.position;
+            Debug.DrawLine(selfPos, targetPos, Color.green);
             // Atan2 gives the angle from the x axis, and subtracting 90 degrees turns it so the
             // aimer's up axis points at the target.
-            Quaternion newRotation = Quaternion.AngleAxis(Mathf.Atan2(printPos.y - selfPos.y, printPos.x - selfPos.x) * Mathf.Rad2Deg - 90, Vector3.forward);
+            Quaternion newRotation = Quaternion.AngleAxis(Mathf.Atan2(targetPos.y - selfPos.y, targetPos.x - selfPos.x) * Mathf.Rad2Deg - 90, Vector3.forward);
             aimer.transform.localRotation = Quaternion.RotateTowards(aimer.transform.localRotation, newRotation, Time.deltaTime * aimerRotateSpeed);
 
             // Fires along where the aimer currently points, not straight at the target, so shots
@@ -92,9 +92,9 @@ public class Turret : MonoBehaviour
     public void TrackTarget(MonoBehaviour target)
     {
         Vector3 tPos = target.transform.position;
-        float Dist = Vector3.Distance(selfPos, tPos);
+        float dist = Vector3.Distance(selfPos, tPos);
 
-        if (Dist > targetRange)
+        if (dist > targetRange)
         {
             return;
         }

@@ -33,12 +33,12 @@ public class WirelessPowerNodeVisuals : MonoBehaviour {
 
         // t cycles from 0 to 1 once every speed seconds, and speed must not be zero.
         float t = (Time.time % speed) / speed;
-        float bottom = Mathf.Lerp(startY, endY, t);
+        float y = Mathf.Lerp(startY, endY, t);
         // Half-width shrinks from baseWidth to topWidth as the arc climbs, giving a tapering arc
         // between two mirrored points.
-        float top = Mathf.Lerp(baseWidth, topWidth, t);
-        Vector3 anchor = xform.TransformPoint(new Vector3(-top, bottom, z));
-        Vector3 target = xform.TransformPoint(new Vector3(top, bottom, z));
+        float halfWidth = Mathf.Lerp(baseWidth, topWidth, t);
+        Vector3 anchor = xform.TransformPoint(new Vector3(-halfWidth, y, z));
+        Vector3 target = xform.TransformPoint(new Vector3(halfWidth, y, z));
         arcVisuals.anchorPoint = anchor;
         arcVisuals.targetPoint = target;
 	}
