@@ -75,7 +75,7 @@ public class Bullet : MonoBehaviour {
                         Explode(result.point, Color.red);
                         break;
                     }
-                } else if (result.collider.gameObject.layer == 0) {
+                } else if (result.collider.gameObject.layer == Layers.DEFAULT_INT) {
                     Explode(result.point, Color.white);
                     break;
                 }
