@@ -120,17 +120,9 @@ public class DashedLineCube : MonoBehaviour
 		{
 			this.isAir = isAir;
 			floorLineRenderer.enabled = !isAir;
-			LineRenderer ln = lineRenderers[0];
-			bool enabled = isAir;
-			lineRenderers[3].enabled = enabled;
-			lineRenderers[2].enabled = enabled;
-			lineRenderers[1].enabled = enabled;
-			ln.enabled = enabled;
+			lineRenderers[0].enabled = lineRenderers[1].enabled = lineRenderers[2].enabled = lineRenderers[3].enabled = isAir;
 
-			ln = leftWire;
-			enabled = isAir;
-			rightWire.enabled = enabled;
-			ln.enabled = enabled;
+			leftWire.enabled = rightWire.enabled = isAir;
 		}
 	}
 
@@ -151,7 +143,6 @@ public class DashedLineCube : MonoBehaviour
 		}
 
 		float dist = Vector3.Distance(_from, _to);
-		float size = width;
 		ln.SetPosition(0, _from);
 		ln.SetPosition(1, _to);
 		if(firstRun)

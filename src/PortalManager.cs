@@ -79,10 +79,9 @@ public class PortalManager : MonoBehaviour
             // Shifting by half the height moves the test box so its bottom sits at the target
             // position rather than its centre.
             delta.y += size.y;
-            var b = Mathf.Abs(delta.x) < size.x
+            return Mathf.Abs(delta.x) < size.x
                 && Mathf.Abs(delta.y) < size.y
                 && Mathf.Abs(delta.z) < size.z;
-            return b;
         }
     }
 
@@ -123,7 +122,6 @@ public class PortalManager : MonoBehaviour
         if (behind != behindPlane) {
             behindPlane = behind;
             if (behindPlane) {
-                Vector3 wp = arSystem.WorldCamera.transform.position;
                 if (IsInBoxRect) {
                     SetState(PortalState.InsideBox);
                 }

@@ -153,8 +153,6 @@ public class SplitPreviewer : MonoBehaviour
         }
         else
         {
-            var split = GameController.instance.splitManager.CurrentSplit;
-
                 var dir = (lastEnd - lastStart).normalized;
                 var point = (lastEnd + lastStart)*0.5f;
 

@@ -72,7 +72,6 @@ public class TestCutter : MonoBehaviour
 
         if (releaseOnEnd)
         {
-            var split = GameController.instance.splitManager;
             // Mirrors the release path: lock the split line first when auto-lock is on, then end
             // shifting.
             if (Globals.instance.autoLockOnShiftRelease)
