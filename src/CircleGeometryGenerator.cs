@@ -207,7 +207,7 @@ public class CircleGeometryGenerator : MonoBehaviour
 			float currentAngle = startAngle * Mathf.Deg2Rad;
 			float angleStep    = ( endAngle * Mathf.Deg2Rad ) / (float)numPoints;
 			
-			float innerEdgeRadius = ( radius + outerEdgeAA );
+			float outerEdgeRadius = ( radius + outerEdgeAA );
 
 			Color32 col = color;
 			col.a = 0;
@@ -215,11 +215,11 @@ public class CircleGeometryGenerator : MonoBehaviour
 			meshBuilder.EnsureVertexCapacity( meshBuilder.currentVertex + numPoints * 2 );
 			meshBuilder.EnsureTriangleCapacity( ( meshBuilder.currentTriangle + ( numPoints + 1 ) * 2 ) );
 
-			int currentTriangle = meshBuilder.currentVertex;
+			int firstVertex = meshBuilder.currentVertex;
 
 			for ( int i = 0; i < numPoints + 1; i++ ) {  // Goes one over the actual num points to make sure we reference the correct triangles.
 				Vector3 posOuter1 = new Vector3( Mathf.Cos( currentAngle ) * radius, Mathf.Sin( currentAngle ) * radius, 0.0f );
-				Vector3 posOuter2 = new Vector3( Mathf.Cos( currentAngle ) * innerEdgeRadius, Mathf.Sin( currentAngle ) * innerEdgeRadius, 0.0f );
+				Vector3 posOuter2 = new Vector3( Mathf.Cos( currentAngle ) * outerEdgeRadius, Mathf.Sin( currentAngle ) * outerEdgeRadius, 0.0f );
 				
 				meshBuilder.AddVertex( posOuter1, GetUVCoord( topRight, posOuter1 ), color );
 				meshBuilder.AddVertex( posOuter2, GetUVCoord( topRight, posOuter2 ), col );
@@ -230,7 +230,7 @@ public class CircleGeometryGenerator : MonoBehaviour
 				}
 				
 				if ( i < numPoints ) {
-					int vertPos = currentTriangle + ( i * 2 );
+					int vertPos = firstVertex + ( i * 2 );
 
 					meshBuilder.AddTriangle( vertPos, vertPos + 1, vertPos + 3 );
 					meshBuilder.AddTriangle( vertPos, vertPos + 3, vertPos + 2 );
@@ -254,7 +254,7 @@ public class CircleGeometryGenerator : MonoBehaviour
 			meshBuilder.EnsureVertexCapacity( meshBuilder.currentVertex + numPoints * 2 );
 			meshBuilder.EnsureTriangleCapacity( ( meshBuilder.currentTriangle + ( numPoints + 1 ) * 2 ) );
 
-			int currentTriangle = meshBuilder.currentVertex;
+			int firstVertex = meshBuilder.currentVertex;
 
 			for ( int i = 0; i < numPoints + 1; i++ ) {
 				Vector3 posOuter1 = new Vector3( Mathf.Cos( currentAngle ) * innerRadius, Mathf.Sin( currentAngle ) * innerRadius, 0.0f );
@@ -269,7 +269,7 @@ public class CircleGeometryGenerator : MonoBehaviour
 				}
 
 				if ( i < numPoints ) { 
-					int vertPos = currentTriangle + ( i * 2 );
+					int vertPos = firstVertex + ( i * 2 );
 					
 					meshBuilder.AddTriangle( vertPos, vertPos + 1, vertPos + 3 );
 					meshBuilder.AddTriangle( vertPos, vertPos + 3, vertPos + 2 );

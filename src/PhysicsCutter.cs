@@ -288,7 +288,7 @@ public class PhysicsCutter
 		intersections.Clear();
 		pendingCrossbacks.Clear();
 
-		Vector2 worldPt = new Vector2();
+		Vector2 intersectionPt = new Vector2();
 
 		// find all intersection points ahead of time because we 
 		// dont yet know if the object is facing the right way
@@ -298,9 +298,9 @@ public class PhysicsCutter
 		{
 			Vector2 curr = points[i];
 
-			if (Util.IntersectLineSegmentsV2Double(prev, curr, cutPointOne, cutPointTwo, ref worldPt))
+			if (Util.IntersectLineSegmentsV2Double(prev, curr, cutPointOne, cutPointTwo, ref intersectionPt))
 			{
-				intersections.Add(worldPt);
+				intersections.Add(intersectionPt);
 				// One slot per crossing. After sorting, crossings 2k and 2k+1 form a pair that
 				// shares slot k (see GetPairPoint), so the entries past the halfway point are
 				// never used.
@@ -337,15 +337,15 @@ public class PhysicsCutter
 			
 			//we only work with seg - seg intersection, not infinite ray intersecitons
 			Vector2 nextPt = points[(i+1)%points.Count];
-			if (Util.IntersectLineSegmentsV2Double(currPt, nextPt, cutPointOne, cutPointTwo, ref worldPt))
+			if (Util.IntersectLineSegmentsV2Double(currPt, nextPt, cutPointOne, cutPointTwo, ref intersectionPt))
 			{
 				// end the poly at this intersection point
-				currentPoly.points.Add(worldPt);
+				currentPoly.points.Add(intersectionPt);
 
 
 				// find the other side of this intersection
 				int pairIntersectionIndex = -1;
-				Vector2 pairPoint = GetPairPoint(worldPt, intersections, out pairIntersectionIndex);
+				Vector2 pairPoint = GetPairPoint(intersectionPt, intersections, out pairIntersectionIndex);
 				currentPoly.points.Add(pairPoint);
 
 				// Records where the intersection and pair-point pair begins, so sliver handling
@@ -370,7 +370,7 @@ public class PhysicsCutter
 					outputPolygons.Add(currentPoly);
 
 					// add the intersection point on the edge of this new poly
-					currentPoly.points.Add(worldPt);
+					currentPoly.points.Add(intersectionPt);
 
 					currentSide = !currentSide;
 				}
@@ -379,7 +379,7 @@ public class PhysicsCutter
 				// is stored in world space.
 				if (generateSnapPoints && IsFloorSegment(currPt, nextPt, invertWinding))
 				{
-					Vector3 snapPt = xform.TransformPoint(worldPt);
+					Vector3 snapPt = xform.TransformPoint(intersectionPt);
 
 					// storing snap points on the cutter, which is part of freeform/GameController
 					// this way they will be accesible by both freeform and the Splitter (prefab/parent of MovingBlockWall)
@@ -549,7 +549,7 @@ public class PhysicsCutter
 		// its possible this non solid cut is the "wrong" direction for the winding
 
 		List<OutputPoly> outputPolygons = new List<OutputPoly>();
-		Vector2 worldPt = new Vector2();
+		Vector2 intersectionPt = new Vector2();
 
 		OutputPoly currentPoly = OutputPoly.Get();
 		outputPolygons.Add(currentPoly);
@@ -566,17 +566,17 @@ public class PhysicsCutter
 
 			currentPoly.points.Add(currPoint);
 
-			if (Util.IntersectLineSegmentsV2(currPoint, nextPoint, cutPointOne, cutPointTwo, ref worldPt))
+			if (Util.IntersectLineSegmentsV2(currPoint, nextPoint, cutPointOne, cutPointTwo, ref intersectionPt))
 			{
-				currentPoly.points.Add(worldPt);
-				output.intersectionPoints.Add(worldPt);
+				currentPoly.points.Add(intersectionPt);
+				output.intersectionPoints.Add(intersectionPt);
 
 				currentPoly = OutputPoly.Get();
 				currentPoly.side = !currentSide;
 
 				outputPolygons.Add(currentPoly);
 
-				currentPoly.points.Add(worldPt);
+				currentPoly.points.Add(intersectionPt);
 				currentSide = !currentSide;
 			}
 		}

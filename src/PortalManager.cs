@@ -139,8 +139,8 @@ public class PortalManager : MonoBehaviour
         if (portalState == PortalState.InsideBox) {
             Vector3 wp = arSystem.WorldCamera.transform.position;
             // Dropping below the inside wall bottom counts as leaving the box.
-            var i = wp.y > arSystem.boxManager.insideWallBottom.transform.position.y;
-            if (!i) {
+            var aboveWallBottom = wp.y > arSystem.boxManager.insideWallBottom.transform.position.y;
+            if (!aboveWallBottom) {
                 SetState(PortalState.OutsideBehind);
             }
         }

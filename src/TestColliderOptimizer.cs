@@ -45,18 +45,18 @@ public class TestColliderOptimizer : MonoBehaviour
         var edgeCollider = child.GetComponent<EdgeCollider2D>();
         Transform xform = poly.transform;
 
-        Vector2 offset = child.TransformPoint(edgeCollider.points[0]);
+        Vector2 start = child.TransformPoint(edgeCollider.points[0]);
         Vector2 end = child.TransformPoint(edgeCollider.points[1]);
 
         if (drawCutLine)
         {
-            Debug.DrawLine(offset, end, Color.yellow, 2f);
-            DebugUtil.DebugDrawCircle(offset, 0.2f, Color.yellow, 2f);
+            Debug.DrawLine(start, end, Color.yellow, 2f);
+            DebugUtil.DebugDrawCircle(start, 0.2f, Color.yellow, 2f);
         }
 
         // The cutter works in the polygon's local space, so the cut ends are mapped into it after
         // being drawn in world space.
-        offset = xform.InverseTransformPoint(offset);
+        start = xform.InverseTransformPoint(start);
         end = xform.InverseTransformPoint(end);
 
         List<Vector2> points = new List<Vector2>();
@@ -73,7 +73,7 @@ public class TestColliderOptimizer : MonoBehaviour
         var debugOutput = new Cutter.Output();
         PhysicsCutter.CutConcavePolygon(
             points,
-            offset,
+            start,
             end,
             true,
             polyResult,

@@ -17,7 +17,7 @@ public class TestMakeStairstep : MonoBehaviour
 
     void Update()
     {
-        DoThing(startNode, offsetPerStep);
+        PlaceSteps(startNode, offsetPerStep);
     }
 
     /// <summary>
@@ -25,14 +25,14 @@ public class TestMakeStairstep : MonoBehaviour
     /// deeper adds offsetDeltaPerStep more. Because of ExecuteInEditMode this also moves children
     /// in the editor.
     /// </summary>
-    void DoThing(Transform xform, Vector2 offset)
+    void PlaceSteps(Transform xform, Vector2 offset)
     {
         xform.localPosition = offset;
         offset += offsetDeltaPerStep;
 
         foreach (Transform child in xform)
         {
-            DoThing(child, offset);
+            PlaceSteps(child, offset);
         }
     }
 }
