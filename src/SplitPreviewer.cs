@@ -173,7 +173,7 @@ public class SplitPreviewer : MonoBehaviour
 
                         // Layer 5 is Unity's built-in UI layer, which puts the line on the UI
                         // camera.
-                        splitAnimationLine.gameObject.layer = 5;
+                        splitAnimationLine.gameObject.layer = Layers.UI_INT;
 
                         dir = (endPoint - startPoint).normalized;
                         point = (endPoint + startPoint)*0.5f;

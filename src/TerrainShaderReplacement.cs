@@ -43,11 +43,11 @@ public class TerrainShaderReplacement : MonoBehaviour {
             }
         }
         else {
-            foreach (GameObject obj in GameObject.FindGameObjectsWithTag("ShadedTerrain")) {
+            foreach (GameObject obj in GameObject.FindGameObjectsWithTag(Tags.SHADED_TERRAIN)) {
                 SetupObject(obj);
             }
 
-            foreach (GameObject obj in GameObject.FindGameObjectsWithTag("ShadedTerrainDecal")) {
+            foreach (GameObject obj in GameObject.FindGameObjectsWithTag(Tags.SHADED_TERRAIN_DECAL)) {
                 SetupObject(obj);
             }
         }
