@@ -430,7 +430,7 @@ public class LevelSelectController : MonoBehaviour
 		bool externalLink = markerOne.planet != markerTwo.planet;
 		// Links between planets use the planetary prefab, sit under planetLinkContainer, and are
 		// kept in interplanetaryLinks. Links within a planet sit under that planet.
-		var go = Object.Instantiate(externalLink ? planetaryLinkPrefab : levelLinkPrefab) as GameObject;
+		var go = Object.Instantiate(externalLink ? planetaryLinkPrefab : levelLinkPrefab);
 		go.SetActive(true);
 		// This local hides the static instance field inside this method.
 		var instance = go.GetComponent<LevelMarkerConnector>();

@@ -360,7 +360,7 @@ public class Spaceship : MonoBehaviour
             randomPtOnShip = GameController.instance.splitManager.GetSplitPosition(randomPtOnShip);
             DebugUtil.DebugDrawCircle(randomPtOnShip, 1, Color.yellow, 0.3f);
 
-            GameObject spark = Instantiate(sparkPrefab, randomPtOnShip, Quaternion.identity) as GameObject;
+            GameObject spark = Instantiate(sparkPrefab, randomPtOnShip, Quaternion.identity);
             AudioLibrary.sfxPoint(sparkSound, randomPtOnShip);
 
             // This loop never ends by itself; it runs until SetEnabled stops it.
